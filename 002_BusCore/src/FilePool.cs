@@ -8,7 +8,6 @@ using Simple;
 using Simple.DB;
 using Simple.IO;
 using Simple.Net;
-using Simple.Net.EventSocket;
 using Simple.Collection;
 
 namespace Bus.Core

@@ -94,6 +94,7 @@ namespace Bus.Core
         public RecordModel(int id)
         {
             _id = id;
+            SetTermInfo(ClassInfo.Current.CurrentTerm);
             Refresh();
         }
 

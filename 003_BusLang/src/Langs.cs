@@ -42,10 +42,11 @@ namespace Bus.Lang
             try
             {
                 // The previous set is cleared before the new file is read, so a failed load leaves
-                // no earlier texts in place.
+                // no earlier texts in place and lookups return their keys.
                 if (s_lang != null)
                 {
                     s_lang.Dispose();
+                    s_lang = null;
                 }
 
                 using (StreamReader fileSr = new StreamReader(filePath, ec))
@@ -54,14 +55,10 @@ namespace Bus.Lang
                 }
 
                 // Default entries are merged without the duplicate check, so keys from the loaded
-                // file keep their values. The default stream is read once and released, so a later
-                // load does not get the defaults again.
+                // file keep their values. The defaults are kept, so every later load gets them too.
                 if (s_def != null)
                 {
-                    s_lang.LoadLang(s_def, false);
-                    s_def.Close();
-                    s_def.Dispose();
-                    s_def = null;
+                    MergeDefault();
                 }
             }
             catch (Exception ex)
@@ -85,23 +82,34 @@ namespace Bus.Lang
             // it can still be set later.
             if (!defSeted)
             {
-                s_def = pack;
+                if (pack != null)
+                {
+                    s_def = new StreamReader(new MemoryStream(Encoding.UTF8.GetBytes(pack.ReadToEnd())), Encoding.UTF8);
+                    pack.Close();
+                }
                 defSeted = pack == null ? false : true;
 
                 // If a pack is already loaded, the defaults are merged now. Otherwise they wait
                 // for the next LoadLangPack.
                 if (s_lang != null && defSeted)
                 {
-                    s_lang.LoadLang(s_def, false);
-                    s_def.Close();
-                    s_def.Dispose();
-                    s_def = null;
+                    MergeDefault();
                 }
             }
             else
             {
                 throw new InvalidOperationException("默认语言包已经初始化。");
             }
+        }
+
+        /// <summary>
+        /// 将默认语言包并入当前语言包，已有的键不被覆盖。
+        /// </summary>
+        private static void MergeDefault()
+        {
+            s_def.BaseStream.Position = 0;
+            s_def.DiscardBufferedData();
+            s_lang.LoadLang(s_def, false);
         }
 
         /// <summary>

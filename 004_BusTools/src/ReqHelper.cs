@@ -6,10 +6,7 @@ using System.Text.RegularExpressions;
 using Simple;
 using Simple.Config;
 using Simple.Net;
-using Simple.Zlib;
-using ICSharpCode.SharpZipLib.Zip;
 using System.Net.Sockets;
-using Simple.Data;
 
 namespace Bus.Tools
 {

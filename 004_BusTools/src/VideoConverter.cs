@@ -3,17 +3,6 @@ using System;
 namespace Bus.Tools
 {
     /// <summary>
-    /// 空闲，读取媒体信息，转换中，转换完成
-    /// </summary>
-    public enum VideoConvertState
-    {
-        IDLE,
-        GETINFO,
-        CONVERTING,
-        COMPLETED,
-    }
-
-    /// <summary>
     /// 视频转换状态更新参数
     /// </summary>
     public class VideoConvertStateChangedEventArgs : EventArgs

@@ -46,7 +46,11 @@ namespace Bus.Tools
 		/// <summary>
 		/// 相对于应用程序网址的相对路径
 		/// </summary>
-		RelativeUri		= 1
+		RelativeUri		= 1,
+		/// <summary>
+		/// 自动判断：符合网址格式时为完整的Uri，否则为相对路径
+		/// </summary>
+		Auto			= 2
 	}
 	/// <summary>
 	/// Negative values are not release channels. Values 0 to 3 rise from private builds up to

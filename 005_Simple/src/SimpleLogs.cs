@@ -233,18 +233,21 @@ namespace Simple
         public SimLogs(string filePath) : this(filePath, LogsType.Read, Encoding.Default) { }
 
 
+        string pending;
+
         public LogInfo ReadLine()
         {
             LogInfo info = null;
             while (true)
             {
-                if (reader.EndOfStream)
+                if (pending == null && reader.EndOfStream)
                 {
                     break;
                 }
 
                 StringBuilder sb = new StringBuilder(0x400);
-                string row = reader.ReadLine();
+                string row = pending ?? reader.ReadLine();
+                pending = null;
                 // Lines are gathered until one contains the end marker; the marker line is
                 // appended without a newline so the pattern's trailing whitespace limit still
                 // fits.
@@ -255,6 +258,14 @@ namespace Simple
                 }
                 if (row != null && row != "")
                 {
+                    // An appended session writes its first entry on the end marker's line; that
+                    // text starts the next entry.
+                    Match end = endReg.Match(row);
+                    if (end.Success && end.Index + end.Length < row.Length)
+                    {
+                        pending = row.Substring(end.Index + end.Length);
+                        row = row.Substring(0, end.Index + end.Length);
+                    }
                     sb.Append(row);
                 }
 
@@ -274,11 +285,12 @@ namespace Simple
         public List<LogInfo> ReadAll()
         {
             List<LogInfo> li = new List<LogInfo>();
-            if (!reader.EndOfStream)
+            if (pending != null || !reader.EndOfStream)
             {
                 // Reads the rest of the stream at once; entries already taken by ReadLine are not
                 // included again.
-                MatchCollection mc = reg.Matches(reader.ReadToEnd());
+                MatchCollection mc = reg.Matches(pending + reader.ReadToEnd());
+                pending = null;
                 int pc = mc.Count;
                 for (int i = 0; i < pc; i++)
                 {

@@ -4,8 +4,6 @@ using System.Windows.Forms;
 using System.Drawing;
 
 namespace Simple.Forms {
-    using Simple.Controls;
-
     public class ILDragView : System.Windows.Forms.Form {
         /// <summary>
         /// The one shared instance, created by the static constructor.

@@ -18,8 +18,8 @@ namespace Simple.Forms {
 		private Keys _modifierKeys;
 		internal ILListItem _lastFocus;
 		/// <summary>
-		/// Set while SetSelectedItems runs, to hold back events and old-set capture inside Add and
-		/// ClearWithout so only one event fires.
+		/// Set while SetSelectedItems runs, to hold back events and old-set capture inside Add,
+		/// Remove and ClearWithout so only one event fires.
 		/// </summary>
 		private bool fromRange;
 
@@ -225,11 +225,13 @@ namespace Simple.Forms {
 				var index = this.IndexOf(item);
 				if(index >= 0) {
 					var ci = _items.ToArray();
-					_args.SetOldItems(ci);
+					if(!fromRange) _args.SetOldItems(ci);
 					_items.RemoveAt(index);
 					if(item == _lastFocus) _lastFocus = null;
-					_args.SetNewItems(_items.ToArray());
-					_list.OnSelectedChanged(_args);
+					if(!fromRange) {
+						_args.SetNewItems(_items.ToArray());
+						_list.OnSelectedChanged(_args);
+					}
 				}
 			}
 		}

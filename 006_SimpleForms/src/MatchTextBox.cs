@@ -166,7 +166,7 @@ namespace Simple.Forms
                     selectText = selectText.Insert(this.SelectionStart, pressKey.ToString());
                 }
                 if (!_patText.IsMatch(selectText))
-                    m.Msg = 0;//不处理输入项 Keys. None 
+                    return true;//不处理输入项 Keys. None 
             }
             return base.ProcessKeyMessage(ref m);
         }

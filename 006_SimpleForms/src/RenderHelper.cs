@@ -136,7 +136,7 @@ namespace Simple.Forms
                             r.X = rect.X + (rect.Width * basePosition);
                             r.Width = (rect.Width - rect.Width * basePosition) * 2;
                         }
-                        ControlPaintEx.DrawGlass(g, r, 170, 0);
+                        Drawing.PaintHelper.DrawGlass(g, r, 170, 0);
                     }
                     if (drawBorder)
                     {
@@ -188,7 +188,7 @@ namespace Simple.Forms
                             r.X = rect.X + (rect.Width * basePosition);
                             r.Width = (rect.Width - rect.Width * basePosition) * 2;
                         }
-                        ControlPaintEx.DrawGlass(g, r, 200, 0);
+                        Drawing.PaintHelper.DrawGlass(g, r, 200, 0);
                     }
 
                     if (drawBorder)

@@ -6,7 +6,6 @@ using Simple.Forms.Drawing;
 using System.Windows.Forms.Design;
 using System.ComponentModel.Design;
 using System.Drawing.Design;
-using Simple.Forms.Design;
 
 namespace Simple.Forms
 {

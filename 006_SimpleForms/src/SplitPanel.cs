@@ -342,10 +342,10 @@ namespace Simple.Forms
                                 _pnl2.Location = new Point(Width - _pnl2.Width, 0);
                             }
                             // The ratio is remembered so later container resizes keep this split;
-                            // e.g. Panel1 width 60 of 200 stores 0.3.
+                            // e.g. Panel1 width 60 of 204 with span 4 stores 0.3.
                             if (_pnl1.Width < Width && _pnl1.Width >= 0)
                             {
-                                _ratio = (double)_pnl1.Width / Width;
+                                _ratio = (double)_pnl1.Width / (Width - _span);
                             }
                         }
 
@@ -439,7 +439,7 @@ namespace Simple.Forms
                                 _pnl2.Location = new Point(0, Height - _pnl2.Height);
                             }
                             // Stored without the range check used for the horizontal case.
-                            _ratio = (double)_pnl1.Height / Height;
+                            _ratio = (double)_pnl1.Height / (Height - _span);
                         }
 
 

@@ -53,8 +53,9 @@ namespace Simple.IO {
                 fs.Dispose();
             } else if (fi.Attributes != (FileAttributes)(-1) && (fi.Attributes & FileAttributes.Directory) == FileAttributes.Directory) {
                 //如果是目录
-                if (!filePath.StartsWith(dirParent, StringComparison.CurrentCultureIgnoreCase))
-                    dirParent = filePath.EndsWith(@"\") ? filePath : filePath + @"\";
+                string fullDir = Path.GetFullPath(filePath);
+                if (dirParent.Length == 0 || !fullDir.StartsWith(dirParent, StringComparison.CurrentCultureIgnoreCase))
+                    dirParent = fullDir.EndsWith(Path.DirectorySeparatorChar.ToString()) ? fullDir : fullDir + Path.DirectorySeparatorChar;
                 string[] files = Directory.GetFiles(filePath);
                 foreach (string file in files)
                     AddFile(file);

@@ -103,7 +103,7 @@ namespace Simple.Net
             // The assembly is loaded straight into this process and is not written to disk.
             compParams.GenerateInMemory = true;
             compParams.ReferencedAssemblies.Add("System.dll");
-            compParams.ReferencedAssemblies.Add("System.XML.dll");
+            compParams.ReferencedAssemblies.Add("System.Xml.dll");
             compParams.ReferencedAssemblies.Add("System.Web.Services.dll");
             compParams.ReferencedAssemblies.Add("System.Data.dll");
 

@@ -245,11 +245,14 @@ namespace Simple.Net
             string str = string.Empty;
 
             byte[] buffer = new byte[_packageLen];
+            //ReceiveBytes 读完本包后会读入下一包的种子，先取本包的
+            byte sdBody = _seed.BodyScramble;
+            ushort sdLen = _seed.ScrambleLength;
             try
             {
                 ReceiveBytes(buffer, _packageLen);
 
-                ScrambleRefer.ScrambleBytes(buffer, _seed.BodyScramble, _seed.ScrambleLength < 1 || buffer.Length < _seed.ScrambleLength ? buffer.Length : _seed.ScrambleLength);
+                ScrambleRefer.ScrambleBytes(buffer, sdBody, sdLen < 1 || buffer.Length < sdLen ? buffer.Length : sdLen);
                 str = e.GetString(buffer);
             }
             catch (Exception excep)
@@ -339,6 +342,13 @@ namespace Simple.Net
                 }
                 //写入流
                 s.Write(swaper, 0, readlen);
+                //已读入下一包：它有自己的种子
+                if (_recved == 0)
+                {
+                    sdKnl = _seed.BodyScramble;
+                    trueLen = _seed.ScrambleLength == 0 ? _packageLen : _seed.ScrambleLength;
+                    readlen = swaper.Length;
+                }
             }
             s.Flush();
         }
@@ -373,6 +383,11 @@ namespace Simple.Net
             if (_recved == _packageLen)
             {
                 _recved = _packageLen = 0;
+            }
+            else
+            {
+                //当前包未读完，不读下一包
+                return;
             }
             if (_sequence < _packageCount - 1)
             {

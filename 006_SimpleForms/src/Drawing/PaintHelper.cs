@@ -239,7 +239,7 @@ namespace Simple.Forms.Drawing {
         /// <param name="g">加或减G值</param>
         /// <param name="b">加或减B值</param>
         /// <returns></returns>
-        public static Color GetColor(Color colorBase, int r, int g, int b) {
+        public static Color GetColor(this Color colorBase, int r, int g, int b) {
             return GetColor(colorBase, 255, r, g, b);
         }
 
@@ -296,7 +296,7 @@ namespace Simple.Forms.Drawing {
         ///     如:<code>Color.Red, Color.Brown</code>为假暗色
         ///     返回值为了真暗色, 不含假暗色
         /// </remarks>
-        public static bool IsDark(Color c) {
+        public static bool IsDark(this Color c) {
             // True when at least two of R, G and B are 100 or less. Alpha is ignored. DarkRed
             // (139, 0, 0) counts as dark, but (200, 50, 150) does not.
             return (Math.Min(c.R, c.G) <= 100 && Math.Min(Math.Max(c.R, c.G), c.B) <= 100);

@@ -119,7 +119,7 @@ namespace Simple.Forms.Drawing {
                             glassRect.X = rect.X + rect.Width * basePosition;
                             glassRect.Width = (rect.Width - rect.Width * basePosition) * 2;
                         }
-                        ControlPaintEx.DrawGlass(g, glassRect, 170, 0);
+                        PaintHelper.DrawGlass(g, glassRect, 170, 0);
                     }
 
                     if (drawBorder) {
@@ -165,7 +165,7 @@ namespace Simple.Forms.Drawing {
                         }
 
                         // Square corners use a stronger glass centre alpha of 200.
-                        ControlPaintEx.DrawGlass(g, glassRect, 200, 0);
+                        PaintHelper.DrawGlass(g, glassRect, 200, 0);
                     }
 
                     if (drawBorder) {

@@ -2,7 +2,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using Simple.Forms.Drawing;
-using Simple.Drawing;
 using System;
 using System.Text;
 using System.Drawing.Text;

@@ -1,0 +1,139 @@
+// Stand-in for the product's HTTP download host (and the host of the SOAP service): a small HTTP/1.1 server on
+// 127.0.0.1. Plain files come from the www folder, with Range for resume.
+//
+// HOW TO ADD A PATH (no central list to edit): a class in Http/<Name>.cs,
+//
+//     [HttpPath("/u.do")]
+//     public class DownloadHandler : IHttpHandler
+//     {
+//         public void Serve(HttpCall call)       // call.Path, call.Query (raw text after '?'), call.Headers,
+//         {                                      // call.Body, call.State (shared ServerState), call.WwwRoot
+//             call.SendFile(path);               // 200 or 206 with Range; or call.Send(status, type, bytes)
+//         }
+//     }
+//
+// Paths compare without letter case (DynamicService lower-cases its URL). One instance per server start.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+
+namespace StandInServer
+{
+    /// <summary>
+    /// HTTP 主机：按路径分派给 IHttpHandler，其余路径为 www 目录下的文件。
+    /// </summary>
+    public class HttpHost
+    {
+        private readonly TcpListener _listener;
+        private readonly Dictionary<string, IHttpHandler> _handlers = new Dictionary<string, IHttpHandler>(StringComparer.OrdinalIgnoreCase);
+        private readonly ServerState _state;
+        private readonly List<Socket> _open = new List<Socket>();
+        private volatile bool _stopped;
+
+        public HttpHost(int port, string wwwRoot, ServerState state)
+        {
+            _state = state;
+            WwwRoot = Path.GetFullPath(wwwRoot);
+            Directory.CreateDirectory(WwwRoot);
+            foreach (Type t in typeof(HttpHost).Assembly.GetTypes())
+            {
+                var attr = t.GetCustomAttribute<HttpPathAttribute>();
+                if (attr != null) _handlers[attr.Path] = (IHttpHandler)Activator.CreateInstance(t);
+            }
+            _listener = new TcpListener(IPAddress.Loopback, port);
+            _listener.Start();
+            new Thread(AcceptLoop) { IsBackground = true, Name = "http-accept" }.Start();
+        }
+
+        public int Port { get { return ((IPEndPoint)_listener.LocalEndpoint).Port; } }
+        public string WwwRoot { get; private set; }
+
+        public void Stop()
+        {
+            _stopped = true;
+            _listener.Stop();
+            lock (_open) { foreach (var s in _open) { try { s.Close(); } catch { } } _open.Clear(); }
+        }
+
+        private void AcceptLoop()
+        {
+            while (!_stopped)
+            {
+                Socket s;
+                try { s = _listener.AcceptSocket(); }
+                catch { return; }
+                lock (_open) _open.Add(s);
+                new Thread(() => Serve(s)) { IsBackground = true, Name = "http-conn" }.Start();
+            }
+        }
+
+        private void Serve(Socket s)
+        {
+            try
+            {
+                using (var ns = new NetworkStream(s, false))
+                {
+                    HttpCall call = HttpCall.Read(ns, _state, WwwRoot);
+                    if (call == null) return;
+                    IHttpHandler h;
+                    try
+                    {
+                        if (_handlers.TryGetValue(call.Path, out h)) h.Serve(call);
+                        else ServeFile(call);
+                    }
+                    catch (IOException) { throw; }
+                    catch (Exception e)
+                    {
+                        Console.Error.WriteLine("http {0}: {1}", call.Path, e);
+                        if (!call.Responded) call.SendText(500, e.Message);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                if (!_stopped && !(e is IOException)) Console.Error.WriteLine("http: " + e.Message);
+            }
+            finally
+            {
+                try { s.Shutdown(SocketShutdown.Both); } catch { }
+                s.Close();
+                lock (_open) _open.Remove(s);
+            }
+        }
+
+        /// <summary>www 目录下的文件（不能出此目录）。</summary>
+        private static void ServeFile(HttpCall call)
+        {
+            string rel = Uri.UnescapeDataString(call.Path).TrimStart('/');
+            string full = Path.GetFullPath(Path.Combine(call.WwwRoot, rel));
+            if (!full.StartsWith(call.WwwRoot, StringComparison.Ordinal) || !File.Exists(full))
+            {
+                call.SendText(404, "Not found: " + call.Path);
+                return;
+            }
+            call.SendFile(full);
+        }
+    }
+
+    /// <summary>
+    /// 一个 HTTP 路径的处理者。
+    /// </summary>
+    public interface IHttpHandler
+    {
+        void Serve(HttpCall call);
+    }
+
+    /// <summary>
+    /// 标出 IHttpHandler 所处理的路径（如 "/u.do"）。
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public class HttpPathAttribute : Attribute
+    {
+        public HttpPathAttribute(string path) { Path = path; }
+        public string Path { get; private set; }
+    }
+}

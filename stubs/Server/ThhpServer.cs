@@ -1,0 +1,198 @@
+// Stand-in for the product's THHP server: the TCP listener and the wire format, as
+// 005_Simple/src/Net/THHPRequest.cs writes requests and THHPResponse.cs reads replies.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Simple.Net;
+
+namespace StandInServer
+{
+    /// <summary>
+    /// THHP 监听：每个连接一个线程；KeepAlive 的连接可连续发送多个请求。
+    /// </summary>
+    public class ThhpServer
+    {
+        /// <summary>二进制应答的分包长度。</summary>
+        public const int PackageSize = 64 * 1024;
+
+        private readonly TcpListener _listener;
+        private readonly ThhpDispatcher _dispatcher;
+        private readonly ServerState _state;
+        private readonly List<Socket> _open = new List<Socket>();
+        private volatile bool _stopped;
+
+        public ThhpServer(int port, ServerState state)
+        {
+            _state = state;
+            _dispatcher = new ThhpDispatcher(state);
+            _listener = new TcpListener(IPAddress.Loopback, port);
+            _listener.Start();
+            new Thread(AcceptLoop) { IsBackground = true, Name = "thhp-accept" }.Start();
+        }
+
+        public int Port { get { return ((IPEndPoint)_listener.LocalEndpoint).Port; } }
+
+        public void Stop()
+        {
+            _stopped = true;
+            _listener.Stop();
+            lock (_open) { foreach (var s in _open) { try { s.Close(); } catch { } } _open.Clear(); }
+        }
+
+        private void AcceptLoop()
+        {
+            while (!_stopped)
+            {
+                Socket s;
+                try { s = _listener.AcceptSocket(); }
+                catch { return; }
+                lock (_open) _open.Add(s);
+                new Thread(() => Serve(s)) { IsBackground = true, Name = "thhp-conn" }.Start();
+            }
+        }
+
+        private void Serve(Socket s)
+        {
+            try
+            {
+                while (!_stopped)
+                {
+                    ThhpCall call = ReadRequest(s);
+                    if (call == null) break;
+                    ThhpReply reply = _dispatcher.Dispatch(call);
+                    WriteReply(s, reply, call.CharSet);
+                    if (!call.KeepAlive) break;
+                }
+            }
+            catch (Exception e)
+            {
+                if (!_stopped) Console.Error.WriteLine("thhp: " + e.Message);
+            }
+            finally
+            {
+                try { s.Shutdown(SocketShutdown.Send); } catch { }
+                s.Close();
+                lock (_open) _open.Remove(s);
+            }
+        }
+
+        /// <summary>
+        /// 读一个请求："THHP"、2 字节种子（明文）、"CN"（体扰乱）、int32 版本、1 字节 KeepAlive（数扰乱）、
+        /// 8 字节会话码（体扰乱）、int32 体长（数扰乱），再读体。连接在请求开始前关闭时返回 null。
+        /// </summary>
+        internal ThhpCall ReadRequest(Socket s)
+        {
+            byte[] head = new byte[25];
+            if (!ReadFully(s, head, 4, true)) return null;
+            if (Encoding.ASCII.GetString(head, 0, 4) != "THHP")
+                throw new InvalidDataException("not a THHP request");
+            ReadFully(s, head, 21);
+            var seed = new ScrambleRefer(new byte[] { head[0], head[1] });
+            byte num = seed.NumberScramble, body = seed.BodyScramble;
+            ushort sLen = seed.ScrambleLength;
+            Encoding cs = _state.CharSet;
+
+            ScrambleRefer.ScrambleBytes(head, body, 2, 2);           // "CN"
+            ScrambleRefer.ScrambleBytes(head, num, 4, 5);            // 版本、KeepAlive
+            ScrambleRefer.ScrambleBytes(head, body, 9, 8);           // 会话码
+            ScrambleRefer.ScrambleBytes(head, num, 17, 4);           // 体长
+            var call = new ThhpCall
+            {
+                Socket = s,
+                State = _state,
+                CharSet = cs,
+                ClientVersion = BitConverter.ToInt32(head, 4),
+                KeepAlive = head[8] != 0,
+                Session = cs.GetString(head, 9, 8),
+            };
+            int total = BitConverter.ToInt32(head, 17);
+            if (total < 3 || total > 64 * 1024 * 1024) throw new InvalidDataException("bad THHP body length " + total);
+            byte[] b = new byte[total];
+            ReadFully(s, b, total);
+
+            // 扩展头：ushort 长度（数扰乱）+ 文本（体扰乱）
+            int p = 0;
+            ScrambleRefer.ScrambleBytes(b, num, p, 2);
+            int len = BitConverter.ToUInt16(b, p); p += 2;
+            ScrambleRefer.ScrambleBytes(b, body, p, len);
+            call.ExtendHeader = cs.GetString(b, p, len); p += len;
+
+            // 方法全名：1 字节长度（数扰乱）+ 文本（体扰乱）
+            len = b[p] ^ num; p++;
+            ScrambleRefer.ScrambleBytes(b, body, p, len);
+            string full = cs.GetString(b, p, len); p += len;
+            int colon = full.IndexOf(':');
+            call.Service = colon < 0 ? full : full.Substring(0, colon);
+            call.Method = colon < 0 ? "" : full.Substring(colon + 1);
+
+            // 参数：int32 长度（数扰乱）+ 文本，仅前 ScrambleLength 字节体扰乱（为 0 时全部）
+            var args = new List<string>();
+            while (p + 4 <= total)
+            {
+                ScrambleRefer.ScrambleBytes(b, num, p, 4);
+                len = BitConverter.ToInt32(b, p); p += 4;
+                if (len < 0 || p + len > total) throw new InvalidDataException("bad THHP argument length");
+                ScrambleRefer.ScrambleBytes(b, body, p, Math.Min(len, sLen > 0 ? sLen : len));
+                args.Add(cs.GetString(b, p, len)); p += len;
+            }
+            call.Args = args.ToArray();
+            return call;
+        }
+
+        /// <summary>
+        /// 写应答，每包："THHP"、int16 应答码（明文）、2 字节种子、ushort 扩展头长度（数扰乱）、扩展头（体扰乱）、
+        /// 12 字节包数/序号/包长（数扰乱）、包体（前 ScrambleLength 字节体扰乱，为 0 时全部）。每包一个新种子。
+        /// </summary>
+        internal static void WriteReply(Socket s, ThhpReply reply, Encoding cs)
+        {
+            byte[] data = reply.GetBody(cs);
+            int count = reply.Bytes == null || data.Length == 0 ? 1 : (data.Length + PackageSize - 1) / PackageSize;
+            int size = reply.Bytes == null ? data.Length : PackageSize;
+            byte[] ext = cs.GetBytes(reply.ExtendHeader ?? "");
+            for (int seq = 0; seq < count; seq++)
+            {
+                var seed = new ScrambleRefer();
+                byte num = seed.NumberScramble, body = seed.BodyScramble;
+                int off = seq * size, plen = Math.Min(size, data.Length - off);
+                var ms = new MemoryStream(26 + ext.Length + plen);
+                ms.Write(Encoding.ASCII.GetBytes("THHP"), 0, 4);
+                ms.Write(BitConverter.GetBytes(reply.Code), 0, 2);
+                ms.Write(seed.ScrambleSource, 0, 2);
+                ms.Write(ScrambleRefer.ScrambleBytes(BitConverter.GetBytes((ushort)ext.Length), num), 0, 2);
+                ms.Write(ScrambleRefer.ScrambleBytes((byte[])ext.Clone(), body), 0, ext.Length);
+                byte[] nums = new byte[12];
+                BitConverter.GetBytes(count).CopyTo(nums, 0);
+                BitConverter.GetBytes(seq).CopyTo(nums, 4);
+                BitConverter.GetBytes(plen).CopyTo(nums, 8);
+                ms.Write(ScrambleRefer.ScrambleBytes(nums, num), 0, 12);
+                byte[] pkg = new byte[plen];
+                Buffer.BlockCopy(data, off, pkg, 0, plen);
+                ScrambleRefer.ScrambleBytes(pkg, body, seed.ScrambleLength > 0 ? seed.ScrambleLength : plen);
+                ms.Write(pkg, 0, plen);
+                byte[] all = ms.ToArray();
+                int sent = 0;
+                while (sent < all.Length) sent += s.Send(all, sent, all.Length - sent, SocketFlags.None);
+            }
+        }
+
+        internal static bool ReadFully(Socket s, byte[] buf, int count, bool eofOk = false)
+        {
+            int got = 0;
+            while (got < count)
+            {
+                int n = s.Receive(buf, got, count - got, SocketFlags.None);
+                if (n <= 0)
+                {
+                    if (eofOk && got == 0) return false;
+                    throw new EndOfStreamException("connection closed");
+                }
+                got += n;
+            }
+            return true;
+        }
+    }
+}

@@ -1,0 +1,106 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+
+namespace Tests.Forms
+{
+    /// <summary>
+    /// 在 Xvfb 中显示窗体、截取控件图像，并经 XTEST 扩展送出真实的鼠标与键盘输入（控件读的是 X 的指针与按键状态）。
+    /// </summary>
+    static class Ui
+    {
+        [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
+        [DllImport("libX11.so.6")] static extern int XFlush(IntPtr display);
+        [DllImport("libX11.so.6")] static extern IntPtr XStringToKeysym(string name);
+        [DllImport("libX11.so.6")] static extern byte XKeysymToKeycode(IntPtr display, IntPtr keysym);
+        [DllImport("libXtst.so.6")] static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, UIntPtr delay);
+        [DllImport("libXtst.so.6")] static extern int XTestFakeButtonEvent(IntPtr display, uint button, bool press, UIntPtr delay);
+        [DllImport("libXtst.so.6")] static extern int XTestFakeKeyEvent(IntPtr display, uint keycode, bool press, UIntPtr delay);
+
+        static IntPtr s_display;
+
+        static IntPtr Display
+        {
+            get
+            {
+                if (s_display == IntPtr.Zero) s_display = XOpenDisplay(IntPtr.Zero);
+                return s_display;
+            }
+        }
+
+        /// <summary>在屏幕左上角显示一个装有这些控件的窗体，指针停在其右下角。</summary>
+        public static Form Show(Size clientSize, params Control[] controls)
+        {
+            var form = new Form { StartPosition = FormStartPosition.Manual, Location = new Point(0, 0), ClientSize = clientSize };
+            form.Controls.AddRange(controls);
+            form.Show();
+            form.Activate();
+            Pump(300);
+            // 没有窗口管理器时键盘输入跟着指针走，故指针先停在窗体右下角（不压在被测控件上）。
+            MoveTo(form, clientSize.Width - 2, clientSize.Height - 2);
+            return form;
+        }
+
+        /// <summary>处理消息约 ms 毫秒。</summary>
+        public static void Pump(int ms = 150)
+        {
+            var sw = Stopwatch.StartNew();
+            do
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            } while (sw.ElapsedMilliseconds < ms);
+        }
+
+        /// <summary>控件当前外观的图像。</summary>
+        public static Bitmap Snap(Control c)
+        {
+            var bmp = new Bitmap(c.Width, c.Height);
+            c.DrawToBitmap(bmp, new Rectangle(Point.Empty, c.Size));
+            return bmp;
+        }
+
+        /// <summary>把指针移到控件内的点（控件坐标）。</summary>
+        public static void MoveTo(Control c, int x, int y)
+        {
+            var p = c.PointToScreen(new Point(x, y));
+            XTestFakeMotionEvent(Display, -1, p.X, p.Y, UIntPtr.Zero);
+            XFlush(Display);
+            Pump();
+        }
+
+        /// <summary>按下或松开左键。</summary>
+        public static void Button(bool press)
+        {
+            XTestFakeButtonEvent(Display, 1, press, UIntPtr.Zero);
+            XFlush(Display);
+            Pump();
+        }
+
+        /// <summary>在控件内的点单击左键。</summary>
+        public static void Click(Control c, int x, int y)
+        {
+            MoveTo(c, x, y);
+            Button(true);
+            Button(false);
+        }
+
+        /// <summary>按一下某个键（X keysym 名，如 "a"、"5"、"Tab"）。</summary>
+        public static void Key(string keysym)
+        {
+            var code = XKeysymToKeycode(Display, XStringToKeysym(keysym));
+            XTestFakeKeyEvent(Display, code, true, UIntPtr.Zero);
+            XTestFakeKeyEvent(Display, code, false, UIntPtr.Zero);
+            XFlush(Display);
+            Pump();
+        }
+
+        /// <summary>两色各通道相差不超过 tol。</summary>
+        public static bool Near(Color a, Color b, int tol = 24)
+        {
+            return Math.Abs(a.R - b.R) <= tol && Math.Abs(a.G - b.G) <= tol && Math.Abs(a.B - b.B) <= tol;
+        }
+    }
+}

@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Simple.Net;
+using StandInServer;
+using Xunit;
+
+namespace Tests.Server
+{
+    // S9: SOAP through DynamicService; S10: downloads through Simple.Net.HttpClient. Both against the stand-in.
+    public class HttpTests : IDisposable
+    {
+        private readonly string _tmp = Path.Combine(Path.GetTempPath(), "http-" + Guid.NewGuid().ToString("N"));
+
+        public HttpTests()
+        {
+            Directory.CreateDirectory(Path.Combine(_tmp, "www"));
+            StandIn.Start(0, 0, null, Path.Combine(_tmp, "www"));
+        }
+
+        public void Dispose()
+        {
+            StandIn.Stop();
+            Directory.Delete(_tmp, true);
+        }
+
+        [Fact]
+        public void DynamicService_CallsSoapMethods()
+        {
+            var svc = new DynamicService(string.Format("http://127.0.0.1:{0}/Calc.asmx", StandIn.HttpPort));
+
+            Assert.Equal(42, svc.InvokeMethod<int>("Add", 40, 2));
+            Assert.Equal("abab", svc.InvokeMethod<string>("Repeat", "ab", 2));
+        }
+
+        [Fact]
+        public void HttpClient_DownloadsThenResumesCutFile()
+        {
+            byte[] data = new byte[100000];
+            new Random(7).NextBytes(data);
+            File.WriteAllBytes(Path.Combine(_tmp, "www", "a.bin"), data);
+            string url = string.Format("http://127.0.0.1:{0}/a.bin", StandIn.HttpPort);
+            string save = Path.Combine(_tmp, "a.bin");
+            var seen = new List<string>();
+            long told = 0;
+            var hc = new HttpClient();
+            hc.BeginDownload += (s, e) => { seen.Add("begin"); told = e.ResponseLength; };
+            hc.OnDownloading += (s, e) => { if (seen.Last() != "data") seen.Add("data"); };
+            hc.Downloaded += (s, e) => seen.Add("done");
+
+            Assert.Equal(data.Length, hc.GetFileLength(url));
+            hc.Download(url, save, -1);
+            Assert.Equal(data, File.ReadAllBytes(save));
+            Assert.Equal(new[] { "begin", "data", "done" }, seen);
+
+            // cut it, then resume from its length: only the rest is asked for, the total is still told
+            using (var fs = new FileStream(save, FileMode.Open)) fs.SetLength(30000);
+            seen.Clear();
+            hc.Download(url, new FileInfo(save), 30000);
+            Assert.Equal(data, File.ReadAllBytes(save));
+            Assert.Equal(data.Length, told);
+            Assert.Equal(new[] { "begin", "data", "done" }, seen);
+        }
+    }
+}
