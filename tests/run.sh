@@ -13,8 +13,10 @@ export MONO_IOMAP=all
 RUNNER=$(find "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48" -name xunit.console.exe)
 OUT=${BUILD_ROOT:+$BUILD_ROOT/bin/Tests/Debug}
 OUT=${OUT:-tests/bin/Debug}
+# 运行器复制到测试输出目录再运行，使程序目录（AppDomain 基目录，即 Pather.DomainPath）为测试输出目录。
+cp -n "$(dirname "$RUNNER")"/xunit.* "$OUT/"
 set +e
-xvfb-run -a -s "-screen 0 1280x1024x24" mono "$RUNNER" "$OUT/Tests.dll" -noappdomain -parallel none -xml "$OUT/results.xml" "$@"
+xvfb-run -a -s "-screen 0 1280x1024x24" mono "$OUT/$(basename "$RUNNER")" "$OUT/Tests.dll" -noappdomain -parallel none -xml "$OUT/results.xml" "$@"
 RC=$?
 set -e
 python3 - "$OUT/results.xml" <<'PY'

@@ -251,7 +251,7 @@ namespace Bus.Core
                 xdata.SetAttributeValue("oid", OID);
             }
             xdata.SetAttributeValue("viewtime", viewTime.ToString("s"));
-            data = xdata.SqlFmt(true);
+            data = xdata.Trim();
 
             sbData.Append("<region>");
             foreach (ChildInfo child in childs)

@@ -263,8 +263,9 @@ namespace Bus.Core
                         if (!rp.ResponseCode.Equals((short)0))
                             throw new Exception(string.Format("Server Error : {0}\r\n{1}", rp.ResponseCode, str));
 
-                        // After this the record has a positive ID, so it is written with REPLACE
-                        // below. A row stored earlier under the negative ID is not removed here.
+                        // A row stored earlier under the local (negative) ID is removed first. After
+                        // this the record has a positive ID, so it is written with REPLACE below.
+                        dbConnecter.ExeSql(string.Format("DELETE FROM TextWords WHERE ID={0};", ID));
                         ID = str.ToInt32();
                         //自动添加
                         Intime = Change = XDate.Now;

@@ -169,10 +169,7 @@ namespace Bus.Tools
             if (type == RemoteFileNameType.Auto)
             {
                 mat = s_patUrl.Match(remoteFileName);
-                if (!mat.Success)
-                {
-                    type = RemoteFileNameType.RelativeUri;
-                }
+                type = mat.Success ? RemoteFileNameType.FullUrl : RemoteFileNameType.RelativeUri;
             }
 
             switch (type)

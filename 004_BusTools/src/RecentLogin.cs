@@ -99,7 +99,7 @@ namespace Bus.Tools
             }
             else
             {
-                s_logins.Add(change = new LoginItem() { UserName = uname, UserPwd = upwd, LastLogin = XDate.Now, AutoLogin = auto, State = 2 });//新增
+                s_logins.Insert(0, change = new LoginItem() { UserName = uname, UserPwd = upwd, LastLogin = XDate.Now, AutoLogin = auto, State = 2 });//新增
             }
             IntoDB(change);
         }

@@ -93,7 +93,7 @@ namespace Bus.Tools
       s_fmtOutAudio = "-ovc frameno -oac copy -of rawaudio -o \"{1}.aac\" \"{0}\"";
       s_fmtInVideo = "-c \"{1}.264\" -rate={2} \"{0}.mp4\"";
       s_fmtInAudio = "-c \"{1}.aac\" \"{0}.mp4\"";
-      s_fmtEndOption = "-optimize \"{0}\"";
+      s_fmtEndOption = "-optimize \"{0}.mp4\"";
 
       s_genralFormats = new string[] { ".rmvb", ".avi", ".wmv", ".mpeg", ".mpg", ".3gp", ".flv", ".mkv", ".mov" };
       s_patMCPerc = new Regex(@"Pos: {0,6}(\d{1,6}(?:\.\d)?)s {1,10}(\d{1,6})f \( ?(\d{1,2})%\) {1,6}(\d{1,6}(?:\.\d{2})?)fps Trem: {0,6}(\d{1,6})min {0,6}(\d{1,6})mb ", RegexOptions.IgnoreCase);

@@ -497,7 +497,7 @@ namespace Simple.Forms
             if (item == null || !_scrollBar.Visible) return;
             int view = _scrollBar.Height;
             float pos = _scrollBar.ScrollPostion;
-            if (item.Top < pos) ScrollTo(item.Top);
+            if (item.Top < pos) ScrollTo(item.Top - _itemMargin.Top);
             else if (item.Bottom > pos + view) ScrollTo(item.Bottom - view);
         }
 

@@ -582,14 +582,14 @@ namespace Simple.Forms
         /// </summary>
         public static DialogResult Show(string msgText, string caption, Exception ex)
         {
-            return Show((ILForm)null, msgText, caption, ErrBuilder.GetErrCode(ex), ErrBuilder.GetHelpMessage(ex), ErrBuilder.GetHelpLink(ex), ex, MessageBoxButtons.OK, ex != null ? MessageBoxIcon.Error : MessageBoxIcon.None);
+            return Show((ILForm)null, msgText, caption, ex == null ? null : ErrBuilder.GetErrCode(ex), ex == null ? null : ErrBuilder.GetHelpMessage(ex), ex == null ? null : ErrBuilder.GetHelpLink(ex), ex, MessageBoxButtons.OK, ex != null ? MessageBoxIcon.Error : MessageBoxIcon.None);
         }
         /// <summary>
         /// 显示消息对话框
         /// </summary>
         public static DialogResult Show(string msgText, string caption, Exception ex, MessageBoxButtons button)
         {
-            return Show((ILForm)null, msgText, caption, ErrBuilder.GetErrCode(ex), ErrBuilder.GetHelpMessage(ex), ErrBuilder.GetHelpLink(ex), ex, button, ex != null ? MessageBoxIcon.Error : MessageBoxIcon.None);
+            return Show((ILForm)null, msgText, caption, ex == null ? null : ErrBuilder.GetErrCode(ex), ex == null ? null : ErrBuilder.GetHelpMessage(ex), ex == null ? null : ErrBuilder.GetHelpLink(ex), ex, button, ex != null ? MessageBoxIcon.Error : MessageBoxIcon.None);
         }
         /// <summary>
         /// 显示消息对话框
@@ -672,6 +672,7 @@ namespace Simple.Forms
                     // The shared style is applied only when the box has an owner.
                     box.AutoStyle = BoxStyleParent;
                     Form owr = box.Owner;
+                    MessageBeep(box.MB_CURRENT);
                     box.ShowDialog(owr);
                     // Detaches the box from its owner once the modal call has returned, then
                     // brings the owner forward.
@@ -687,8 +688,8 @@ namespace Simple.Forms
                 }
                 else
                 {
-                    // Only this branch goes through the private ShowDialog and so plays the beep.
-                    // ShowDialog(owr) above binds to the base overload that takes an owner.
+                    // The private ShowDialog plays the beep here; the owner branch above plays it
+                    // itself, since ShowDialog(owr) binds to the base overload that takes an owner.
                     box.ShowDialog();
                 }
                 // This reads the private DialogResult property, which is _result, not

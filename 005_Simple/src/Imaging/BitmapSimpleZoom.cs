@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
+using System.IO;
 
 namespace Simple.Imaging
 {
@@ -20,7 +21,9 @@ namespace Simple.Imaging
         public static void ZoomImage(string srcFile, string destFile, int width, int height)
         {
             if (width < 1 || height < 1) throw new ArgumentOutOfRangeException(width < 1 ? "width" : "height");
-            using (var src = Image.FromFile(srcFile))
+            // 经文件流读写（而非 Image.FromFile / Save(string)），使路径按运行库的文件规则解析。
+            using (var input = File.OpenRead(srcFile))
+            using (var src = Image.FromStream(input))
             using (var dest = new Bitmap(width, height))
             {
                 using (var g = Graphics.FromImage(dest))
@@ -29,7 +32,10 @@ namespace Simple.Imaging
                     g.PixelOffsetMode = PixelOffsetMode.HighQuality;
                     g.DrawImage(src, new Rectangle(0, 0, width, height));
                 }
-                dest.Save(destFile, ImageFormat.Jpeg);
+                using (var output = File.Create(destFile))
+                {
+                    dest.Save(output, ImageFormat.Jpeg);
+                }
             }
         }
     }

@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using System.Xml.Linq;
+using Bus.Tools;
+using Simple;
+using Simple.Config;
+using Simple.Net;
+using StandInServer;
+using Xunit;
+
+namespace Tests.Tools
+{
+    /// <summary>T1：ReqHelper 的独立请求与共享通道（会话失效时自动重新登录）；T4：OEM 文件无法解密时沿用配置的主机。</summary>
+    public class ReqHelperTests : IDisposable
+    {
+        const string Check = "UserCore.UpdateService:CheckVersion";
+        readonly ToolsEnv _env = new ToolsEnv();
+
+        public void Dispose()
+        {
+            ReqHelper.CloseShareRequester();
+            _env.Dispose();
+        }
+
+        static string Text(THHPResponse r)
+        {
+            Assert.Equal(0, r.ResponseCode);
+            string t = r.ReceiveText();
+            r.Close();
+            return t;
+        }
+
+        [Fact]
+        public void Get_ExpiredSession_RelogsInByItself()
+        {
+            ReqHelper.SessionCode = "EXPIRED0";
+            string xml = Text(ReqHelper.Get(Check, "KT"));
+
+            Assert.Equal("update", XElement.Parse(xml).Name.LocalName);
+            Assert.Equal(8, ReqHelper.SessionCode.Length);
+            Assert.Equal(ToolsEnv.User, StandIn.State.TeacherOfSession(ReqHelper.SessionCode).UserName);
+        }
+
+        [Fact]
+        public void SharedChannel_ByFullNameThenByMethod()
+        {
+            ReqHelper.SessionCode = "EXPIRED1";
+            ReqHelper.OpenShareRequester();
+            Assert.True(ReqHelper.ShareRequesterAlive);
+
+            string a = Text(ReqHelper.GetByShare(Check, "KT"));
+            string session = ReqHelper.SessionCode;
+            Assert.NotNull(StandIn.State.TeacherOfSession(session));
+            // 同一服务的下一个方法只给方法名
+            string b = Text(ReqHelper.GetByShareMethod("CheckVersion", "KT"));
+
+            Assert.Equal(a, b);
+            Assert.Equal(session, ReqHelper.SessionCode);
+            ReqHelper.CloseShareRequester();
+            Assert.False(ReqHelper.ShareRequesterAlive);
+            Assert.Null(ReqHelper.GetByShare(Check, "KT"));
+        }
+
+        [Fact]
+        public void Get_ReloginWithWrongPassword_Throws()
+        {
+            ReqHelper.SessionCode = "EXPIRED2";
+            ReqHelper.ReloginArgs = new object[] { ToolsEnv.User, "wrong" };
+
+            Exception e = Assert.Throws<Exception>(() => ReqHelper.Get(Check, "KT"));
+            Assert.Contains("密码", e.InnerException.Message);
+        }
+
+        [Fact]
+        public void OemFileUndecodable_KeepsConfiguredHost()
+        {
+            string rule = Pather.DomainPath + "Res\\lice.rule";
+            Directory.CreateDirectory(Pather.DomainPath + "Res");
+            if (!File.Exists(rule)) File.WriteAllText(rule, "q8ZyKZ2kM0wJ3Vn1bXo7Rg==");
+
+            Assert.True(OEMConfig.OC.IsEmpty);
+            Assert.Equal("", OEMConfig.OC.Hosts);
+            Assert.Equal(AppConfig.DefaultAppSettings["ServerHost"], ReqHelper.ServerHost);
+            Assert.Null(ReqHelper.ExtendInfo);
+        }
+    }
+}

@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Bus.Tools;
+using Simple;
+using Simple.Config;
+using StandInServer;
+
+namespace Tests.Tools
+{
+    /// <summary>
+    /// 每个用例：在空闲端口启动替身服务器（自己的 www 目录），程序目录的 set.config 把 ReqHelper 指向 127.0.0.1，
+    /// 版本为 1.0.0.0；ReqHelper 的端口、下载主机与重新登录参数指向它。Dispose 时停止服务器。
+    /// </summary>
+    public class ToolsEnv : IDisposable
+    {
+        public const string User = "wangli", Password = "wl2024";
+
+        static ToolsEnv()
+        {
+            // 须在 ReqHelper / Updater 的类型初始化（读取 ServerHost 与 version）之前写好。
+            string cfg = Pather.DomainPath + "set.config";
+            XElement root = File.Exists(cfg) ? XElement.Load(cfg) : new XElement("configuration");
+            SetKey(root, "ServerHost", "127.0.0.1");
+            SetKey(root, "version", "1.0.0.0");
+            root.Save(cfg);
+            AppConfig.Default = new AppConfig(cfg);
+        }
+
+        public ToolsEnv()
+        {
+            Www = Path.Combine(Path.GetTempPath(), "tools-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Www);
+            StandIn.Start(0, 0, null, Www);
+            ReqHelper.ServerTHHPPort = StandIn.ThhpPort;
+            ReqHelper.DownHost = "http://127.0.0.1:" + StandIn.HttpPort + "/";
+            ReqHelper.ReloginArgs = new object[] { User, Password };
+        }
+
+        /// <summary>HTTP 主机提供文件的目录。</summary>
+        public string Www { get; private set; }
+
+        public static void SetKey(XElement root, string key, string value)
+        {
+            XElement e = root.Elements("set").FirstOrDefault(x => (string)x.Attribute("key") == key);
+            if (e == null) root.AddFirst(e = new XElement("set", new XAttribute("key", key)));
+            e.SetAttributeValue("value", value);
+        }
+
+        public void Dispose()
+        {
+            StandIn.Stop();
+            try { Directory.Delete(Www, true); } catch { }
+        }
+    }
+}
