@@ -1,0 +1,126 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using Simple;
+using Simple.Forms;
+using Xunit;
+
+namespace Tests.Window
+{
+    /// <summary>
+    /// F10 MsgBox：按钮的结果、异常的错误代码 / 帮助 / 详情、“不再提示”复选框写回，以及传入空异常。
+    /// </summary>
+    public class MsgBoxTests
+    {
+        /// <summary>调用 show 弹出对话框；对话框显示后在界面线程上执行 act（在其中点按钮关闭它），返回 Show 的结果。</summary>
+        static DialogResult WhileShown(Func<DialogResult> show, Action<MsgBox> act)
+        {
+            Exception failure = null;
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                MsgBox box = Application.OpenForms.OfType<MsgBox>().FirstOrDefault(f => f.Visible);
+                if (box == null)
+                    return;
+                timer.Stop();
+                X.Pump(200);
+                try { act(box); }
+                catch (Exception ex) { failure = ex; box.Hide(); }
+            };
+            timer.Start();
+            DialogResult result;
+            try { result = show(); }
+            finally { timer.Dispose(); }
+            if (failure != null)
+                throw new Exception("对话框中的检查失败：" + failure.Message, failure);
+            return result;
+        }
+
+        static Control C(Form box, string name)
+        {
+            return box.Controls.Find(name, true).Single();
+        }
+
+        [Fact]
+        public void YesNo_returns_the_clicked_buttons_result()
+        {
+            var result = WhileShown(() => MsgBox.Show("要删除这条记录吗？", "确认", MessageBoxButtons.YesNo, MessageBoxIcon.Question), box =>
+            {
+                Assert.True(C(box, "btnYes").Visible && C(box, "btnNo").Visible);
+                Assert.False(C(box, "btnOK").Visible || C(box, "btnCancel").Visible);
+                X.Click(C(box, "btnNo"));
+            });
+            Assert.Equal(DialogResult.No, result);
+        }
+
+        [Fact]
+        public void Exception_shows_its_code_help_text_link_and_details_in_the_main_windows_style()
+        {
+            using (var main = new ILForm { Text = "主窗口", BackColor = Color.SeaGreen, StartPosition = FormStartPosition.Manual,
+                Location = new Point(0, 0), Size = new Size(700, 500) })
+            {
+                main.Show();
+                ILForm.MainWindow = main;
+                X.Pump(300);
+                try
+                {
+                    Exception ex = ErrBuilder.NewException("E1024", "保存幼儿档案失败。", "请检查网络后重试。", "http://127.0.0.1/help");
+                    var result = WhileShown(() => MsgBox.Show("保存失败", ex), box =>
+                    {
+                        Assert.Same(main, box.Owner);
+                        Assert.Equal(main.ColorTable.BaseBack, box.ColorTable.BaseBack);
+                        Assert.Equal("保存失败（错误代码：E1024）", box.Text);
+                        Assert.True(C(box, "labHlp").Visible);
+                        Assert.Contains("请检查网络后重试。", C(box, "labHlp").Text);
+                        Assert.True(C(box, "lnkHelp").Visible);
+
+                        Control detail = C(box, "txtDetail");
+                        Assert.True(box.Height <= detail.Top, "详情起初收起");
+                        Assert.False(box.CanResize);
+                        X.Click(C(box, "lnkDetail"));
+                        Assert.True(box.Height >= detail.Bottom, "点“查看详情”后展开：" + box.Height + " / " + detail.Bottom);
+                        Assert.True(box.CanResize);
+                        Assert.Contains("保存幼儿档案失败。", detail.Text);
+                        Assert.Contains("http://127.0.0.1/help", detail.Text);
+                        X.Click(C(box, "btnOK"));
+                    });
+                    Assert.Equal(DialogResult.OK, result);
+                }
+                finally
+                {
+                    ILForm.MainWindow = null;
+                }
+            }
+        }
+
+        [Fact]
+        public void Alert_checker_box_is_shown_and_written_back()
+        {
+            var checker = new AlertChecker { CheckText = "以后不再提示", IsChecked = false };
+            var result = WhileShown(() => MsgBox.Show("已清空回收站。", "提示", MessageBoxButtons.OKCancel, MessageBoxIcon.Information, checker), box =>
+            {
+                var check = (CheckBox)C(box, "uCheck");
+                Assert.True(check.Visible);
+                Assert.Equal("以后不再提示", check.Text);
+                X.Click(check, 6, check.Height / 2);
+                Assert.True(check.Checked);
+                X.Click(C(box, "btnCancel"));
+            });
+            Assert.Equal(DialogResult.Cancel, result);
+            Assert.True(checker.IsChecked);
+        }
+
+        [Fact]
+        public void A_null_exception_gives_a_plain_box()
+        {
+            var result = WhileShown(() => MsgBox.Show("已保存。", "提示", (Exception)null), box =>
+            {
+                Assert.Equal("提示", box.Text);
+                Assert.False(C(box, "lnkDetail").Visible || C(box, "labHlp").Visible || C(box, "lnkHelp").Visible);
+                X.Click(C(box, "btnOK"));
+            });
+            Assert.Equal(DialogResult.OK, result);
+        }
+    }
+}
