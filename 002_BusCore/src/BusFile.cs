@@ -57,7 +57,9 @@ namespace Bus.Core
         /// </summary>
         public static IEnumerable<BusFile> GetClassFiles(int classID, int termID)
         {
-            return Read(string.Format(Columns + "WHERE ClassID={0} AND TermID={1} AND Stus&{2}=0;", classID, termID, (int)FileState.Deleted));
+            var query = new SQLQuery(Columns + "WHERE ClassID=@cid AND TermID=@tid AND Stus&@stus=0;");
+            query.SetParmValue(classID, termID, (int)FileState.Deleted);
+            return Read(query);
         }
 
         /// <summary>
@@ -65,10 +67,12 @@ namespace Bus.Core
         /// </summary>
         public static BusFile[] GetFiles(string fid)
         {
-            return Read(string.Format(Columns + "WHERE FID='{0}';", fid.SqlFmt()));
+            var query = new SQLQuery(Columns + "WHERE FID=@fid;");
+            query.SetParmValue(fid);
+            return Read(query);
         }
 
-        private static BusFile[] Read(string sql)
+        private static BusFile[] Read(SQLQuery sql)
         {
             using (var db = new SQLiter(Pather.UserDBFile))
             {
@@ -81,7 +85,9 @@ namespace Bus.Core
         /// </summary>
         public void Refresh(SQLiter db)
         {
-            var r = db.GetRow(string.Format(Columns + "WHERE FID='{0}';", Fid.SqlFmt()));
+            var query = new SQLQuery(Columns + "WHERE FID=@fid;");
+            query.SetParmValue(Fid);
+            var r = db.GetRow(query);
             if (r != null) Fill(r);
         }
 
@@ -110,7 +116,9 @@ namespace Bus.Core
         {
             using (var db = new SQLiter(Pather.UserDBFile))
             {
-                db.ExeSql(string.Format("DELETE FROM Files WHERE FID='{0}';", Fid.SqlFmt()));
+                var query = new SQLQuery("DELETE FROM Files WHERE FID=@fid;");
+                query.SetParmValue(Fid);
+                db.ExeSql(query);
             }
             if (deleteFile && File.Exists(_path)) File.Delete(_path);
         }
@@ -124,7 +132,9 @@ namespace Bus.Core
             if (submit) State |= FileState.NeedIdentify;
             using (var db = new SQLiter(Pather.UserDBFile))
             {
-                db.ExeSql(string.Format("UPDATE Files SET TagID={0}, Stus={1} WHERE FID='{2}';", FileTag == null ? 0 : FileTag.ID, (int)State, Fid.SqlFmt()));
+                var query = new SQLQuery("UPDATE Files SET TagID=@tag, Stus=@stus WHERE FID=@fid;");
+                query.SetParmValue(FileTag == null ? 0 : FileTag.ID, (int)State, Fid);
+                db.ExeSql(query);
             }
         }
 

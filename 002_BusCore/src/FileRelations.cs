@@ -23,7 +23,9 @@ namespace Bus.Core
             List<object[]> rows;
             using (var db = new SQLiter(Pather.UserDBFile))
             {
-                rows = db.GetArray(string.Format("SELECT ChildID, Data FROM RecordData WHERE CTID={0};", ClassInfo.Current.CurrentTerm.ID));
+                var query = new SQLQuery("SELECT ChildID, Data FROM RecordData WHERE CTID=@ctid;");
+                query.SetParmValue(ClassInfo.Current.CurrentTerm.ID);
+                rows = db.GetArray(query);
             }
             s_owners.Clear();
             _childFiles.Clear();

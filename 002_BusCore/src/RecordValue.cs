@@ -88,8 +88,9 @@ namespace Bus.Core
         {
             using (var db = new SQLiter(Pather.UserDBFile))
             {
-                db.ExeSql(string.Format("REPLACE INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES ({0}, '{1}', {2}, {3}, {4}, {5});",
-                    _child.ID, Bus.Tools.Expansion.SqlFmt(_xvalue, true), submit ? 1 : 0, _page.OID, _page.Parent.TermInfo.ID, _page.Parent.ID));
+                var query = new SQLQuery("REPLACE INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (@cid, @data, @stus, @oid, @ctid, @mid);");
+                query.SetParmValue(_child.ID, _xvalue.ToString(SaveOptions.DisableFormatting), submit ? 1 : 0, _page.OID, _page.Parent.TermInfo.ID, _page.Parent.ID);
+                db.ExeSql(query);
             }
         }
 

@@ -265,7 +265,9 @@ namespace Bus.Core
 
                         // A row stored earlier under the local (negative) ID is removed first. After
                         // this the record has a positive ID, so it is written with REPLACE below.
-                        dbConnecter.ExeSql(string.Format("DELETE FROM TextWords WHERE ID={0};", ID));
+                        var query = new SQLQuery("DELETE FROM TextWords WHERE ID=@id;");
+                        query.SetParmValue(ID);
+                        dbConnecter.ExeSql(query);
                         ID = str.ToInt32();
                         //自动添加
                         Intime = Change = XDate.Now;

@@ -411,10 +411,11 @@ namespace Bus.Tools
             {
                 if (s_procs.Count > 0)
                 {
-                    foreach (var p in s_procs)
+                    // Dispose may raise Exited on this thread (a killed process not yet reported),
+                    // which removes its entry, so the loop runs over a copy. The whole registry is
+                    // cleared afterwards.
+                    foreach (var p in new List<KeyValuePair<int, BProcessor>>(s_procs))
                     {
-                        // Dispose does not remove entries itself, so changing the dictionary while
-                        // looping over it is avoided. The whole registry is cleared afterwards.
                         p.Value.Dispose();
                     }
                     s_procs.Clear();

@@ -28,22 +28,30 @@ namespace Bus.Start
         public ChildrenList()
         {
             ShowColumns = true;
-            Columns.Add("姓名");
-            Columns.Add("学号");
-            SelectedChanged += (s, e) => OnSelectChildrenChanged(SelectEventType.Selected, e.OldSelectedItems, e.NewSelectedItems);
-            CheckedChanged += (s, e) => OnSelectChildrenChanged(SelectEventType.Checked, e.OldCheckedItems, e.NewCheckedItems);
+            Columns.Add("姓名").Width = 110;
+            Columns.Add("学号").AutoColumn = true;
+            SelectedChanged += (s, e) => OnSelectChildrenChanged(SelectEventType.Selected, ToChildren(e.OldSelectedItems), ToChildren(e.NewSelectedItems));
+            CheckedChanged += (s, e) =>
+            {
+                if (!_checking) OnSelectChildrenChanged(SelectEventType.Checked, ToChildren(e.OldCheckedItems), ToChildren(e.NewCheckedItems));
+            };
             ItemActive += (s, e) =>
             {
                 if (ChildActived != null) ChildActived(this, new ChildActivedEventArgs() { ActivedChild = ChildOf(e.Item) });
             };
         }
 
-        private void OnSelectChildrenChanged(SelectEventType type, ILListItem[] oldItems, ILListItem[] newItems)
+        /// <summary>
+        /// SetChecked 正在改变勾选：其间各项的勾选变化不单独通知，结束后合为一次。
+        /// </summary>
+        private bool _checking;
+
+        private void OnSelectChildrenChanged(SelectEventType type, ChildInfo[] oldSelect, ChildInfo[] newSelect)
         {
             if (SelectChildrenChanged == null) return;
             SelectChildrenChangedEventArgs args = new SelectChildrenChangedEventArgs() { EventType = type };
-            args.SetOldSelect(ToChildren(oldItems));
-            args.SetNewSelect(ToChildren(newItems));
+            args.SetOldSelect(oldSelect);
+            args.SetNewSelect(newSelect);
             SelectChildrenChanged(this, args);
         }
 
@@ -108,10 +116,19 @@ namespace Bus.Start
 
         private void Check(Func<ChildInfo, bool> match)
         {
-            foreach (ILListItem item in Items.Where(i => i.Checked && !match(ChildOf(i))).ToArray())
-                item.Checked = false;
-            ILListItem[] add = Items.Where(i => !i.Checked && match(ChildOf(i))).ToArray();
-            if (add.Length > 0) CheckedItems.AddRange(add);
+            ChildInfo[] old = GetChecked();
+            _checking = true;
+            try
+            {
+                foreach (ILListItem item in Items)
+                    item.Checked = match(ChildOf(item));
+            }
+            finally
+            {
+                _checking = false;
+            }
+            ChildInfo[] now = GetChecked();
+            if (!old.SequenceEqual(now)) OnSelectChildrenChanged(SelectEventType.Checked, old, now);
         }
 
         /// <summary>

@@ -39,14 +39,18 @@ namespace Tests.Core
             try { Directory.Delete(_dir, true); } catch { }
         }
 
-        private static void Sql(string sql)
+        private static void Sql(string sql, params object[] values)
         {
-            using (var db = new SQLiter(Pather.UserDBFile)) db.ExeSql(sql);
+            var query = new SQLQuery(sql);
+            query.SetParmValue(values);
+            using (var db = new SQLiter(Pather.UserDBFile)) db.ExeSql(query);
         }
 
-        private static object Scalar(string sql)
+        private static object Scalar(string sql, params object[] values)
         {
-            using (var db = new SQLiter(Pather.UserDBFile)) return db.GetScalar(sql);
+            var query = new SQLQuery(sql);
+            query.SetParmValue(values);
+            using (var db = new SQLiter(Pather.UserDBFile)) return db.GetScalar(query);
         }
 
         private static XElement ServerData(string service)
@@ -75,10 +79,11 @@ namespace Tests.Core
             string path = Path.Combine(_dir, "media", "a70.jpg");
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, "jpeg");
-            Sql(string.Format(@"INSERT INTO Files (FID, ClassID, TermID, TagID, Path, Local, Stus, cLen, Intime) VALUES ('{0}', 11, 21, 1, '{3}', 1, 0, 900, '2024-10-01T08:00:00');
-INSERT INTO Files (FID, ClassID, TermID, TagID, Path, Local, Stus, cLen, Intime) VALUES ('{1}', 11, 21, 1, '', 3, 0, 500, '2024-10-02T08:00:00');
-INSERT INTO Files (FID, ClassID, TermID, TagID, Path, Local, Stus, cLen, Intime) VALUES ('{2}', 11, 21, 2, '', 3, 6, 300, '2024-10-03T08:00:00');
-INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, '<page id=""501"" oid=""1001""><album id=""1""><img path=""{0}""/></album></page>', 0, 1001, 21, 1);", F70, F71, F72, path));
+            Sql(@"INSERT INTO Files (FID, ClassID, TermID, TagID, Path, Local, Stus, cLen, Intime) VALUES (@f70, 11, 21, 1, @path, 1, 0, 900, '2024-10-01T08:00:00');
+INSERT INTO Files (FID, ClassID, TermID, TagID, Path, Local, Stus, cLen, Intime) VALUES (@f71, 11, 21, 1, '', 3, 0, 500, '2024-10-02T08:00:00');
+INSERT INTO Files (FID, ClassID, TermID, TagID, Path, Local, Stus, cLen, Intime) VALUES (@f72, 11, 21, 2, '', 3, 6, 300, '2024-10-03T08:00:00');
+INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, @data, 0, 1001, 21, 1);",
+                F70, path, F71, F72, "<page id=\"501\" oid=\"1001\"><album id=\"1\"><img path=\"" + F70 + "\"/></album></page>");
 
             FilePool.InitFilePool();
             Assert.Equal(new[] { F70, F71 }, FilePool.GetFilesByTag(1).Select(f => f.Fid));
@@ -88,7 +93,7 @@ INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, '<page
             BusFile f70 = FilePool.Files[F70.ToLower()];
             Assert.True(FilePool.MoveToTag(f70, FileTag.Get(2), false));
             Assert.Contains(f70, FilePool.GetFilesByTag(2));
-            Assert.Equal(2L, Scalar("SELECT TagID FROM Files WHERE FID='" + F70 + "';"));
+            Assert.Equal(2L, Scalar("SELECT TagID FROM Files WHERE FID=@fid;", F70));
 
             var owners = FilePool.Remove(f70, FilePoolRemoveOption.DataAndFile);
             Assert.Equal(101, owners.Single().ID);
@@ -179,13 +184,13 @@ INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, '<page
             Assert.Equal("午睡安静。", onServer().Value);
             tw.Share();
             Assert.Equal(2, (int)onServer().Attribute("stus") & 2);
-            Assert.Equal(2L, Scalar("SELECT Stus FROM TextWords WHERE ID=" + tw.ID + ";"));
+            Assert.Equal(2L, Scalar("SELECT Stus FROM TextWords WHERE ID=@id;", tw.ID));
             tw.UnShare();
             Assert.Equal(0, (int)onServer().Attribute("stus") & 2);
 
             tw.Delete();
             Assert.Null(onServer());
-            Assert.Equal(0L, Scalar("SELECT COUNT(1) FROM TextWords WHERE ID=" + tw.ID + ";"));
+            Assert.Equal(0L, Scalar("SELECT COUNT(1) FROM TextWords WHERE ID=@id;", tw.ID));
         }
 
         [Fact]

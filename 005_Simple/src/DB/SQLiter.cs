@@ -93,9 +93,22 @@ namespace Simple.DB
         /// </summary>
         public int ExeSql(string sqlStr)
         {
+            return ExeSql(sqlStr, null, null);
+        }
+
+        /// <summary>
+        /// 在一个事务中执行参数化 SQL，返回受影响的行数。
+        /// </summary>
+        public int ExeSql(SQLQuery query)
+        {
+            return ExeSql(query.SQLString, query.Parameters, query);
+        }
+
+        int ExeSql(string sqlStr, List<SQLQuery.Parameter> pars, SQLQuery query)
+        {
             Open();
             SQLiteTransaction trans = _conn.BeginTransaction();
-            SQLiteCommand comm = new SQLiteCommand(sqlStr, _conn, trans);
+            SQLiteCommand comm = NewCommand(sqlStr, pars, trans);
             try
             {
                 int ret = comm.ExecuteNonQuery();
@@ -105,7 +118,7 @@ namespace Simple.DB
             catch (Exception ex)
             {
                 trans.Rollback();
-                throw new Exception(string.Format(TextEncoder.CurrentCultureInfo, "ExeSql异常:\r\n{0};\r\n错误信息:{1};", sqlStr, ex.ToString()), ex);
+                throw new Exception(string.Format(TextEncoder.CurrentCultureInfo, "ExeSql异常:\r\n{0};\r\n错误信息:{1};", query == null ? sqlStr : query.Message(), ex.ToString()), ex);
             }
             finally
             {
@@ -120,15 +133,28 @@ namespace Simple.DB
         /// </summary>
         public object GetScalar(string sqlStr)
         {
+            return GetScalar(sqlStr, null, null);
+        }
+
+        /// <summary>
+        /// 以参数化 SQL 获取第一行第一列的值；没有行时返回 null。
+        /// </summary>
+        public object GetScalar(SQLQuery query)
+        {
+            return GetScalar(query.SQLString, query.Parameters, query);
+        }
+
+        object GetScalar(string sqlStr, List<SQLQuery.Parameter> pars, SQLQuery query)
+        {
             Open();
-            SQLiteCommand comm = new SQLiteCommand(sqlStr, _conn);
+            SQLiteCommand comm = NewCommand(sqlStr, pars, null);
             try
             {
                 return comm.ExecuteScalar();
             }
             catch (Exception ex)
             {
-                throw new Exception(string.Format(TextEncoder.CurrentCultureInfo, "GetScalar异常:\r\n{0};\r\n错误信息:{1};", sqlStr, ex.ToString()), ex);
+                throw new Exception(string.Format(TextEncoder.CurrentCultureInfo, "GetScalar异常:\r\n{0};\r\n错误信息:{1};", query == null ? sqlStr : query.Message(), ex.ToString()), ex);
             }
             finally
             {
@@ -142,8 +168,21 @@ namespace Simple.DB
         /// </summary>
         public object[] GetRow(string sqlStr)
         {
+            return GetRow(sqlStr, null, null);
+        }
+
+        /// <summary>
+        /// 以参数化 SQL 获取第一行的各列值；没有行时返回 null。
+        /// </summary>
+        public object[] GetRow(SQLQuery query)
+        {
+            return GetRow(query.SQLString, query.Parameters, query);
+        }
+
+        object[] GetRow(string sqlStr, List<SQLQuery.Parameter> pars, SQLQuery query)
+        {
             Open();
-            SQLiteCommand comm = new SQLiteCommand(sqlStr, _conn);
+            SQLiteCommand comm = NewCommand(sqlStr, pars, null);
             try
             {
                 using (SQLiteDataReader dr = comm.ExecuteReader())
@@ -159,7 +198,7 @@ namespace Simple.DB
             }
             catch (Exception ex)
             {
-                throw new Exception(string.Format(TextEncoder.CurrentCultureInfo, "GetRow异常:\r\n{0};\r\n错误信息:{1};", sqlStr, ex.ToString()), ex);
+                throw new Exception(string.Format(TextEncoder.CurrentCultureInfo, "GetRow异常:\r\n{0};\r\n错误信息:{1};", query == null ? sqlStr : query.Message(), ex.ToString()), ex);
             }
             finally
             {
@@ -174,7 +213,7 @@ namespace Simple.DB
         public object[] GetField(string sqlStr)
         {
             Open();
-            SQLiteCommand comm = new SQLiteCommand(sqlStr, _conn);
+            SQLiteCommand comm = NewCommand(sqlStr, null, null);
             try
             {
                 using (SQLiteDataReader dr = comm.ExecuteReader())
@@ -203,8 +242,21 @@ namespace Simple.DB
         /// </summary>
         public List<object[]> GetArray(string sqlStr)
         {
+            return GetArray(sqlStr, null, null);
+        }
+
+        /// <summary>
+        /// 以参数化 SQL 获取全部行（各结果集的行依次排列）。
+        /// </summary>
+        public List<object[]> GetArray(SQLQuery query)
+        {
+            return GetArray(query.SQLString, query.Parameters, query);
+        }
+
+        List<object[]> GetArray(string sqlStr, List<SQLQuery.Parameter> pars, SQLQuery query)
+        {
             Open();
-            SQLiteCommand comm = new SQLiteCommand(sqlStr, _conn);
+            SQLiteCommand comm = NewCommand(sqlStr, pars, null);
             try
             {
                 using (SQLiteDataReader dr = comm.ExecuteReader())
@@ -224,13 +276,29 @@ namespace Simple.DB
             }
             catch (Exception ex)
             {
-                throw new Exception(string.Format(TextEncoder.CurrentCultureInfo, "GetArray异常:\r\n{0};\r\n错误信息:{1};", sqlStr, ex.ToString()), ex);
+                throw new Exception(string.Format(TextEncoder.CurrentCultureInfo, "GetArray异常:\r\n{0};\r\n错误信息:{1};", query == null ? sqlStr : query.Message(), ex.ToString()), ex);
             }
             finally
             {
                 comm.Dispose();
                 Done();
             }
+        }
+
+        /// <summary>
+        /// 以 SQL 文本建立命令，并按名称（含 @）绑定参数值。
+        /// </summary>
+        SQLiteCommand NewCommand(string sqlStr, List<SQLQuery.Parameter> pars, SQLiteTransaction trans)
+        {
+            SQLiteCommand comm = new SQLiteCommand(sqlStr, _conn, trans);
+            if (pars != null)
+            {
+                foreach (SQLQuery.Parameter p in pars)
+                {
+                    comm.Parameters.AddWithValue(p.Name, p.Value);
+                }
+            }
+            return comm;
         }
 
         void Open()
