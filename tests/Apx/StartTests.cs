@@ -108,7 +108,7 @@ namespace Tests.Apx
             {
                 MsgBox box = Application.OpenForms.OfType<MsgBox>().FirstOrDefault();
                 if (box == null || !box.Visible) return;
-                shown = string.Join("|", All(box).Where(c => c is Label && c.Visible).Select(c => c.Text));
+                shown = string.Join("|", All(box).Where(c => c.Visible).Select(c => c.Text));
                 All(box).OfType<Button>().First(b => b.Name == "btnOK").PerformClick();
             };
             Serve();

@@ -27,10 +27,16 @@ namespace Tests.Simple
                     var all = db.GetArray("SELECT id, at FROM t ORDER BY id");
                     Assert.Equal(2, all.Count);
                     Assert.Equal(DBNull.Value, all[1][1]);
+                    var insert = new SQLQuery("INSERT INTO t (id, name) VALUES (@id, @name);");
+                    insert.SetParmValue(3, "O'Brien");
+                    Assert.Equal(1, db.ExeSql(insert));
+                    var select = new SQLQuery("SELECT name FROM t WHERE id=@id");
+                    select.SetParmValue(3);
+                    Assert.Equal("O'Brien", db.GetRow(select)[0]);
                 }
                 using (var db = new SQLiter(file))
                 {
-                    Assert.Equal(2, db.GetField("SELECT id FROM t").Length);
+                    Assert.Equal(3, db.GetField("SELECT id FROM t").Length);
                 }
             }
         }
