@@ -62,7 +62,7 @@ namespace Bus.Start
                     }
                 }
 
-                // 服务器地址与端口由 ReqHelper 从 set.config 读取。
+                // ReqHelper 从 set.config 读取服务器地址（ServerHost）。
                 string reply;
                 using (THHPResponse resp = ReqHelper.Get(ReqHelper.ReloginMethod, user, pwd))
                 {

@@ -24,6 +24,10 @@ namespace Tests.Apx
     public class StartTests
     {
         static MainForm s_main;
+        /// <summary>启动刚完成时的登记与会话（别的用例之后可能改动它们）。</summary>
+        static ILForm s_window;
+        static string s_session;
+        static object[] s_relogin;
 
         /// <summary>在空闲端口启动替身服务器，ReqHelper 指向它；用户数据库放在新的临时目录。</summary>
         static void Serve()
@@ -45,6 +49,9 @@ namespace Tests.Apx
                 try { s_main = Program.Start(new[] { "wangli", "wl2024" }); }
                 finally { StandIn.Stop(); }
                 Assert.NotNull(s_main);
+                s_window = ILForm.MainWindow;
+                s_session = ReqHelper.SessionCode;
+                s_relogin = ReqHelper.ReloginArgs;
                 s_main.Show();
                 Pump(300);
             }
@@ -71,12 +78,12 @@ namespace Tests.Apx
         public void P1_StartLogsInRecordsTheLoginAndListsTheChildren()
         {
             MainForm main = Main();
-            Assert.Same(main, ILForm.MainWindow);
+            Assert.Same(main, s_window);
             Assert.Same(main, MaxC.MaxObject);
             Assert.True(main.Visible);
             Assert.Contains("wangli", main.Text);
-            Assert.Equal(8, ReqHelper.SessionCode.Length);
-            Assert.Equal(new object[] { "wangli", "wl2024" }, ReqHelper.ReloginArgs);
+            Assert.Equal(8, s_session.Length);
+            Assert.Equal(new object[] { "wangli", "wl2024" }, s_relogin);
             Assert.Equal(11, ClassInfo.Current.ID);
 
             RecentLogin.LoginItem rec = RecentLogin.GetRecentLogin("wangli");

@@ -57,10 +57,12 @@ namespace Tests.Window
         [Fact]
         public void Exception_shows_its_code_help_text_link_and_details_in_the_main_windows_style()
         {
+            var other = new Form { Text = "other" }; other.Show(); var hid = new Form(); hid.Show(); hid.Hide();
             using (var main = new ILForm { Text = "主窗口", BackColor = Color.SeaGreen, StartPosition = FormStartPosition.Manual,
                 Location = new Point(0, 0), Size = new Size(700, 500) })
             {
                 main.Show();
+                main.Activate();
                 ILForm.MainWindow = main;
                 X.Pump(300);
                 try
