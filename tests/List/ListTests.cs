@@ -171,7 +171,13 @@ namespace Tests.List
                 Assert.Null(drop.SelectedValue);
                 Assert.Equal(2, values.Count);
             }
-            finally { form.Dispose(); }
+            finally
+            {
+                form.Dispose();
+                // 弹出窗体不随 SDropList 释放，关掉它以免留给后面的用例。
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "SDropListFrom").ToList())
+                    f.Dispose();
+            }
         }
     }
 }

@@ -10,23 +10,12 @@ using StandInServer;
 namespace Tests.Tools
 {
     /// <summary>
-    /// 每个用例：在空闲端口启动替身服务器（自己的 www 目录），程序目录的 set.config 把 ReqHelper 指向 127.0.0.1，
-    /// 版本为 1.0.0.0；ReqHelper 的端口、下载主机与重新登录参数指向它。Dispose 时停止服务器。
+    /// 每个用例：在空闲端口启动替身服务器（自己的 www 目录），ReqHelper 的端口、下载主机与重新登录参数指向它
+    /// （主机 127.0.0.1 与版本 1.0.0.0 来自随测试复制到程序目录的 tests/set.config）。Dispose 时停止服务器。
     /// </summary>
     public class ToolsEnv : IDisposable
     {
         public const string User = "wangli", Password = "wl2024";
-
-        static ToolsEnv()
-        {
-            // 须在 ReqHelper / Updater 的类型初始化（读取 ServerHost 与 version）之前写好。
-            string cfg = Pather.DomainPath + "set.config";
-            XElement root = File.Exists(cfg) ? XElement.Load(cfg) : new XElement("configuration");
-            SetKey(root, "ServerHost", "127.0.0.1");
-            SetKey(root, "version", "1.0.0.0");
-            root.Save(cfg);
-            AppConfig.Default = new AppConfig(cfg);
-        }
 
         public ToolsEnv()
         {

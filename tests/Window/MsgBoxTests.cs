@@ -57,12 +57,13 @@ namespace Tests.Window
         [Fact]
         public void Exception_shows_its_code_help_text_link_and_details_in_the_main_windows_style()
         {
-            var other = new Form { Text = "other" }; other.Show(); var hid = new Form(); hid.Show(); hid.Hide();
             using (var main = new ILForm { Text = "主窗口", BackColor = Color.SeaGreen, StartPosition = FormStartPosition.Manual,
                 Location = new Point(0, 0), Size = new Size(700, 500) })
             {
                 main.Show();
-                main.Activate();
+                // 对话框以活动窗体为拥有者；别的用例留下的窗体不影响（否则取第一个打开的窗体）。
+                X.Activate(main);
+                ILForm prev = ILForm.MainWindow;
                 ILForm.MainWindow = main;
                 X.Pump(300);
                 try
@@ -91,7 +92,8 @@ namespace Tests.Window
                 }
                 finally
                 {
-                    ILForm.MainWindow = null;
+                    ILForm.MainWindow = prev;
+                    X.Activate(null);
                 }
             }
         }

@@ -13,6 +13,10 @@ namespace Tests.Window
     {
         [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
         [DllImport("libX11.so.6")] static extern int XFlush(IntPtr display);
+        [DllImport("libX11.so.6")] static extern IntPtr XDefaultRootWindow(IntPtr display);
+        [DllImport("libX11.so.6")] static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
+        [DllImport("libX11.so.6")] static extern int XChangeProperty(IntPtr display, IntPtr w, IntPtr property, IntPtr type, int format, int mode, ref IntPtr data, int n);
+        [DllImport("libX11.so.6")] static extern int XDeleteProperty(IntPtr display, IntPtr w, IntPtr property);
         [DllImport("libXtst.so.6")] static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, UIntPtr delay);
         [DllImport("libXtst.so.6")] static extern int XTestFakeButtonEvent(IntPtr display, uint button, bool press, UIntPtr delay);
 
@@ -61,6 +65,19 @@ namespace Tests.Window
             MoveTo(c, x < 0 ? c.Width / 2 : x, y < 0 ? c.Height / 2 : y);
             Button(true);
             Button(false);
+        }
+
+        /// <summary>
+        /// 代替窗口管理器（Xvfb 中没有）在根窗口上记下活动窗口（_NET_ACTIVE_WINDOW），Form.ActiveForm 由此读出；
+        /// 给 null 时删去该记录。
+        /// </summary>
+        public static void Activate(Form f)
+        {
+            IntPtr root = XDefaultRootWindow(Display), atom = XInternAtom(Display, "_NET_ACTIVE_WINDOW", false), w = f == null ? IntPtr.Zero : f.Handle;
+            if (f == null) XDeleteProperty(Display, root, atom);
+            else XChangeProperty(Display, root, atom, (IntPtr)33 /* XA_WINDOW */, 32, 0, ref w, 1);
+            XFlush(Display);
+            Pump();
         }
 
         /// <summary>窗体当前外观的图像。</summary>
