@@ -16,25 +16,21 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Threading;
 
 namespace StandInServer
 {
     /// <summary>
     /// HTTP 主机：按路径分派给 IHttpHandler，其余路径为 www 目录下的文件。
     /// </summary>
-    public class HttpHost
+    public class HttpHost : TcpHost
     {
-        private readonly TcpListener _listener;
         private readonly Dictionary<string, IHttpHandler> _handlers = new Dictionary<string, IHttpHandler>(StringComparer.OrdinalIgnoreCase);
         private readonly ServerState _state;
-        private readonly List<Socket> _open = new List<Socket>();
-        private volatile bool _stopped;
 
         public HttpHost(int port, string wwwRoot, ServerState state)
+            : base("http", SocketShutdown.Both)
         {
             _state = state;
             WwwRoot = Path.GetFullPath(wwwRoot);
@@ -44,34 +40,12 @@ namespace StandInServer
                 var attr = t.GetCustomAttribute<HttpPathAttribute>();
                 if (attr != null) _handlers[attr.Path] = (IHttpHandler)Activator.CreateInstance(t);
             }
-            _listener = new TcpListener(IPAddress.Loopback, port);
-            _listener.Start();
-            new Thread(AcceptLoop) { IsBackground = true, Name = "http-accept" }.Start();
+            Listen(port);
         }
 
-        public int Port { get { return ((IPEndPoint)_listener.LocalEndpoint).Port; } }
         public string WwwRoot { get; private set; }
 
-        public void Stop()
-        {
-            _stopped = true;
-            _listener.Stop();
-            lock (_open) { foreach (var s in _open) { try { s.Close(); } catch { } } _open.Clear(); }
-        }
-
-        private void AcceptLoop()
-        {
-            while (!_stopped)
-            {
-                Socket s;
-                try { s = _listener.AcceptSocket(); }
-                catch { return; }
-                lock (_open) _open.Add(s);
-                new Thread(() => Serve(s)) { IsBackground = true, Name = "http-conn" }.Start();
-            }
-        }
-
-        private void Serve(Socket s)
+        protected override void Serve(Socket s)
         {
             try
             {
@@ -96,12 +70,6 @@ namespace StandInServer
             catch (Exception e)
             {
                 if (!_stopped && !(e is IOException)) Console.Error.WriteLine("http: " + e.Message);
-            }
-            finally
-            {
-                try { s.Shutdown(SocketShutdown.Both); } catch { }
-                s.Close();
-                lock (_open) _open.Remove(s);
             }
         }
 

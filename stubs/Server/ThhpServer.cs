@@ -3,10 +3,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using Simple.Net;
 
 namespace StandInServer
@@ -14,48 +12,23 @@ namespace StandInServer
     /// <summary>
     /// THHP 监听：每个连接一个线程；KeepAlive 的连接可连续发送多个请求。
     /// </summary>
-    public class ThhpServer
+    public class ThhpServer : TcpHost
     {
         /// <summary>二进制应答的分包长度。</summary>
         public const int PackageSize = 64 * 1024;
 
-        private readonly TcpListener _listener;
         private readonly ThhpDispatcher _dispatcher;
         private readonly ServerState _state;
-        private readonly List<Socket> _open = new List<Socket>();
-        private volatile bool _stopped;
 
         public ThhpServer(int port, ServerState state)
+            : base("thhp", SocketShutdown.Send)
         {
             _state = state;
             _dispatcher = new ThhpDispatcher(state);
-            _listener = new TcpListener(IPAddress.Loopback, port);
-            _listener.Start();
-            new Thread(AcceptLoop) { IsBackground = true, Name = "thhp-accept" }.Start();
+            Listen(port);
         }
 
-        public int Port { get { return ((IPEndPoint)_listener.LocalEndpoint).Port; } }
-
-        public void Stop()
-        {
-            _stopped = true;
-            _listener.Stop();
-            lock (_open) { foreach (var s in _open) { try { s.Close(); } catch { } } _open.Clear(); }
-        }
-
-        private void AcceptLoop()
-        {
-            while (!_stopped)
-            {
-                Socket s;
-                try { s = _listener.AcceptSocket(); }
-                catch { return; }
-                lock (_open) _open.Add(s);
-                new Thread(() => Serve(s)) { IsBackground = true, Name = "thhp-conn" }.Start();
-            }
-        }
-
-        private void Serve(Socket s)
+        protected override void Serve(Socket s)
         {
             try
             {
@@ -71,12 +44,6 @@ namespace StandInServer
             catch (Exception e)
             {
                 if (!_stopped) Console.Error.WriteLine("thhp: " + e.Message);
-            }
-            finally
-            {
-                try { s.Shutdown(SocketShutdown.Send); } catch { }
-                s.Close();
-                lock (_open) _open.Remove(s);
             }
         }
 

@@ -21,11 +21,11 @@ namespace Tests.Forms
             var many = new SLabel { Location = new Point(0, 40), AutoSize = true, MaximumSize = new Size(150, 0), ForeColor = Color.Black,
                 GradientStart = Color.White, GradientEnd = Color.White, BorderColor = Color.Transparent, LightWidth = 0,
                 Text = "幼儿园的孩子们今天在操场上做游戏，老师记录下每个孩子的表现和成长。" };
-            using (var form = Ui.Show(new Size(200, 200), one, many))
+            using (var form = XInput.Show(new Size(200, 200), one, many))
             {
                 Assert.True(many.Width <= 150, "宽不超过 MaximumSize：" + many.Width);
                 Assert.True(many.Height >= 3 * one.Height, "长文本折成多行：" + one.Height + " / " + many.Height);
-                var b = Ui.Snap(many);
+                var b = XInput.Snap(many);
                 bool inked = false;
                 for (int x = 0; x < b.Width; x++)
                     for (int y = many.Height / 2; y < many.Height; y++)
@@ -44,20 +44,20 @@ namespace Tests.Forms
             sel.LostStatus.GradientStart = sel.LostStatus.GradientEnd = Color.Gray;
             sel.SetCanSelector(a, true);
             sel.SetCanSelector(b, true);
-            using (var form = Ui.Show(new Size(200, 60), a, b))
+            using (var form = XInput.Show(new Size(200, 60), a, b))
             {
-                Ui.Click(a, 40, 20);
+                XInput.Click(a, 40, 20);
                 Assert.Same(a, sel.ActiveControl);
                 Assert.Equal(Color.Orange, a.GradientStart);
                 Assert.Equal(7, a.Top);
-                Ui.Click(b, 40, 20);
+                XInput.Click(b, 40, 20);
                 Assert.Same(b, sel.ActiveControl);
                 Assert.Same(a, sel.PrevActive);
                 Assert.Equal(Color.Gray, a.GradientStart);
                 Assert.Equal(10, a.Top);
                 Assert.Equal(7, b.Top);
-                Ui.MoveTo(form, 198, 58);
-                Assert.True(Ui.Near(Ui.Snap(b).GetPixel(40, 25), Color.Orange, 40) && Ui.Near(Ui.Snap(a).GetPixel(40, 25), Color.Gray, 40), "活动与失焦外观");
+                XInput.MoveTo(form, 198, 58);
+                Assert.True(XInput.Near(XInput.Snap(b).GetPixel(40, 25), Color.Orange, 40) && XInput.Near(XInput.Snap(a).GetPixel(40, 25), Color.Gray, 40), "活动与失焦外观");
             }
         }
 
@@ -65,16 +65,16 @@ namespace Tests.Forms
         public void SplitPanel_resizes_its_panes_on_a_splitter_drag()
         {
             var sp = new SplitPanel { Location = new Point(0, 0), Size = new Size(304, 100) };
-            using (var form = Ui.Show(new Size(320, 120), sp))
+            using (var form = XInput.Show(new Size(320, 120), sp))
             {
                 Assert.Equal(150, sp.Panel1.Width);
-                Ui.MoveTo(sp, 100, 50);
-                Ui.MoveTo(sp, 151, 50);
+                XInput.MoveTo(sp, 100, 50);
+                XInput.MoveTo(sp, 151, 50);
                 Assert.True(sp.Spliter.Visible, "指针到分隔处时显示分隔条");
-                Ui.Button(true);
-                Ui.MoveTo(sp, 181, 60);
-                Ui.MoveTo(sp, 211, 60);
-                Ui.Button(false);
+                XInput.Button(true);
+                XInput.MoveTo(sp, 181, 60);
+                XInput.MoveTo(sp, 211, 60);
+                XInput.Button(false);
                 Assert.Equal(210, sp.Panel1.Width);
                 Assert.Equal(90, sp.Panel2.Width);
                 Assert.Equal(214, sp.Panel2.Left);
@@ -86,32 +86,32 @@ namespace Tests.Forms
         {
             var box = new MatchTextBox(@"^\d*$") { Location = new Point(10, 10), Width = 120 };
             var other = new TextBox { Location = new Point(10, 60) };
-            using (var form = Ui.Show(new Size(200, 100), box, other))
+            using (var form = XInput.Show(new Size(200, 100), box, other))
             {
                 box.Focus();
-                Ui.Pump();
-                Ui.Key("5");
-                Ui.Key("a");
-                Ui.Key("7");
+                XInput.Pump();
+                XInput.Key("5");
+                XInput.Key("a");
+                XInput.Key("7");
                 Assert.Equal("57", box.Text);
 
                 box.IsKeyMatch = false;
                 box.InvalidText = "“{0}”不是数字";
-                Ui.Key("x");
+                XInput.Key("x");
                 Assert.Equal("57x", box.Text);
                 other.Focus();
-                Ui.Pump(300);
+                XInput.Pump(300);
                 Assert.Equal(Color.Red, box.ForeColor);
                 using (var screen = new Bitmap(120, 20))
                 {
                     using (var g = Graphics.FromImage(screen))
                         g.CopyFromScreen(box.PointToScreen(Point.Empty), Point.Empty, screen.Size);
                     bool tip = false;
-                    for (int x = 0; x < 120; x++) for (int y = 0; y < 20; y++) tip |= Ui.Near(screen.GetPixel(x, y), SystemColors.Info, 8);
+                    for (int x = 0; x < 120; x++) for (int y = 0; y < 20; y++) tip |= XInput.Near(screen.GetPixel(x, y), SystemColors.Info, 8);
                     Assert.True(tip, "离开时在框上显示提示");
                 }
                 box.Focus();
-                Ui.Pump();
+                XInput.Pump();
                 Assert.NotEqual(Color.Red, box.ForeColor);
             }
         }

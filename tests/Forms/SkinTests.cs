@@ -19,22 +19,22 @@ namespace Tests.Forms
             var pnl = new SPanel { Location = new Point(150, 10), Size = new Size(120, 80), Radius = 0,
                 GradientStart = Color.Blue, GradientEnd = Color.Blue, BorderColor = Color.Transparent,
                 GlassHeight = 0.5f, GlassFlow = GlassFlow.Top, GlassStart = Color.White, GlassEnd = Color.White };
-            using (var form = Ui.Show(new Size(300, 120), ctl, pnl))
+            using (var form = XInput.Show(new Size(300, 120), ctl, pnl))
             {
                 form.BackColor = Color.Black;
-                Ui.Pump();
-                var b = Ui.Snap(ctl);
+                XInput.Pump();
+                var b = XInput.Snap(ctl);
                 Assert.True(b.GetPixel(60, 4).R > 200 && b.GetPixel(60, 4).B < 60, "上端是 GradientStart：" + b.GetPixel(60, 4));
                 Assert.True(b.GetPixel(60, 75).B > 200 && b.GetPixel(60, 75).R < 60, "下端是 GradientEnd：" + b.GetPixel(60, 75));
-                Assert.True(Ui.Near(b.GetPixel(0, 40), Color.Lime, 90), "左边框：" + b.GetPixel(0, 40));
-                Assert.False(Ui.Near(b.GetPixel(1, 1), Color.Red, 90), "圆角之外不画渐变：" + b.GetPixel(1, 1));
+                Assert.True(XInput.Near(b.GetPixel(0, 40), Color.Lime, 90), "左边框：" + b.GetPixel(0, 40));
+                Assert.False(XInput.Near(b.GetPixel(1, 1), Color.Red, 90), "圆角之外不画渐变：" + b.GetPixel(1, 1));
 
-                var p = Ui.Snap(pnl);
-                Assert.True(Ui.Near(p.GetPixel(60, 10), Color.White, 40), "玻璃带在上半：" + p.GetPixel(60, 10));
-                Assert.True(Ui.Near(p.GetPixel(60, 60), Color.Blue, 40), "下半仍是渐变色：" + p.GetPixel(60, 60));
+                var p = XInput.Snap(pnl);
+                Assert.True(XInput.Near(p.GetPixel(60, 10), Color.White, 40), "玻璃带在上半：" + p.GetPixel(60, 10));
+                Assert.True(XInput.Near(p.GetPixel(60, 60), Color.Blue, 40), "下半仍是渐变色：" + p.GetPixel(60, 60));
                 pnl.GlassFlow = GlassFlow.Bottom;
-                p = Ui.Snap(pnl);
-                Assert.True(Ui.Near(p.GetPixel(60, 10), Color.Blue, 40) && Ui.Near(p.GetPixel(60, 60), Color.White, 40), "GlassFlow.Bottom 把玻璃带移到下半");
+                p = XInput.Snap(pnl);
+                Assert.True(XInput.Near(p.GetPixel(60, 10), Color.Blue, 40) && XInput.Near(p.GetPixel(60, 60), Color.White, 40), "GlassFlow.Bottom 把玻璃带移到下半");
             }
         }
 
@@ -58,17 +58,17 @@ namespace Tests.Forms
                 s.GlassHeight = 0;
             }
             btn.MultiStatusSource = new MultiStatusImage(Strip(Color.Red, Color.Lime, Color.Blue, Color.Gray), 4);
-            using (var form = Ui.Show(new Size(200, 100), btn))
+            using (var form = XInput.Show(new Size(200, 100), btn))
             {
-                Assert.True(Ui.Near(Ui.Snap(btn).GetPixel(50, 30), Color.Red), "普通");
-                Ui.MoveTo(btn, 50, 20);
-                Assert.True(Ui.Near(Ui.Snap(btn).GetPixel(50, 30), Color.Lime), "悬停");
-                Ui.Button(true);
-                Assert.True(Ui.Near(Ui.Snap(btn).GetPixel(50, 30), Color.Blue), "按下");
-                Ui.Button(false);
-                Assert.True(Ui.Near(Ui.Snap(btn).GetPixel(50, 30), Color.Lime), "松开后回到悬停");
+                Assert.True(XInput.Near(XInput.Snap(btn).GetPixel(50, 30), Color.Red), "普通");
+                XInput.MoveTo(btn, 50, 20);
+                Assert.True(XInput.Near(XInput.Snap(btn).GetPixel(50, 30), Color.Lime), "悬停");
+                XInput.Button(true);
+                Assert.True(XInput.Near(XInput.Snap(btn).GetPixel(50, 30), Color.Blue), "按下");
+                XInput.Button(false);
+                Assert.True(XInput.Near(XInput.Snap(btn).GetPixel(50, 30), Color.Lime), "松开后回到悬停");
                 btn.Enabled = false;
-                Assert.True(Ui.Near(Ui.Snap(btn).GetPixel(50, 30), Color.Gray), "禁用用最后一格");
+                Assert.True(XInput.Near(XInput.Snap(btn).GetPixel(50, 30), Color.Gray), "禁用用最后一格");
             }
         }
 
@@ -77,22 +77,22 @@ namespace Tests.Forms
         {
             var sw = new SwitchButton { Location = new Point(10, 10), Size = new Size(150, 30), GlassHeight = 0, Text = "甲;乙;丙" };
             sw.BackgroundColor = Color.Black;
-            using (var form = Ui.Show(new Size(200, 60), sw))
+            using (var form = XInput.Show(new Size(200, 60), sw))
             {
                 Assert.Equal(0, sw.SelectedIndex);
-                Ui.Click(sw, 100, 15);
+                XInput.Click(sw, 100, 15);
                 Assert.Equal(1, sw.SelectedIndex);
-                Ui.MoveTo(form, 198, 58);
-                var b = Ui.Snap(sw);
+                XInput.MoveTo(form, 198, 58);
+                var b = XInput.Snap(sw);
                 Color bar = b.GetPixel(75, 25), track = b.GetPixel(20, 25);
                 Assert.True(bar.B > bar.R + 60 && track.B < track.R + 20, "选择条（蓝）在中间一格，左格是底色：" + bar + " / " + track);
-                Ui.Click(sw, 20, 15);
-                Ui.Click(sw, 20, 15);
+                XInput.Click(sw, 20, 15);
+                XInput.Click(sw, 20, 15);
                 Assert.Equal(0, sw.SelectedIndex);
                 sw.SelectedIndex = 3;
                 Assert.Equal(0, sw.SelectedIndex);
                 Assert.Equal("甲;乙;丙", sw.Text);
-                Ui.MoveTo(form, 198, 58);
+                XInput.MoveTo(form, 198, 58);
             }
         }
     }

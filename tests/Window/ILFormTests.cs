@@ -16,7 +16,7 @@ namespace Tests.Window
                 Location = new Point(40, 40), Size = new Size(w, h) };
             form.Show();
             form.Activate();
-            X.Pump(300);
+            XInput.Pump(300);
             return form;
         }
 
@@ -28,7 +28,7 @@ namespace Tests.Window
                 ILFormColorTable t = form.ColorTable;
                 Assert.Equal(Color.SteelBlue.ToArgb(), t.BaseBack.ToArgb());
                 bool active = Form.ActiveForm == form;
-                Bitmap b = X.Snap(form);
+                Bitmap b = XInput.Snap(form);
                 Assert.Equal((active ? t.CaptionActive : t.CaptionDeactive).ToArgb(), b.GetPixel(150, 25).ToArgb());
                 Assert.Equal(t.BaseBack.ToArgb(), b.GetPixel(150, 100).ToArgb());
                 Assert.Equal(t.Border.ToArgb(), b.GetPixel(0, 100).ToArgb());
@@ -38,12 +38,12 @@ namespace Tests.Window
 
                 bool closed = false;
                 form.FormClosed += (s, e) => closed = true;
-                X.MoveTo(form, 280, 12);
-                Assert.Equal(t.ControlCloseBoxHover.ToArgb(), X.Snap(form).GetPixel(265, 5).ToArgb());
-                X.Button(true);
-                Assert.Equal(t.ControlCloseBoxPressed.ToArgb(), X.Snap(form).GetPixel(265, 5).ToArgb());
+                XInput.MoveTo(form, 280, 12);
+                Assert.Equal(t.ControlCloseBoxHover.ToArgb(), XInput.Snap(form).GetPixel(265, 5).ToArgb());
+                XInput.Button(true);
+                Assert.Equal(t.ControlCloseBoxPressed.ToArgb(), XInput.Snap(form).GetPixel(265, 5).ToArgb());
                 Assert.False(closed);
-                X.Button(false);
+                XInput.Button(false);
                 Assert.True(closed, "在关闭框上松开左键关闭窗体");
             }
         }
@@ -53,25 +53,25 @@ namespace Tests.Window
         {
             using (var form = Open(300, 200))
             {
-                X.MoveTo(form, 100, 15);
-                X.Button(true);
-                X.MoveTo(form, 150, 45);
-                X.Button(false);
+                XInput.MoveTo(form, 100, 15);
+                XInput.Button(true);
+                XInput.MoveTo(form, 150, 45);
+                XInput.Button(false);
                 Assert.Equal(new Point(90, 70), form.Location);
 
                 form.CanResize = false;
-                X.MoveTo(form, 298, 198);
-                X.Button(true);
-                X.MoveTo(form, 338, 218);
-                X.Button(false);
+                XInput.MoveTo(form, 298, 198);
+                XInput.Button(true);
+                XInput.MoveTo(form, 338, 218);
+                XInput.Button(false);
                 Assert.Equal(new Size(300, 200), form.Size);
                 Assert.Equal(new Point(90, 70), form.Location);
 
                 form.CanResize = true;
-                X.MoveTo(form, 298, 198);
-                X.Button(true);
-                X.MoveTo(form, 338, 218);
-                X.Button(false);
+                XInput.MoveTo(form, 298, 198);
+                XInput.Button(true);
+                XInput.MoveTo(form, 338, 218);
+                XInput.Button(false);
                 Assert.Equal(new Size(340, 220), form.Size);
             }
         }

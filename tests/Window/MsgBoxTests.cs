@@ -24,7 +24,7 @@ namespace Tests.Window
                 if (box == null)
                     return;
                 timer.Stop();
-                X.Pump(200);
+                XInput.Pump(200);
                 try { act(box); }
                 catch (Exception ex) { failure = ex; box.Hide(); }
             };
@@ -49,7 +49,7 @@ namespace Tests.Window
             {
                 Assert.True(C(box, "btnYes").Visible && C(box, "btnNo").Visible);
                 Assert.False(C(box, "btnOK").Visible || C(box, "btnCancel").Visible);
-                X.Click(C(box, "btnNo"));
+                XInput.Click(C(box, "btnNo"));
             });
             Assert.Equal(DialogResult.No, result);
         }
@@ -62,10 +62,10 @@ namespace Tests.Window
             {
                 main.Show();
                 // 对话框以活动窗体为拥有者；别的用例留下的窗体不影响（否则取第一个打开的窗体）。
-                X.Activate(main);
+                XInput.Activate(main);
                 ILForm prev = ILForm.MainWindow;
                 ILForm.MainWindow = main;
-                X.Pump(300);
+                XInput.Pump(300);
                 try
                 {
                     Exception ex = ErrBuilder.NewException("E1024", "保存幼儿档案失败。", "请检查网络后重试。", "http://127.0.0.1/help");
@@ -81,19 +81,19 @@ namespace Tests.Window
                         Control detail = C(box, "txtDetail");
                         Assert.True(box.Height <= detail.Top, "详情起初收起");
                         Assert.False(box.CanResize);
-                        X.Click(C(box, "lnkDetail"));
+                        XInput.Click(C(box, "lnkDetail"));
                         Assert.True(box.Height >= detail.Bottom, "点“查看详情”后展开：" + box.Height + " / " + detail.Bottom);
                         Assert.True(box.CanResize);
                         Assert.Contains("保存幼儿档案失败。", detail.Text);
                         Assert.Contains("http://127.0.0.1/help", detail.Text);
-                        X.Click(C(box, "btnOK"));
+                        XInput.Click(C(box, "btnOK"));
                     });
                     Assert.Equal(DialogResult.OK, result);
                 }
                 finally
                 {
                     ILForm.MainWindow = prev;
-                    X.Activate(null);
+                    XInput.Activate(null);
                 }
             }
         }
@@ -107,9 +107,9 @@ namespace Tests.Window
                 var check = (CheckBox)C(box, "uCheck");
                 Assert.True(check.Visible);
                 Assert.Equal("以后不再提示", check.Text);
-                X.Click(check, 6, check.Height / 2);
+                XInput.Click(check, 6, check.Height / 2);
                 Assert.True(check.Checked);
-                X.Click(C(box, "btnCancel"));
+                XInput.Click(C(box, "btnCancel"));
             });
             Assert.Equal(DialogResult.Cancel, result);
             Assert.True(checker.IsChecked);
@@ -122,7 +122,7 @@ namespace Tests.Window
             {
                 Assert.Equal("提示", box.Text);
                 Assert.False(C(box, "lnkDetail").Visible || C(box, "labHlp").Visible || C(box, "lnkHelp").Visible);
-                X.Click(C(box, "btnOK"));
+                XInput.Click(C(box, "btnOK"));
             });
             Assert.Equal(DialogResult.OK, result);
         }

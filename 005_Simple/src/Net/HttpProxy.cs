@@ -1,5 +1,4 @@
 using System;
-using System.Net;
 using System.Net.Sockets;
 using System.Text;
 
@@ -10,11 +9,6 @@ namespace Simple.Net
     /// </summary>
     public class HttpProxy : ProxyBase
     {
-        private string _host;
-        private int _port;
-        private string _uid;
-        private string _pwd;
-
         /// <summary>
         /// 不需验证的 HTTP 代理。
         /// </summary>
@@ -33,11 +27,8 @@ namespace Simple.Net
         /// <param name="uid">用户名，为空时不验证</param>
         /// <param name="pwd">密码（明文）</param>
         public HttpProxy(string host, int port, string uid, string pwd)
+            : base(host, port, 80, uid, pwd)
         {
-            _host = host;
-            _port = port > 0 ? port : 80;
-            _uid = uid;
-            _pwd = pwd;
         }
 
         /// <summary>
@@ -45,11 +36,8 @@ namespace Simple.Net
         /// </summary>
         public override Socket ContactDest(string host, int port)
         {
-            Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            try
+            return ContactProxy(s =>
             {
-                s.Connect(new IPEndPoint(IPAddress.Parse(SimUtils.GetContactHost(_host, null)), _port));
-
                 StringBuilder req = new StringBuilder();
                 req.AppendFormat("CONNECT {0}:{1} HTTP/1.1\r\nHost: {0}:{1}\r\n", host, port);
                 if (!string.IsNullOrEmpty(_uid))
@@ -78,13 +66,7 @@ namespace Simple.Net
                 {
                     throw new Exception(string.Format("HTTP代理拒绝连接到“{0}:{1}”：{2}", host, port, status));
                 }
-            }
-            catch
-            {
-                s.Close();
-                throw;
-            }
-            return s;
+            });
         }
     }
 }

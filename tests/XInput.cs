@@ -4,17 +4,21 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 
-namespace Tests.Forms
+namespace Tests
 {
     /// <summary>
-    /// 在 Xvfb 中显示窗体、截取控件图像，并经 XTEST 扩展送出真实的鼠标与键盘输入（控件读的是 X 的指针与按键状态）。
+    /// 在 Xvfb 中显示窗体、截取控件图像，并经 XTEST 扩展送出真实的鼠标与键盘输入（控件读的是 X 的指针位置与按键状态）。
     /// </summary>
-    static class Ui
+    static class XInput
     {
         [DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
         [DllImport("libX11.so.6")] static extern int XFlush(IntPtr display);
         [DllImport("libX11.so.6")] static extern IntPtr XStringToKeysym(string name);
         [DllImport("libX11.so.6")] static extern byte XKeysymToKeycode(IntPtr display, IntPtr keysym);
+        [DllImport("libX11.so.6")] static extern IntPtr XDefaultRootWindow(IntPtr display);
+        [DllImport("libX11.so.6")] static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
+        [DllImport("libX11.so.6")] static extern int XChangeProperty(IntPtr display, IntPtr w, IntPtr property, IntPtr type, int format, int mode, ref IntPtr data, int n);
+        [DllImport("libX11.so.6")] static extern int XDeleteProperty(IntPtr display, IntPtr w, IntPtr property);
         [DllImport("libXtst.so.6")] static extern int XTestFakeMotionEvent(IntPtr display, int screen, int x, int y, UIntPtr delay);
         [DllImport("libXtst.so.6")] static extern int XTestFakeButtonEvent(IntPtr display, uint button, bool press, UIntPtr delay);
         [DllImport("libXtst.so.6")] static extern int XTestFakeKeyEvent(IntPtr display, uint keycode, bool press, UIntPtr delay);
@@ -79,20 +83,46 @@ namespace Tests.Forms
             Pump();
         }
 
-        /// <summary>在控件内的点单击左键。</summary>
-        public static void Click(Control c, int x, int y)
+        static readonly Stopwatch s_sinceClick = new Stopwatch();
+
+        /// <summary>在控件内的点单击左键，不给点时点中央；modifier 为按住的键（X keysym 名，如 "Control_L"）。
+        /// 离上一次单击太近时先稍等，使这次单击不被当作双击。</summary>
+        public static void Click(Control c, int x = -1, int y = -1, string modifier = null)
         {
-            MoveTo(c, x, y);
+            if (s_sinceClick.IsRunning) Pump(SystemInformation.DoubleClickTime + 100 - (int)Math.Min(s_sinceClick.ElapsedMilliseconds, int.MaxValue));
+            if (modifier != null) Key(modifier, true);
+            MoveTo(c, x < 0 ? c.Width / 2 : x, y < 0 ? c.Height / 2 : y);
             Button(true);
             Button(false);
+            if (modifier != null) Key(modifier, false);
+            s_sinceClick.Restart();
         }
 
-        /// <summary>按一下某个键（X keysym 名，如 "a"、"5"、"Tab"）。</summary>
-        public static void Key(string keysym)
+        /// <summary>按下或松开一个键（X keysym 名，如 "a"、"5"、"Tab"）。</summary>
+        public static void Key(string keysym, bool press)
         {
             var code = XKeysymToKeycode(Display, XStringToKeysym(keysym));
-            XTestFakeKeyEvent(Display, code, true, UIntPtr.Zero);
-            XTestFakeKeyEvent(Display, code, false, UIntPtr.Zero);
+            XTestFakeKeyEvent(Display, code, press, UIntPtr.Zero);
+            XFlush(Display);
+            Pump();
+        }
+
+        /// <summary>按一下一个键。</summary>
+        public static void Key(string keysym)
+        {
+            Key(keysym, true);
+            Key(keysym, false);
+        }
+
+        /// <summary>
+        /// 代替窗口管理器（Xvfb 中没有）在根窗口上记下活动窗口（_NET_ACTIVE_WINDOW），Form.ActiveForm 由此读出；
+        /// 给 null 时删去该记录。
+        /// </summary>
+        public static void Activate(Form f)
+        {
+            IntPtr root = XDefaultRootWindow(Display), atom = XInternAtom(Display, "_NET_ACTIVE_WINDOW", false), w = f == null ? IntPtr.Zero : f.Handle;
+            if (f == null) XDeleteProperty(Display, root, atom);
+            else XChangeProperty(Display, root, atom, (IntPtr)33 /* XA_WINDOW */, 32, 0, ref w, 1);
             XFlush(Display);
             Pump();
         }
