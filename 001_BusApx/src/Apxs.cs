@@ -45,6 +45,8 @@ namespace Bus.Apx
                     // split panel, depending on whether the module returns null for that part.
                     StatusBarPanel.Child = value.StatusBar;
                     RightSitebarPanel.Child = value.RightSitebar;
+                    // 框架对象所用的环境已设置好。
+                    value.Initialize();
                 }
                 else
                 {

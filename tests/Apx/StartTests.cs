@@ -142,7 +142,8 @@ namespace Tests.Apx
             public string ApxName { get; private set; }
             public Control StatusBar { get; private set; }
             public Control RightSitebar { get; private set; }
-            public void Initialize() { }
+            public int Initialized;
+            public void Initialize() { Initialized++; }
         }
 
         [Fact]
@@ -168,6 +169,7 @@ namespace Tests.Apx
                 Assert.Same((Panel)Apxs.RightSitebarPanel, side.Parent);
                 Assert.True(Apxs.VisibleStatusBar && Apxs.VisibleRightSitebar);
                 Assert.True(bar.Visible && side.Visible && bar.Height > 0 && side.Width > 0);
+                Assert.Equal(1, full.Initialized);
 
                 Apxs.CurrentApx = bare;
                 Pump();
