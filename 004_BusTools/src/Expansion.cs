@@ -16,7 +16,7 @@ namespace Bus.Tools
         /// </summary>
         public static bool IsNullOrEmpty(string s)
         {
-            return string.IsNullOrEmpty(s);
+            return Simple.Expansion.IsNullOrEmpty(s);
         }
 
         /// <summary>
@@ -24,23 +24,7 @@ namespace Bus.Tools
         /// </summary>
         public static int ToInt32(object o, int def)
         {
-            int ret;
-            if (o == null || o is DBNull)
-            {
-                return def;
-            }
-            if (o is IConvertible && !(o is string))
-            {
-                try
-                {
-                    return Convert.ToInt32(o);
-                }
-                catch
-                {
-                    return def;
-                }
-            }
-            return int.TryParse(o.ToString().Trim(), out ret) ? ret : def;
+            return Simple.Expansion.ToInt32(o, def);
         }
 
         /// <summary>

@@ -53,23 +53,7 @@ namespace Simple
         /// </summary>
         public static int ToInt32(this object o, int def)
         {
-            if (o == null || o is DBNull)
-            {
-                return def;
-            }
-            if (!(o is string) && o is IConvertible)
-            {
-                try
-                {
-                    return Convert.ToInt32(o, CultureInfo.InvariantCulture);
-                }
-                catch
-                {
-                    return def;
-                }
-            }
-            int r;
-            return int.TryParse(o.ToString().Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out r) ? r : def;
+            return ToNumber(o, def, NumberStyles.Integer, int.TryParse);
         }
 
         /// <summary>
@@ -77,29 +61,23 @@ namespace Simple
         /// </summary>
         public static float ToFloat(this object o, float def = 0f)
         {
-            if (o == null || o is DBNull)
-            {
-                return def;
-            }
-            if (!(o is string) && o is IConvertible)
-            {
-                try
-                {
-                    return Convert.ToSingle(o, CultureInfo.InvariantCulture);
-                }
-                catch
-                {
-                    return def;
-                }
-            }
-            float r;
-            return float.TryParse(o.ToString().Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out r) ? r : def;
+            return ToNumber(o, def, NumberStyles.Float, float.TryParse);
         }
 
         /// <summary>
         /// 将对象转换为双精度浮点数，无法转换时返回默认值。
         /// </summary>
         public static double ToDouble(this object o, double def = 0d)
+        {
+            return ToNumber(o, def, NumberStyles.Float, double.TryParse);
+        }
+
+        delegate bool NumberParser<T>(string s, NumberStyles style, IFormatProvider provider, out T result);
+
+        /// <summary>
+        /// 将对象（数值、字符串或其它以文本表示数值的对象）转换为数值类型 T，无法转换时返回默认值。
+        /// </summary>
+        static T ToNumber<T>(object o, T def, NumberStyles style, NumberParser<T> parse)
         {
             if (o == null || o is DBNull)
             {
@@ -109,15 +87,15 @@ namespace Simple
             {
                 try
                 {
-                    return Convert.ToDouble(o, CultureInfo.InvariantCulture);
+                    return (T)Convert.ChangeType(o, typeof(T), CultureInfo.InvariantCulture);
                 }
                 catch
                 {
                     return def;
                 }
             }
-            double r;
-            return double.TryParse(o.ToString().Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out r) ? r : def;
+            T r;
+            return parse(o.ToString().Trim(), style, CultureInfo.InvariantCulture, out r) ? r : def;
         }
 
         /// <summary>

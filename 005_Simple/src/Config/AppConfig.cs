@@ -117,15 +117,6 @@ namespace Simple.Config
         #endregion
 
         /// <summary>
-        /// 从指定的配置文件加载配置，数据库配置保存在主数据库中。
-        /// </summary>
-        /// <param name="configFile">配置文件路径。</param>
-        public AppConfig(string configFile)
-            : this(configFile, SQLiter.MainDBFile)
-        {
-        }
-
-        /// <summary>
         /// 从指定的配置文件加载配置，数据库配置保存在指定的数据库文件中。
         /// </summary>
         /// <param name="configFile">配置文件路径；为 null 或文件不存在时为空配置。</param>

@@ -146,21 +146,7 @@ namespace Simple.DB
 
         object GetScalar(string sqlStr, List<SQLQuery.Parameter> pars, SQLQuery query)
         {
-            Open();
-            SQLiteCommand comm = NewCommand(sqlStr, pars, null);
-            try
-            {
-                return comm.ExecuteScalar();
-            }
-            catch (Exception ex)
-            {
-                throw new Exception(string.Format(TextEncoder.CurrentCultureInfo, "GetScalar异常:\r\n{0};\r\n错误信息:{1};", query == null ? sqlStr : query.Message(), ex.ToString()), ex);
-            }
-            finally
-            {
-                comm.Dispose();
-                Done();
-            }
+            return Query("GetScalar", sqlStr, pars, query, comm => comm.ExecuteScalar());
         }
 
         /// <summary>
@@ -181,9 +167,7 @@ namespace Simple.DB
 
         object[] GetRow(string sqlStr, List<SQLQuery.Parameter> pars, SQLQuery query)
         {
-            Open();
-            SQLiteCommand comm = NewCommand(sqlStr, pars, null);
-            try
+            return Query("GetRow", sqlStr, pars, query, comm =>
             {
                 using (SQLiteDataReader dr = comm.ExecuteReader())
                 {
@@ -195,16 +179,7 @@ namespace Simple.DB
                     }
                     return null;
                 }
-            }
-            catch (Exception ex)
-            {
-                throw new Exception(string.Format(TextEncoder.CurrentCultureInfo, "GetRow异常:\r\n{0};\r\n错误信息:{1};", query == null ? sqlStr : query.Message(), ex.ToString()), ex);
-            }
-            finally
-            {
-                comm.Dispose();
-                Done();
-            }
+            });
         }
 
         /// <summary>
@@ -212,9 +187,7 @@ namespace Simple.DB
         /// </summary>
         public object[] GetField(string sqlStr)
         {
-            Open();
-            SQLiteCommand comm = NewCommand(sqlStr, null, null);
-            try
+            return Query("GetField", sqlStr, null, null, comm =>
             {
                 using (SQLiteDataReader dr = comm.ExecuteReader())
                 {
@@ -225,16 +198,7 @@ namespace Simple.DB
                     }
                     return list.ToArray();
                 }
-            }
-            catch (Exception ex)
-            {
-                throw new Exception(string.Format(TextEncoder.CurrentCultureInfo, "GetField异常:\r\n{0};\r\n错误信息:{1};", sqlStr, ex.ToString()), ex);
-            }
-            finally
-            {
-                comm.Dispose();
-                Done();
-            }
+            });
         }
 
         /// <summary>
@@ -255,9 +219,7 @@ namespace Simple.DB
 
         List<object[]> GetArray(string sqlStr, List<SQLQuery.Parameter> pars, SQLQuery query)
         {
-            Open();
-            SQLiteCommand comm = NewCommand(sqlStr, pars, null);
-            try
+            return Query("GetArray", sqlStr, pars, query, comm =>
             {
                 using (SQLiteDataReader dr = comm.ExecuteReader())
                 {
@@ -273,10 +235,23 @@ namespace Simple.DB
                     } while (dr.NextResult());
                     return list;
                 }
+            });
+        }
+
+        /// <summary>
+        /// 打开连接执行一次查询；出错时以方法名和 SQL 包装异常；执行后释放命令（未保持连接时关闭连接）。
+        /// </summary>
+        T Query<T>(string name, string sqlStr, List<SQLQuery.Parameter> pars, SQLQuery query, Func<SQLiteCommand, T> read)
+        {
+            Open();
+            SQLiteCommand comm = NewCommand(sqlStr, pars, null);
+            try
+            {
+                return read(comm);
             }
             catch (Exception ex)
             {
-                throw new Exception(string.Format(TextEncoder.CurrentCultureInfo, "GetArray异常:\r\n{0};\r\n错误信息:{1};", query == null ? sqlStr : query.Message(), ex.ToString()), ex);
+                throw new Exception(string.Format(TextEncoder.CurrentCultureInfo, "{0}异常:\r\n{1};\r\n错误信息:{2};", name, query == null ? sqlStr : query.Message(), ex.ToString()), ex);
             }
             finally
             {
