@@ -61,17 +61,9 @@ namespace Simple.Forms
             ILFormColorTable table = e.DcForm.ColorTable;
             Rectangle r = e.ClipRectangle;
             int radius = e.DcForm.WindowState == FormWindowState.Maximized ? 0 : RADIUS;
-            using (GraphicsPath path = PaintHelper.CreateRoundPath(r, radius, RoundStyle.Top))
-            using (Pen pen = new Pen(table.Border))
-            {
-                e.Graphics.DrawPath(pen, path);
-            }
+            PaintHelper.DrawBorder(e.Graphics, table.Border, r, 1, radius, RoundStyle.Top);
             r.Inflate(-1, -1);
-            using (GraphicsPath path = PaintHelper.CreateRoundPath(r, radius, RoundStyle.Top))
-            using (Pen pen = new Pen(table.InnerBorder))
-            {
-                e.Graphics.DrawPath(pen, path);
-            }
+            PaintHelper.DrawBorder(e.Graphics, table.InnerBorder, r, 1, radius, RoundStyle.Top);
         }
 
         /// <summary>

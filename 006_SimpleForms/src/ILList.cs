@@ -267,7 +267,7 @@ namespace Simple.Forms
         /// </summary>
         [Category("外观")]
         [DefaultValue(false)]
-        public bool ShowCheckBoxes
+        public bool ShowCheckBox
         {
             get { return _showCheckBoxes; }
             set

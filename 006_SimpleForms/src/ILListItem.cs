@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
-using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using System.Windows.Forms.Layout;
 using Simple.Forms.Drawing;
@@ -68,7 +67,7 @@ namespace Simple.Forms
         /// 获取列表中的下一项；最后一项为 null。
         /// </summary>
         [Browsable(false)]
-        public ILListItem Next
+        internal ILListItem Next
         {
             get { return _next; }
         }
@@ -166,7 +165,7 @@ namespace Simple.Forms
             get
             {
                 ILList list = List;
-                if (list == null || !list.ShowCheckBoxes) return Rectangle.Empty;
+                if (list == null || !list.ShowCheckBox) return Rectangle.Empty;
                 return new Rectangle(3, (Height - CheckSize) / 2, CheckSize, CheckSize);
             }
         }
@@ -296,14 +295,8 @@ namespace Simple.Forms
                 if (!_selected) c = Color.FromArgb(96, c);
                 else if (!Parent.Focused) c = ControlPaint.Light(c);
                 Rectangle r = new Rectangle(0, 0, rect.Width - 1, rect.Height - 1);
-                using (GraphicsPath path = PaintHelper.CreateRoundPath(r, 4, RoundStyle.All, true))
-                {
-                    using (Brush b = new LinearGradientBrush(rect, Color.FromArgb(c.A, ControlPaint.LightLight(c)), c, 90f))
-                    {
-                        g.FillPath(b, path);
-                    }
-                    if (_selected) PaintHelper.DrawBorder(g, ControlPaint.Dark(c), path, 1);
-                }
+                SControlRender.DrawGradient(g, r, Color.FromArgb(c.A, ControlPaint.LightLight(c)), c, 90, 4, RoundStyle.All);
+                if (_selected) PaintHelper.DrawBorder(g, ControlPaint.Dark(c), r, 1, 4);
             }
 
             Rectangle check = CheckRect;

@@ -66,15 +66,6 @@ namespace Bus.Start
         }
 
         /// <summary>
-        /// 获取或设置是否显示复选框。
-        /// </summary>
-        public bool ShowCheckBox
-        {
-            get { return ShowCheckBoxes; }
-            set { ShowCheckBoxes = value; }
-        }
-
-        /// <summary>
         /// 只选中指定id的学生（没有该学生时清除选择）。
         /// </summary>
         public void SetSelection(int id)
@@ -166,9 +157,7 @@ namespace Bus.Start
             Items.Clear();
             foreach (ChildInfo c in ChildInfo.CurrentChildren)
             {
-                ILListItem item = new ILListItem(c.Name) { Tag = c };
-                item.SubItems.Add(c.StuNum);
-                Items.Add(item);
+                Items.Add(new[] { c.Name, c.StuNum }).Tag = c;
             }
         }
     }

@@ -77,7 +77,7 @@ namespace Tests.List
         {
             Form form;
             var list = ShowList(out form);
-            list.ShowCheckBoxes = true;
+            list.ShowCheckBox = true;
             list.ShowHeaderCheckBox = true;
             try
             {
