@@ -21,17 +21,16 @@ namespace StandInServer
         public string Query { get; private set; }
         public Dictionary<string, string> Headers { get; private set; }
         public byte[] Body { get; private set; }
-        public ServerState State { get; private set; }
         public string WwwRoot { get; private set; }
         public bool Responded { get; private set; }
 
-        internal static HttpCall Read(Stream s, ServerState state, string wwwRoot)
+        internal static HttpCall Read(Stream s, string wwwRoot)
         {
             string line = ReadLine(s);
             if (string.IsNullOrEmpty(line)) return null;
             string[] parts = line.Split(' ');
             if (parts.Length < 3) throw new InvalidDataException("bad request line");
-            var call = new HttpCall { _stream = s, State = state, WwwRoot = wwwRoot, Verb = parts[0].ToUpperInvariant(),
+            var call = new HttpCall { _stream = s, WwwRoot = wwwRoot, Verb = parts[0].ToUpperInvariant(),
                 Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase) };
             string target = parts[1];
             if (target.StartsWith("http://", StringComparison.OrdinalIgnoreCase))
@@ -62,6 +61,13 @@ namespace StandInServer
             }
             else call.Body = new byte[0];
             return call;
+        }
+
+        /// <summary>www 目录下已有的文件（rel 为其中的相对路径）；出了该目录或不存在时为 null。</summary>
+        public string WwwFile(string rel)
+        {
+            string full = System.IO.Path.GetFullPath(System.IO.Path.Combine(WwwRoot, rel.TrimStart('/')));
+            return full.StartsWith(WwwRoot, StringComparison.Ordinal) && File.Exists(full) ? full : null;
         }
 
         /// <summary>请求头的值；没有时为 null。</summary>

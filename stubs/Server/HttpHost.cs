@@ -7,7 +7,7 @@
 //     public class DownloadHandler : IHttpHandler
 //     {
 //         public void Serve(HttpCall call)       // call.Path, call.Query (raw text after '?'), call.Headers,
-//         {                                      // call.Body, call.State (shared ServerState), call.WwwRoot
+//         {                                      // call.Body, call.WwwRoot, call.WwwFile(relative path)
 //             call.SendFile(path);               // 200 or 206 with Range; or call.Send(status, type, bytes)
 //         }
 //     }
@@ -27,12 +27,10 @@ namespace StandInServer
     public class HttpHost : TcpHost
     {
         private readonly Dictionary<string, IHttpHandler> _handlers = new Dictionary<string, IHttpHandler>(StringComparer.OrdinalIgnoreCase);
-        private readonly ServerState _state;
 
-        public HttpHost(int port, string wwwRoot, ServerState state)
+        public HttpHost(int port, string wwwRoot)
             : base("http", SocketShutdown.Both)
         {
-            _state = state;
             WwwRoot = Path.GetFullPath(wwwRoot);
             Directory.CreateDirectory(WwwRoot);
             foreach (Type t in typeof(HttpHost).Assembly.GetTypes())
@@ -51,7 +49,7 @@ namespace StandInServer
             {
                 using (var ns = new NetworkStream(s, false))
                 {
-                    HttpCall call = HttpCall.Read(ns, _state, WwwRoot);
+                    HttpCall call = HttpCall.Read(ns, WwwRoot);
                     if (call == null) return;
                     IHttpHandler h;
                     try
@@ -76,9 +74,8 @@ namespace StandInServer
         /// <summary>www 目录下的文件（不能出此目录）。</summary>
         private static void ServeFile(HttpCall call)
         {
-            string rel = Uri.UnescapeDataString(call.Path).TrimStart('/');
-            string full = Path.GetFullPath(Path.Combine(call.WwwRoot, rel));
-            if (!full.StartsWith(call.WwwRoot, StringComparison.Ordinal) || !File.Exists(full))
+            string full = call.WwwFile(Uri.UnescapeDataString(call.Path));
+            if (full == null)
             {
                 call.SendText(404, "Not found: " + call.Path);
                 return;

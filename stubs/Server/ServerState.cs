@@ -91,12 +91,6 @@ namespace StandInServer
             Teacher t;
             return session != null && _sessions.TryGetValue(session, out t) ? t : null;
         }
-
-        /// <summary>结束一个会话（之后用它的调用得到应答码 6）。</summary>
-        public void EndSession(string session)
-        {
-            _sessions.Remove(session);
-        }
     }
 
     public class Teacher

@@ -31,7 +31,7 @@ namespace StandInServer
             string home = Path.GetDirectoryName(typeof(StandIn).Assembly.Location);
             State = new ServerState(dataDir ?? Path.Combine(home, "Data"), charSet);
             s_thhp = new ThhpServer(thhpPort, State);
-            s_http = new HttpHost(httpPort, wwwRoot ?? Path.Combine(home, "www"), State);
+            s_http = new HttpHost(httpPort, wwwRoot ?? Path.Combine(home, "www"));
         }
 
         public static void Stop()

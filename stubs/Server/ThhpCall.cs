@@ -1,17 +1,11 @@
 // Stand-in for the product's THHP server: one received request (see ThhpDispatcher.cs for the pattern).
-using System;
-using System.Net.Sockets;
-using System.Text;
-
 namespace StandInServer
 {
     /// <summary>
-    /// 一次 THHP 请求：服务、方法、参数文本、会话码、扩展头，以及共享状态。
+    /// 一次 THHP 请求：服务、方法、参数文本、会话码，以及共享状态。
     /// </summary>
     public class ThhpCall
     {
-        internal Socket Socket;
-
         public string Service { get; internal set; }
         public string Method { get; internal set; }
         public string FullName { get { return Service + ":" + Method; } }
@@ -19,11 +13,8 @@ namespace StandInServer
         public string[] Args { get; internal set; }
         /// <summary>8 字节会话码（未登录时为 8 个空格），原样。</summary>
         public string Session { get; internal set; }
-        /// <summary>请求的扩展头文本（如 "V=&lt;OEM id&gt;"）。</summary>
-        public string ExtendHeader { get; internal set; }
         public int ClientVersion { get; internal set; }
         public bool KeepAlive { get; internal set; }
-        public Encoding CharSet { get; internal set; }
         /// <summary>会话所属的教师；无有效会话时为 null。</summary>
         public Teacher Teacher { get; internal set; }
         public ServerState State { get; internal set; }
@@ -39,14 +30,6 @@ namespace StandInServer
         {
             int v;
             return int.TryParse(Arg(i), out v) ? v : def;
-        }
-
-        /// <summary>读取客户端在请求之后发来的原始字节（THHPRequest.SendBytes / SendStream）。</summary>
-        public byte[] ReadRaw(int count)
-        {
-            byte[] buf = new byte[count];
-            ThhpServer.ReadFully(Socket, buf, count);
-            return buf;
         }
     }
 }

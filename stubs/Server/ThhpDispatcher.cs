@@ -25,8 +25,6 @@
 //      call.State.Data("<Name>") (an XElement, loaded once per server start; change it in place if calls change it).
 //      The shared data (teachers, garden, class + term, children, sessions) sits in ServerState, seeded from
 //      Data/UserService.xml.
-//   3. A method that receives bytes sent after the request (THHPRequest.SendBytes / SendStream) reads them with
-//      call.ReadRaw(count). ThhpReply.Data(bytes) sends a binary reply, split into 64 KB packages.
 //
 // HTTP paths (u.do, img.do, SOAP ...) follow the same pattern: a class in Http/<Name>.cs with [HttpPath("/u.do")]
 // implementing IHttpHandler; see HttpHost.cs. Anything else under the HTTP port is a plain file from the www folder.

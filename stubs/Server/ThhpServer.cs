@@ -14,9 +14,6 @@ namespace StandInServer
     /// </summary>
     public class ThhpServer : TcpHost
     {
-        /// <summary>二进制应答的分包长度。</summary>
-        public const int PackageSize = 64 * 1024;
-
         private readonly ThhpDispatcher _dispatcher;
         private readonly ServerState _state;
 
@@ -37,7 +34,7 @@ namespace StandInServer
                     ThhpCall call = ReadRequest(s);
                     if (call == null) break;
                     ThhpReply reply = _dispatcher.Dispatch(call);
-                    WriteReply(s, reply, call.CharSet);
+                    WriteReply(s, reply, _state.CharSet);
                     if (!call.KeepAlive) break;
                 }
             }
@@ -69,9 +66,7 @@ namespace StandInServer
             ScrambleRefer.ScrambleBytes(head, num, 17, 4);           // 体长
             var call = new ThhpCall
             {
-                Socket = s,
                 State = _state,
-                CharSet = cs,
                 ClientVersion = BitConverter.ToInt32(head, 4),
                 KeepAlive = head[8] != 0,
                 Session = cs.GetString(head, 9, 8),
@@ -81,12 +76,10 @@ namespace StandInServer
             byte[] b = new byte[total];
             ReadFully(s, b, total);
 
-            // 扩展头：ushort 长度（数扰乱）+ 文本（体扰乱）
+            // 扩展头：ushort 长度（数扰乱）+ 文本（不用，跳过）
             int p = 0;
             ScrambleRefer.ScrambleBytes(b, num, p, 2);
-            int len = BitConverter.ToUInt16(b, p); p += 2;
-            ScrambleRefer.ScrambleBytes(b, body, p, len);
-            call.ExtendHeader = cs.GetString(b, p, len); p += len;
+            int len = BitConverter.ToUInt16(b, p); p += 2 + len;
 
             // 方法全名：1 字节长度（数扰乱）+ 文本（体扰乱）
             len = b[p] ^ num; p++;
@@ -111,39 +104,27 @@ namespace StandInServer
         }
 
         /// <summary>
-        /// 写应答，每包："THHP"、int16 应答码（明文）、2 字节种子、ushort 扩展头长度（数扰乱）、扩展头（体扰乱）、
-        /// 12 字节包数/序号/包长（数扰乱）、包体（前 ScrambleLength 字节体扰乱，为 0 时全部）。每包一个新种子。
+        /// 写应答（一个包）："THHP"、int16 应答码（明文）、2 字节种子、ushort 扩展头长度 0（数扰乱）、
+        /// 12 字节包数 1/序号 0/包长（数扰乱）、包体（前 ScrambleLength 字节体扰乱，为 0 时全部）。
         /// </summary>
         internal static void WriteReply(Socket s, ThhpReply reply, Encoding cs)
         {
-            byte[] data = reply.GetBody(cs);
-            int count = reply.Bytes == null || data.Length == 0 ? 1 : (data.Length + PackageSize - 1) / PackageSize;
-            int size = reply.Bytes == null ? data.Length : PackageSize;
-            byte[] ext = cs.GetBytes(reply.ExtendHeader ?? "");
-            for (int seq = 0; seq < count; seq++)
-            {
-                var seed = new ScrambleRefer();
-                byte num = seed.NumberScramble, body = seed.BodyScramble;
-                int off = seq * size, plen = Math.Min(size, data.Length - off);
-                var ms = new MemoryStream(26 + ext.Length + plen);
-                ms.Write(Encoding.ASCII.GetBytes("THHP"), 0, 4);
-                ms.Write(BitConverter.GetBytes(reply.Code), 0, 2);
-                ms.Write(seed.ScrambleSource, 0, 2);
-                ms.Write(ScrambleRefer.ScrambleBytes(BitConverter.GetBytes((ushort)ext.Length), num), 0, 2);
-                ms.Write(ScrambleRefer.ScrambleBytes((byte[])ext.Clone(), body), 0, ext.Length);
-                byte[] nums = new byte[12];
-                BitConverter.GetBytes(count).CopyTo(nums, 0);
-                BitConverter.GetBytes(seq).CopyTo(nums, 4);
-                BitConverter.GetBytes(plen).CopyTo(nums, 8);
-                ms.Write(ScrambleRefer.ScrambleBytes(nums, num), 0, 12);
-                byte[] pkg = new byte[plen];
-                Buffer.BlockCopy(data, off, pkg, 0, plen);
-                ScrambleRefer.ScrambleBytes(pkg, body, seed.ScrambleLength > 0 ? seed.ScrambleLength : plen);
-                ms.Write(pkg, 0, plen);
-                byte[] all = ms.ToArray();
-                int sent = 0;
-                while (sent < all.Length) sent += s.Send(all, sent, all.Length - sent, SocketFlags.None);
-            }
+            byte[] pkg = cs.GetBytes(reply.Text);
+            var seed = new ScrambleRefer();
+            byte num = seed.NumberScramble, body = seed.BodyScramble;
+            var ms = new MemoryStream(20 + pkg.Length);
+            ms.Write(Encoding.ASCII.GetBytes("THHP"), 0, 4);
+            ms.Write(BitConverter.GetBytes(reply.Code), 0, 2);
+            ms.Write(seed.ScrambleSource, 0, 2);
+            byte[] nums = new byte[14];
+            BitConverter.GetBytes(1).CopyTo(nums, 2);
+            BitConverter.GetBytes(pkg.Length).CopyTo(nums, 10);
+            ms.Write(ScrambleRefer.ScrambleBytes(nums, num), 0, 14);
+            ScrambleRefer.ScrambleBytes(pkg, body, seed.ScrambleLength > 0 ? seed.ScrambleLength : pkg.Length);
+            ms.Write(pkg, 0, pkg.Length);
+            byte[] all = ms.ToArray();
+            int sent = 0;
+            while (sent < all.Length) sent += s.Send(all, sent, all.Length - sent, SocketFlags.None);
         }
 
         internal static bool ReadFully(Socket s, byte[] buf, int count, bool eofOk = false)

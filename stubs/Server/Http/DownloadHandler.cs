@@ -7,15 +7,8 @@ namespace StandInServer
         public void Serve(HttpCall call)
         {
             ScrambledPath p;
-            try { p = ScrambledPath.Parse(call.Query); }
-            catch (System.Exception e) { call.SendText(400, "Bad path: " + e.Message); return; }
-            string file = p.FileUnder(call.WwwRoot);
-            if (file == null || !System.IO.File.Exists(file))
-            {
-                call.SendText(404, "Not found: " + p.Path);
-                return;
-            }
-            call.SendFile(file);
+            string file = ScrambledPath.Find(call, out p);
+            if (file != null) call.SendFile(file);
         }
     }
 }

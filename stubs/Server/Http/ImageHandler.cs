@@ -14,14 +14,8 @@ namespace StandInServer
         public void Serve(HttpCall call)
         {
             ScrambledPath p;
-            try { p = ScrambledPath.Parse(call.Query); }
-            catch (Exception e) { call.SendText(400, "Bad path: " + e.Message); return; }
-            string file = p.FileUnder(call.WwwRoot);
-            if (file == null || !File.Exists(file))
-            {
-                call.SendText(404, "Not found: " + p.Path);
-                return;
-            }
+            string file = ScrambledPath.Find(call, out p);
+            if (file == null) return;
             using (Image src = Image.FromFile(file))
             {
                 double k = 1;

@@ -2,9 +2,9 @@
 // ("__Y_<rand>__E_<time>__S_<base64>[__M_<w<<16|h>]") for u.do and img.do.
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Text;
 using System.Text.RegularExpressions;
+using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using Simple.Net;
 
 namespace StandInServer
@@ -25,7 +25,7 @@ namespace StandInServer
         public int Width { get; private set; }
         public int Height { get; private set; }
 
-        /// <summary>解开查询文本；格式不对时抛出 FormatException / InvalidDataException。</summary>
+        /// <summary>解开查询文本；格式不对时抛出异常。</summary>
         public static ScrambledPath Parse(string query)
         {
             Match m = s_pat.Match(Uri.UnescapeDataString(query));
@@ -45,32 +45,27 @@ namespace StandInServer
         }
 
         /// <summary>
-        /// www 目录下的文件；路径出了该目录时为 null。
+        /// 解开请求的查询文本，找到 www 目录下的文件；格式不对时应答 400，文件不在（或出了该目录）时应答 404，都返回 null。
         /// </summary>
-        public string FileUnder(string wwwRoot)
+        public static string Find(HttpCall call, out ScrambledPath p)
         {
-            string full = System.IO.Path.GetFullPath(System.IO.Path.Combine(wwwRoot, Path.Replace('\\', '/').TrimStart('/')));
-            return full.StartsWith(wwwRoot, StringComparison.Ordinal) ? full : null;
+            p = null;
+            try { p = Parse(call.Query); }
+            catch (Exception e) { call.SendText(400, "Bad path: " + e.Message); return null; }
+            string file = call.WwwFile(p.Path.Replace('\\', '/'));
+            if (file == null) call.SendText(404, "Not found: " + p.Path);
+            return file;
         }
 
-        /// <summary>zlib（RFC 1950）：2 字节头、deflate 数据、Adler-32 校验。</summary>
+        /// <summary>zlib（RFC 1950）解压，头与 Adler-32 校验不对时抛出。</summary>
         private static byte[] Inflate(byte[] z)
         {
-            if (z.Length < 6 || (z[0] & 0x0F) != 8 || ((z[0] << 8) | z[1]) % 31 != 0 || (z[1] & 0x20) != 0)
-                throw new InvalidDataException("bad zlib header");
-            byte[] data;
-            using (var ds = new DeflateStream(new MemoryStream(z, 2, z.Length - 6), CompressionMode.Decompress))
+            using (var zs = new InflaterInputStream(new MemoryStream(z)))
             using (var ms = new MemoryStream())
             {
-                ds.CopyTo(ms);
-                data = ms.ToArray();
+                zs.CopyTo(ms);
+                return ms.ToArray();
             }
-            uint a = 1, b = 0;
-            foreach (byte x in data) { a = (a + x) % 65521; b = (b + a) % 65521; }
-            int i = z.Length - 4;
-            if ((uint)(z[i] << 24 | z[i + 1] << 16 | z[i + 2] << 8 | z[i + 3]) != (b << 16 | a))
-                throw new InvalidDataException("zlib checksum mismatch");
-            return data;
         }
     }
 }

@@ -1,10 +1,10 @@
 // Stand-in for the product's THHP service "UserCore.ModelService" (record books), over Data/ModelService.xml.
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
+using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 
 namespace StandInServer
 {
@@ -119,12 +119,7 @@ namespace StandInServer
             byte[] data = Encoding.UTF8.GetBytes(text);
             using (var ms = new MemoryStream())
             {
-                ms.WriteByte(0x78); ms.WriteByte(0x9C);
-                using (var ds = new DeflateStream(ms, CompressionMode.Compress, true)) ds.Write(data, 0, data.Length);
-                uint a = 1, b = 0;
-                foreach (byte x in data) { a = (a + x) % 65521; b = (b + a) % 65521; }
-                uint adler = (b << 16) | a;
-                ms.Write(new[] { (byte)(adler >> 24), (byte)(adler >> 16), (byte)(adler >> 8), (byte)adler }, 0, 4);
+                using (var zs = new DeflaterOutputStream(ms) { IsStreamOwner = false }) zs.Write(data, 0, data.Length);
                 return Convert.ToBase64String(ms.ToArray());
             }
         }
@@ -132,9 +127,8 @@ namespace StandInServer
         /// <summary>解压 Compress 的结果。</summary>
         internal static string Decompress(string base64)
         {
-            byte[] z = Convert.FromBase64String(base64 ?? "");
-            using (var ds = new DeflateStream(new MemoryStream(z, 2, z.Length - 2), CompressionMode.Decompress))
-            using (var sr = new StreamReader(ds, Encoding.UTF8))
+            using (var zs = new InflaterInputStream(new MemoryStream(Convert.FromBase64String(base64 ?? ""))))
+            using (var sr = new StreamReader(zs, Encoding.UTF8))
                 return sr.ReadToEnd();
         }
     }
