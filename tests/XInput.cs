@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.Drawing;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
+using Simple.Forms;
 
 namespace Tests
 {
@@ -56,6 +58,30 @@ namespace Tests
                 Application.DoEvents();
                 System.Threading.Thread.Sleep(10);
             } while (sw.ElapsedMilliseconds < ms);
+        }
+
+        /// <summary>调用 show 弹出 MsgBox；对话框显示后在界面线程上执行 act（在其中点按钮关闭它），返回 show 的结果。</summary>
+        public static T WhileShown<T>(Func<T> show, Action<MsgBox> act)
+        {
+            Exception failure = null;
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                MsgBox box = Application.OpenForms.OfType<MsgBox>().FirstOrDefault(f => f.Visible);
+                if (box == null)
+                    return;
+                timer.Stop();
+                Pump(200);
+                try { act(box); }
+                catch (Exception ex) { failure = ex; box.Hide(); }
+            };
+            timer.Start();
+            T result;
+            try { result = show(); }
+            finally { timer.Dispose(); }
+            if (failure != null)
+                throw new Exception("对话框中的检查失败：" + failure.Message, failure);
+            return result;
         }
 
         /// <summary>控件当前外观的图像。</summary>

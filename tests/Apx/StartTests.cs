@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -33,7 +32,6 @@ namespace Tests.Apx
         static void Serve()
         {
             StandIn.Start(0, 0);
-            ReqHelper.ServerHost = "127.0.0.1";
             ReqHelper.ServerTHHPPort = StandIn.ThhpPort;
             string dir = Path.Combine(Path.GetTempPath(), "apx-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -53,15 +51,9 @@ namespace Tests.Apx
                 s_session = ReqHelper.SessionCode;
                 s_relogin = ReqHelper.ReloginArgs;
                 s_main.Show();
-                Pump(300);
+                XInput.Pump(300);
             }
             return s_main;
-        }
-
-        static void Pump(int ms = 100)
-        {
-            var sw = Stopwatch.StartNew();
-            do { Application.DoEvents(); System.Threading.Thread.Sleep(10); } while (sw.ElapsedMilliseconds < ms);
         }
 
         static string Names(IEnumerable<ChildInfo> children)
@@ -110,23 +102,17 @@ namespace Tests.Apx
         public void P1_WrongPasswordIsShownInAMsgBox()
         {
             string shown = null;
-            var timer = new Timer { Interval = 200 };
-            timer.Tick += (s, e) =>
-            {
-                MsgBox box = Application.OpenForms.OfType<MsgBox>().FirstOrDefault();
-                if (box == null || !box.Visible) return;
-                shown = string.Join("|", All(box).Where(c => c.Visible).Select(c => c.Text));
-                All(box).OfType<Button>().First(b => b.Name == "btnOK").PerformClick();
-            };
             Serve();
-            timer.Start();
             try
             {
-                Assert.Null(Program.Start(new[] { "wangli", "wrong" }));
+                Assert.Null(XInput.WhileShown(() => Program.Start(new[] { "wangli", "wrong" }), box =>
+                {
+                    shown = string.Join("|", All(box).Where(c => c.Visible).Select(c => c.Text));
+                    All(box).OfType<Button>().First(b => b.Name == "btnOK").PerformClick();
+                }));
             }
             finally
             {
-                timer.Dispose();
                 StandIn.Stop();
             }
             Assert.Contains("用户名或密码错误", shown);
@@ -161,7 +147,7 @@ namespace Tests.Apx
             try
             {
                 Apxs.CurrentApx = full;
-                Pump();
+                XInput.Pump();
                 var work = (Panel)Apxs.WorkAreaPanel;
                 Assert.Same(work, full.Parent);
                 Assert.Equal(work.ClientSize, full.Size);
@@ -172,7 +158,7 @@ namespace Tests.Apx
                 Assert.Equal(1, full.Initialized);
 
                 Apxs.CurrentApx = bare;
-                Pump();
+                XInput.Pump();
                 Assert.Same(work, bare.Parent);
                 Assert.Null(full.Parent);
                 Assert.Null(bar.Parent);
@@ -224,7 +210,7 @@ namespace Tests.Apx
 
                 // 鼠标在列表中的行上：勾选框、按点取学生、双击激活。
                 log.Clear();
-                Pump();
+                XInput.Pump();
                 ILListItem row = list.Items[3];
                 Point inList = list.PointToClient(row.PointToScreen(new Point(60, row.Height / 2)));
                 Assert.Equal("刘可欣", cl.GetChildByPoint(inList).Name);
@@ -266,7 +252,7 @@ namespace Tests.Apx
             try
             {
                 MaxC.MaxObject.MainArea = screen;
-                Pump();
+                XInput.Pump();
                 Assert.Same((Panel)Apxs.WorkAreaPanel, screen.Parent);
                 Assert.Same((Panel)Apxs.RightSitebarPanel, screen.RightArea.Parent);
                 Assert.True(Apxs.VisibleRightSitebar);

@@ -15,16 +15,12 @@ namespace Tests.Core
     public class CoreTests : IDisposable
     {
         const string F70 = "7C1D0E55A7B04E7F9A1B2C3D4E5F6A70", F71 = "7C1D0E55A7B04E7F9A1B2C3D4E5F6A71", F72 = "7C1D0E55A7B04E7F9A1B2C3D4E5F6A72";
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "core-" + Guid.NewGuid().ToString("N"));
+        private readonly ToolsEnv _env = new ToolsEnv();
+        private readonly TempDir _dir = new TempDir();
 
         public CoreTests()
         {
-            Directory.CreateDirectory(_dir);
-            StandIn.Start(0, 0);
-            ReqHelper.ServerHost = "127.0.0.1";
-            ReqHelper.ServerTHHPPort = StandIn.ThhpPort;
-            Pather.UserDBFile = Path.Combine(_dir, "user.db");
-            ReqHelper.ReloginArgs = new object[] { "wangli", "wl2024" };
+            Pather.UserDBFile = _dir.File("user.db");
             using (var rp = ReqHelper.Get(ReqHelper.ReloginMethod, ReqHelper.ReloginArgs))
             {
                 string text = rp.ReceiveText();
@@ -35,8 +31,8 @@ namespace Tests.Core
 
         public void Dispose()
         {
-            StandIn.Stop();
-            try { Directory.Delete(_dir, true); } catch { }
+            _env.Dispose();
+            _dir.Dispose();
         }
 
         private static void Sql(string sql, params object[] values)
@@ -76,7 +72,7 @@ namespace Tests.Core
         [Fact]
         public void C2_FilePool_LoadMoveAndRemove()
         {
-            string path = Path.Combine(_dir, "media", "a70.jpg");
+            string path = Path.Combine(_dir.Path, "media", "a70.jpg");
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, "jpeg");
             Sql(@"INSERT INTO Files (FID, ClassID, TermID, TagID, Path, Local, Stus, cLen, Intime) VALUES (@f70, 11, 21, 1, @path, 1, 0, 900, '2024-10-01T08:00:00');

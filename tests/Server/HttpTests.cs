@@ -11,18 +11,18 @@ namespace Tests.Server
     // S9: SOAP through DynamicService; S10: downloads through Simple.Net.HttpClient. Both against the stand-in.
     public class HttpTests : IDisposable
     {
-        private readonly string _tmp = Path.Combine(Path.GetTempPath(), "http-" + Guid.NewGuid().ToString("N"));
+        private readonly TempDir _tmp = new TempDir();
 
         public HttpTests()
         {
-            Directory.CreateDirectory(Path.Combine(_tmp, "www"));
-            StandIn.Start(0, 0, null, Path.Combine(_tmp, "www"));
+            Directory.CreateDirectory(_tmp.File("www"));
+            StandIn.Start(0, 0, null, _tmp.File("www"));
         }
 
         public void Dispose()
         {
             StandIn.Stop();
-            Directory.Delete(_tmp, true);
+            _tmp.Dispose();
         }
 
         [Fact]
@@ -39,9 +39,9 @@ namespace Tests.Server
         {
             byte[] data = new byte[100000];
             new Random(7).NextBytes(data);
-            File.WriteAllBytes(Path.Combine(_tmp, "www", "a.bin"), data);
+            File.WriteAllBytes(Path.Combine(_tmp.Path, "www", "a.bin"), data);
             string url = string.Format("http://127.0.0.1:{0}/a.bin", StandIn.HttpPort);
-            string save = Path.Combine(_tmp, "a.bin");
+            string save = _tmp.File("a.bin");
             var seen = new List<string>();
             long told = 0;
             var hc = new HttpClient();

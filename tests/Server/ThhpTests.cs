@@ -13,12 +13,12 @@ namespace Tests.Server
     // S8: THHP calls through THHPRequest / THHPResponse against the stand-in server.
     public class ThhpTests : IDisposable
     {
-        private readonly string _tmp = Path.Combine(Path.GetTempPath(), "thhp-" + Guid.NewGuid().ToString("N"));
+        private readonly TempDir _tmp = new TempDir();
 
         public void Dispose()
         {
             StandIn.Stop();
-            if (Directory.Exists(_tmp)) Directory.Delete(_tmp, true);
+            _tmp.Dispose();
         }
 
         private static THHPRequest NewRequest(string host)
@@ -67,14 +67,13 @@ namespace Tests.Server
         public void LongReply_ReadAsStream()
         {
             // a class of 200 children makes the login reply well over 4 KB
-            Directory.CreateDirectory(_tmp);
             XElement seed = XElement.Load(Path.Combine(Path.GetDirectoryName(typeof(StandIn).Assembly.Location), "Data", "UserService.xml"));
             XElement cls = seed.Element("garden").Element("class");
             cls.Elements("child").Remove();
             for (int i = 1; i <= 200; i++)
                 cls.Add(new XElement("child", new XAttribute("id", 1000 + i), new XAttribute("sno", "S" + i), new XAttribute("name", "幼儿" + i)));
-            seed.Save(Path.Combine(_tmp, "UserService.xml"));
-            StandIn.Start(0, 0, _tmp);
+            seed.Save(_tmp.File("UserService.xml"));
+            StandIn.Start(0, 0, _tmp.Path);
 
             using (var req = NewRequest("127.0.0.1"))
             {

@@ -13,9 +13,11 @@ namespace Tests.Tools
     {
         readonly ToolsEnv _env = new ToolsEnv();
         readonly string _cfg = Pather.DomainPath + "set.config";
+        readonly string _cfgText;
 
         public UpdaterTests()
         {
+            _cfgText = File.ReadAllText(_cfg);
             Updater.RequestMethod = "UserCore.UpdateService:CheckVersion";
             Updater.RequestArgs = new object[] { "KT" };
             if (Directory.Exists(Pather.TempPath + "Update")) Directory.Delete(Pather.TempPath + "Update", true);
@@ -24,9 +26,7 @@ namespace Tests.Tools
         public void Dispose()
         {
             // 还原程序目录，下次运行仍从 1.0.0.0 更新
-            XElement root = XElement.Load(_cfg);
-            ToolsEnv.SetKey(root, "version", "1.0.0.0");
-            root.Save(_cfg);
+            File.WriteAllText(_cfg, _cfgText);
             File.Delete(Pather.DomainPath + "Res/notes.txt");
             _env.Dispose();
         }

@@ -17,20 +17,19 @@ namespace Tests.Video
     {
         // 文件名第 35 个字符为缩放级数，第 36 个字符为级别（VideoEncoder.ZoomImage 的约定）。
         const string Name = "0123456789abcdef0123456789abcdef_v30";
-        readonly string _dir;
+        readonly TempDir _dir = new TempDir();
 
         public VideoEncoderTests()
         {
-            _dir = Path.Combine(Path.GetTempPath(), "video-" + Guid.NewGuid().ToString("N"));
             foreach (var d in new[] { "tmp", "out", "out2", "thumbs" })
             {
-                Directory.CreateDirectory(Path.Combine(_dir, d));
+                Directory.CreateDirectory(Path.Combine(_dir.Path, d));
             }
         }
 
         public void Dispose()
         {
-            try { Directory.Delete(_dir, true); } catch { }
+            _dir.Dispose();
         }
 
         static int Run(string file, string args)
@@ -47,7 +46,7 @@ namespace Tests.Video
         /// <summary>3 秒、320x240、25 fps、44100 Hz 立体声的 AVI（MPEG-4 / AAC）。</summary>
         string MakeClip()
         {
-            var clip = Path.Combine(_dir, Name + ".avi");
+            var clip = Path.Combine(_dir.Path, Name + ".avi");
             Assert.Equal(0, Run("ffmpeg", "-nostdin -y -f lavfi -i testsrc=size=320x240:rate=25 " +
                 "-f lavfi -i sine=frequency=440:sample_rate=44100 -t 3 -ac 2 -c:v mpeg4 -b:v 400k -c:a aac -b:a 64k \"" +
                 clip + "\""));
@@ -95,7 +94,7 @@ namespace Tests.Video
             Assert.InRange(info.VideoBitRate, 100, 1000);
 
             // 级数 3：原图一张（320x240），另两级由 BitmapSimpleZoom 缩放（长边 1280、960）。
-            var thumbs = Path.Combine(_dir, "thumbs");
+            var thumbs = Path.Combine(_dir.Path, "thumbs");
             VideoEncoder.ZoomImage(1, clip, thumbs, 320, 240);
             foreach (var t in new[] { Tuple.Create("30", 320, 240), Tuple.Create("32", 1280, 960), Tuple.Create("31", 960, 720) })
             {
@@ -106,29 +105,29 @@ namespace Tests.Video
             }
 
             // .avi：mencoder 转 AVI（H.264），拆出 .264 / .aac，再由 mp4creator 合成并优化。
-            var tmp = Path.Combine(_dir, "tmp");
+            var tmp = Path.Combine(_dir.Path, "tmp");
             var enc = new VideoEncoder();
-            var seen = Convert(enc, () => enc.DoConvert(clip, tmp, Path.Combine(_dir, "out"), VideoEncoder.DefaultQuality));
+            var seen = Convert(enc, () => enc.DoConvert(clip, tmp, Path.Combine(_dir.Path, "out"), VideoEncoder.DefaultQuality));
             Assert.Contains(seen, e => e.State == VideoConvertState.Converting && e.Percent > 0);
             Assert.Contains(seen, e => e.State == VideoConvertState.Merging);
             Assert.Equal(VideoConvertState.Done, seen.Last().State);
-            var mp4 = Path.Combine(_dir, "out", Name + ".mp4");
+            var mp4 = Path.Combine(_dir.Path, "out", Name + ".mp4");
             AssertPlayableMp4(mp4);
             Assert.Empty(Directory.GetFiles(tmp));
 
             // .mp4：HandBrakeCLI 扫描不到 10 秒以上的标题，先由 mencoder 压成兼容 AVI，再由 HandBrakeCLI 编码。
             enc = new VideoEncoder();
-            seen = Convert(enc, () => enc.DoConvert(mp4, tmp, Path.Combine(_dir, "out2"), VideoEncoder.LowQuallity));
+            seen = Convert(enc, () => enc.DoConvert(mp4, tmp, Path.Combine(_dir.Path, "out2"), VideoEncoder.LowQuallity));
             Assert.Contains(seen, e => e.State == VideoConvertState.Converting && e.Percent > 0);
             Assert.Equal(VideoConvertState.Done, seen.Last().State);
-            AssertPlayableMp4(Path.Combine(_dir, "out2", Name + ".mp4"));
+            AssertPlayableMp4(Path.Combine(_dir.Path, "out2", Name + ".mp4"));
             Assert.Empty(Directory.GetFiles(tmp));
         }
 
         [Fact]
         public void NotAVideo_IsUnsupported()
         {
-            var file = Path.Combine(_dir, "notes.avi");
+            var file = Path.Combine(_dir.Path, "notes.avi");
             File.WriteAllText(file, "这不是视频。");
             var ex = Assert.Throws<Exception>(() => VideoEncoder.GetInfo(file));
             Assert.Equal("Unsupported video codec.", ex.Message);

@@ -13,30 +13,6 @@ namespace Tests.Window
     /// </summary>
     public class MsgBoxTests
     {
-        /// <summary>调用 show 弹出对话框；对话框显示后在界面线程上执行 act（在其中点按钮关闭它），返回 Show 的结果。</summary>
-        static DialogResult WhileShown(Func<DialogResult> show, Action<MsgBox> act)
-        {
-            Exception failure = null;
-            var timer = new Timer { Interval = 200 };
-            timer.Tick += (s, e) =>
-            {
-                MsgBox box = Application.OpenForms.OfType<MsgBox>().FirstOrDefault(f => f.Visible);
-                if (box == null)
-                    return;
-                timer.Stop();
-                XInput.Pump(200);
-                try { act(box); }
-                catch (Exception ex) { failure = ex; box.Hide(); }
-            };
-            timer.Start();
-            DialogResult result;
-            try { result = show(); }
-            finally { timer.Dispose(); }
-            if (failure != null)
-                throw new Exception("对话框中的检查失败：" + failure.Message, failure);
-            return result;
-        }
-
         static Control C(Form box, string name)
         {
             return box.Controls.Find(name, true).Single();
@@ -45,7 +21,7 @@ namespace Tests.Window
         [Fact]
         public void YesNo_returns_the_clicked_buttons_result()
         {
-            var result = WhileShown(() => MsgBox.Show("要删除这条记录吗？", "确认", MessageBoxButtons.YesNo, MessageBoxIcon.Question), box =>
+            var result = XInput.WhileShown(() => MsgBox.Show("要删除这条记录吗？", "确认", MessageBoxButtons.YesNo, MessageBoxIcon.Question), box =>
             {
                 Assert.True(C(box, "btnYes").Visible && C(box, "btnNo").Visible);
                 Assert.False(C(box, "btnOK").Visible || C(box, "btnCancel").Visible);
@@ -69,7 +45,7 @@ namespace Tests.Window
                 try
                 {
                     Exception ex = ErrBuilder.NewException("E1024", "保存幼儿档案失败。", "请检查网络后重试。", "http://127.0.0.1/help");
-                    var result = WhileShown(() => MsgBox.Show("保存失败", ex), box =>
+                    var result = XInput.WhileShown(() => MsgBox.Show("保存失败", ex), box =>
                     {
                         Assert.Same(main, box.Owner);
                         Assert.Equal(main.ColorTable.BaseBack, box.ColorTable.BaseBack);
@@ -102,7 +78,7 @@ namespace Tests.Window
         public void Alert_checker_box_is_shown_and_written_back()
         {
             var checker = new AlertChecker { CheckText = "以后不再提示", IsChecked = false };
-            var result = WhileShown(() => MsgBox.Show("已清空回收站。", "提示", MessageBoxButtons.OKCancel, MessageBoxIcon.Information, checker), box =>
+            var result = XInput.WhileShown(() => MsgBox.Show("已清空回收站。", "提示", MessageBoxButtons.OKCancel, MessageBoxIcon.Information, checker), box =>
             {
                 var check = (CheckBox)C(box, "uCheck");
                 Assert.True(check.Visible);
@@ -118,7 +94,7 @@ namespace Tests.Window
         [Fact]
         public void A_null_exception_gives_a_plain_box()
         {
-            var result = WhileShown(() => MsgBox.Show("已保存。", "提示", (Exception)null), box =>
+            var result = XInput.WhileShown(() => MsgBox.Show("已保存。", "提示", (Exception)null), box =>
             {
                 Assert.Equal("提示", box.Text);
                 Assert.False(C(box, "lnkDetail").Visible || C(box, "labHlp").Visible || C(box, "lnkHelp").Visible);

@@ -1,13 +1,8 @@
 using System;
-using System.IO;
-using System.Linq;
-using System.Xml.Linq;
 using Bus.Tools;
-using Simple;
-using Simple.Config;
 using StandInServer;
 
-namespace Tests.Tools
+namespace Tests
 {
     /// <summary>
     /// 每个用例：在空闲端口启动替身服务器（自己的 www 目录），ReqHelper 的端口、下载主机与重新登录参数指向它
@@ -16,31 +11,23 @@ namespace Tests.Tools
     public class ToolsEnv : IDisposable
     {
         public const string User = "wangli", Password = "wl2024";
+        readonly TempDir _www = new TempDir();
 
         public ToolsEnv()
         {
-            Www = Path.Combine(Path.GetTempPath(), "tools-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(Www);
-            StandIn.Start(0, 0, null, Www);
+            StandIn.Start(0, 0, null, _www.Path);
             ReqHelper.ServerTHHPPort = StandIn.ThhpPort;
             ReqHelper.DownHost = "http://127.0.0.1:" + StandIn.HttpPort + "/";
             ReqHelper.ReloginArgs = new object[] { User, Password };
         }
 
         /// <summary>HTTP 主机提供文件的目录。</summary>
-        public string Www { get; private set; }
-
-        public static void SetKey(XElement root, string key, string value)
-        {
-            XElement e = root.Elements("set").FirstOrDefault(x => (string)x.Attribute("key") == key);
-            if (e == null) root.AddFirst(e = new XElement("set", new XAttribute("key", key)));
-            e.SetAttributeValue("value", value);
-        }
+        public string Www { get { return _www.Path; } }
 
         public void Dispose()
         {
             StandIn.Stop();
-            try { Directory.Delete(Www, true); } catch { }
+            _www.Dispose();
         }
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace Tests.Simple
+namespace Tests
 {
     /// <summary>
     /// 每个用例自己的临时目录，用完删除。
@@ -10,7 +10,7 @@ namespace Tests.Simple
     {
         public TempDir()
         {
-            Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "simple-" + Guid.NewGuid().ToString("N"));
+            Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path);
         }
 
