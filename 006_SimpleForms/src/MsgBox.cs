@@ -348,7 +348,7 @@ namespace Simple.Forms
                     break;
                 case MessageBoxButtons.RetryCancel:
                     btnRetry.Visible = btnCancel.Visible = true;
-                    btnOK.Visible = btnAbort.Visible = btnYes.Visible = btnNo.Visible = false;
+                    btnOK.Visible = btnAbort.Visible = btnYes.Visible = btnNo.Visible = btnIgnore.Visible = false;
                     btnRetry.Focus();
                     break;
                 case MessageBoxButtons.AbortRetryIgnore:
@@ -596,28 +596,28 @@ namespace Simple.Forms
         /// </summary>
         public static DialogResult Show(string msgText, string caption, Exception ex, MessageBoxButtons button, MessageBoxIcon icon)
         {
-            return Show((ILForm)null, msgText, caption, ErrBuilder.GetErrCode(ex), ErrBuilder.GetHelpMessage(ex), ErrBuilder.GetHelpLink(ex), ex, button, icon);
+            return Show((ILForm)null, msgText, caption, ex == null ? null : ErrBuilder.GetErrCode(ex), ex == null ? null : ErrBuilder.GetHelpMessage(ex), ex == null ? null : ErrBuilder.GetHelpLink(ex), ex, button, icon);
         }
         /// <summary>
         /// 显示消息对话框
         /// </summary>
         public static DialogResult Show(string msgText, string caption, Exception ex, MessageBoxButtons button, MessageBoxIcon icon, AlertChecker alertChecker)
         {
-            return Show((ILForm)null, msgText, caption, ErrBuilder.GetErrCode(ex), ErrBuilder.GetHelpMessage(ex), ErrBuilder.GetHelpLink(ex), ex, button, icon, alertChecker);
+            return Show((ILForm)null, msgText, caption, ex == null ? null : ErrBuilder.GetErrCode(ex), ex == null ? null : ErrBuilder.GetHelpMessage(ex), ex == null ? null : ErrBuilder.GetHelpLink(ex), ex, button, icon, alertChecker);
         }
         /// <summary>
         /// 显示消息对话框
         /// </summary>
         public static DialogResult Show(ILForm owner, string msgText, string caption, Exception ex, MessageBoxButtons button, MessageBoxIcon icon)
         {
-            return Show(owner, msgText, caption, ErrBuilder.GetErrCode(ex), ErrBuilder.GetHelpMessage(ex), ErrBuilder.GetHelpLink(ex), ex, button, icon, null);
+            return Show(owner, msgText, caption, ex == null ? null : ErrBuilder.GetErrCode(ex), ex == null ? null : ErrBuilder.GetHelpMessage(ex), ex == null ? null : ErrBuilder.GetHelpLink(ex), ex, button, icon, null);
         }
         /// <summary>
         /// 显示消息对话框
         /// </summary>
         public static DialogResult Show(ILForm owner, string msgText, string caption, Exception ex, MessageBoxButtons button, MessageBoxIcon icon, AlertChecker alertChecker)
         {
-            return Show(owner, msgText, caption, ErrBuilder.GetErrCode(ex), ErrBuilder.GetHelpMessage(ex), ErrBuilder.GetHelpLink(ex), ex, button, icon, alertChecker);
+            return Show(owner, msgText, caption, ex == null ? null : ErrBuilder.GetErrCode(ex), ex == null ? null : ErrBuilder.GetHelpMessage(ex), ex == null ? null : ErrBuilder.GetHelpLink(ex), ex, button, icon, alertChecker);
         }
 
         /// <summary>

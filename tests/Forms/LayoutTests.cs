@@ -21,8 +21,16 @@ namespace Tests.Forms
             var many = new SLabel { Location = new Point(0, 40), AutoSize = true, MaximumSize = new Size(150, 0), ForeColor = Color.Black,
                 GradientStart = Color.White, GradientEnd = Color.White, BorderColor = Color.Transparent, LightWidth = 0,
                 Text = "幼儿园的孩子们今天在操场上做游戏，老师记录下每个孩子的表现和成长。" };
-            using (var form = XInput.Show(new Size(200, 200), one, many))
+            var line = new SLabel { Location = new Point(0, 170), AutoSize = true, ForeColor = Color.Black, GradientStart = Color.White,
+                GradientEnd = Color.White, BorderColor = Color.Transparent, LightWidth = 0, Text = "确定要删除李小二的成长记录吗？" };
+            using (var form = XInput.Show(new Size(400, 200), one, many, line))
             {
+                var l = XInput.Snap(line);
+                bool tail = false;
+                for (int x = line.Width * 3 / 4; x < line.Width; x++)
+                    for (int y = 0; y < line.Height; y++)
+                        tail |= l.GetPixel(x, y).R < 100;
+                Assert.True(tail, "与标签同宽的一行画全（右四分之一也有字）：" + line.Size);
                 Assert.True(many.Width <= 150, "宽不超过 MaximumSize：" + many.Width);
                 Assert.True(many.Height >= 3 * one.Height, "长文本折成多行：" + one.Height + " / " + many.Height);
                 var b = XInput.Snap(many);

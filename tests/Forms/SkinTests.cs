@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.Windows.Forms;
 using Simple.Forms;
+using Simple.Forms.Drawing;
 using Simple.Imaging;
 using Xunit;
 
@@ -35,6 +36,30 @@ namespace Tests.Forms
                 pnl.GlassFlow = GlassFlow.Bottom;
                 p = XInput.Snap(pnl);
                 Assert.True(XInput.Near(p.GetPixel(60, 10), Color.Blue, 40) && XInput.Near(p.GetPixel(60, 60), Color.White, 40), "GlassFlow.Bottom 把玻璃带移到下半");
+            }
+
+            // 背景图（上红下蓝，40×30）停在右下角；右、下羽化带（黄）贴着图的右、下边。
+            var pic = new Bitmap(40, 30);
+            using (var g = Graphics.FromImage(pic))
+            {
+                g.Clear(Color.Red);
+                g.FillRectangle(Brushes.Blue, 0, 15, 40, 15);
+            }
+            var bg = new SControl { Size = new Size(120, 80), Radius = 0, BorderColor = Color.Transparent, GlassHeight = 0, LightWidth = 0,
+                GradientStart = Color.Transparent, GradientEnd = Color.Transparent, SBackImage = pic,
+                BackgroundAnchor = AnchorStyles.Bottom | AnchorStyles.Right, FeatheredColor = Color.Yellow, FeatheredSize = new FeatheredSize(0, 0, 8, 8) };
+            using (var form = XInput.Show(new Size(140, 100), bg))
+            {
+                form.BackColor = Color.Black;
+                XInput.Pump();
+                var b = XInput.Snap(bg);
+                Assert.True(XInput.Near(b.GetPixel(95, 53), Color.Red, 60) && XInput.Near(b.GetPixel(95, 68), Color.Blue, 60), "图从目标左上角起画：" + b.GetPixel(95, 53) + " / " + b.GetPixel(95, 68));
+                Assert.True(b.GetPixel(119, 60).R > 150 && b.GetPixel(119, 60).G > 150, "右羽化带在图的右边：" + b.GetPixel(119, 60));
+                Assert.True(b.GetPixel(95, 79).R > 150 && b.GetPixel(95, 79).G > 150, "下羽化带在图的下边：" + b.GetPixel(95, 79));
+                Assert.True(XInput.Near(b.GetPixel(38, 60), Color.Black, 40) && XInput.Near(b.GetPixel(100, 28), Color.Black, 40), "图外不画羽化带");
+                bg.BackgroundAnchor = AnchorStyles.None;
+                b = XInput.Snap(bg);
+                Assert.True(b.GetPixel(79, 40).G > 150 && b.GetPixel(60, 54).G > 150, "居中的图羽化带也贴着图的右、下边：" + b.GetPixel(79, 40) + " / " + b.GetPixel(60, 54));
             }
         }
 

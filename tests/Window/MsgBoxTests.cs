@@ -28,6 +28,21 @@ namespace Tests.Window
                 XInput.Click(C(box, "btnNo"));
             });
             Assert.Equal(DialogResult.No, result);
+
+            result = XInput.WhileShown(() => MsgBox.Show("确定要删除李小二的成长记录吗？", "删除", MessageBoxButtons.RetryCancel, MessageBoxIcon.Question), box =>
+            {
+                Assert.True(C(box, "btnRetry").Visible && C(box, "btnCancel").Visible);
+                Assert.False(C(box, "btnIgnore").Visible || C(box, "btnOK").Visible || C(box, "btnAbort").Visible, "RetryCancel 只有重试与取消");
+                Control msg = C(box, "labMsg");
+                var b = XInput.Snap(msg);
+                bool tail = false;
+                for (int x = msg.Width * 3 / 4; x < msg.Width; x++)
+                    for (int y = 0; y < msg.Height; y++)
+                        tail |= b.GetPixel(x, y).GetBrightness() < 0.3f;
+                Assert.True(tail, "整句都画出（右四分之一也有字）：" + msg.Size);
+                XInput.Click(C(box, "btnRetry"));
+            });
+            Assert.Equal(DialogResult.Retry, result);
         }
 
         [Fact]
@@ -101,6 +116,19 @@ namespace Tests.Window
                 XInput.Click(C(box, "btnOK"));
             });
             Assert.Equal(DialogResult.OK, result);
+
+            // 带按钮与图标（及复选框、拥有者）的重载同样接受空异常。
+            var none = new Func<DialogResult>[] {
+                () => MsgBox.Show("已保存。", "提示", (Exception)null, MessageBoxButtons.OK, MessageBoxIcon.Information),
+                () => MsgBox.Show("已保存。", "提示", (Exception)null, MessageBoxButtons.OK, MessageBoxIcon.Information, null),
+                () => MsgBox.Show((ILForm)null, "已保存。", "提示", (Exception)null, MessageBoxButtons.OK, MessageBoxIcon.Information),
+                () => MsgBox.Show((ILForm)null, "已保存。", "提示", (Exception)null, MessageBoxButtons.OK, MessageBoxIcon.Information, null) };
+            foreach (var show in none)
+                Assert.Equal(DialogResult.OK, XInput.WhileShown(show, box =>
+                {
+                    Assert.False(C(box, "lnkDetail").Visible || C(box, "labHlp").Visible);
+                    XInput.Click(C(box, "btnOK"));
+                }));
         }
     }
 }

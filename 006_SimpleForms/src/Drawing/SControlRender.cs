@@ -282,6 +282,7 @@ namespace Simple.Forms.Drawing
                 // stretched to 250 pixels is scaled by 2.5.
                 using (TextureBrush sourceB = new TextureBrush(sc.SBackImage, srcRect))
                 {
+                    sourceB.TranslateTransform(destRect.X, destRect.Y);
                     if (!srcRect.Width.Equals(destRect.Width) || !srcRect.Height.Equals(destRect.Height))
                     {
                         sourceB.ScaleTransform((float)destRect.Width / srcRect.Width, (float)destRect.Height / srcRect.Height);
@@ -330,13 +331,8 @@ namespace Simple.Forms.Drawing
                     {
                         RoundStyle rightRound = round & RoundStyle.Right;
 
-                        RectangleF brushEffeceRect = RectangleF.Empty;
-                        // With a right anchor, the right band is placed at the end of the
-                        // destination width. Otherwise it is placed at the image's own width.
-                        if ((sc.BackgroundAnchor & AnchorStyles.Right) == AnchorStyles.Right)
-                            brushEffeceRect = new RectangleF(destRect.Width - sc.FeatheredSize.Right, destRect.Y, sc.FeatheredSize.Right, (float)destRect.Height);
-                        else
-                            brushEffeceRect = new RectangleF(sc.SBackImage.Width - sc.FeatheredSize.Right, destRect.Y, sc.FeatheredSize.Right, (float)destRect.Height);
+                        // The right band ends at the right edge of the drawn picture.
+                        RectangleF brushEffeceRect = new RectangleF(destRect.Right - sc.FeatheredSize.Right, destRect.Y, sc.FeatheredSize.Right, (float)destRect.Height);
                         using (GraphicsPath path = PaintHelper.CreateRoundPath(brushEffeceRect, sc.Radius, rightRound))
                         {
                             using (LinearGradientBrush rightBrush = new LinearGradientBrush(brushEffeceRect, Color.Transparent, sc.FeatheredColor, 0f))
@@ -350,13 +346,8 @@ namespace Simple.Forms.Drawing
                     {
                         RoundStyle bottomRound = round & RoundStyle.BottomRight;
 
-                        RectangleF brushEffeceRect = RectangleF.Empty;
-                        // With a bottom anchor, the bottom band is placed at the end of the
-                        // destination height. Otherwise it is placed at the image's own height.
-                        if ((sc.BackgroundAnchor & AnchorStyles.Bottom) == AnchorStyles.Bottom)
-                            brushEffeceRect = new RectangleF(destRect.X, destRect.Height - sc.FeatheredSize.Bottom, (float)destRect.Width, sc.FeatheredSize.Bottom);
-                        else
-                            brushEffeceRect = new RectangleF(destRect.X, sc.SBackImage.Height - sc.FeatheredSize.Bottom, (float)destRect.Width, sc.FeatheredSize.Bottom);
+                        // The bottom band ends at the bottom edge of the drawn picture.
+                        RectangleF brushEffeceRect = new RectangleF(destRect.X, destRect.Bottom - sc.FeatheredSize.Bottom, (float)destRect.Width, sc.FeatheredSize.Bottom);
                         using (GraphicsPath path = PaintHelper.CreateRoundPath(brushEffeceRect, sc.Radius, bottomRound))
                         {
                             using (LinearGradientBrush bottomBrush = new LinearGradientBrush(brushEffeceRect, Color.Transparent, sc.FeatheredColor, 90f))
@@ -663,7 +654,7 @@ namespace Simple.Forms.Drawing
                 // A 15-pixel line at 1.2 gives 18 pixels. This same height is reused for every
                 // wrapped row of the line.
                 rect.Size = new Size(Math.Min(clipRect.Width, lineSize.Width), (int)Math.Ceiling(lineSize.Height * lineHeight));
-                if (lineSize.Width < clipRect.Width || !autoWrap)
+                if (lineSize.Width <= clipRect.Width || !autoWrap)
                 {
                     TextRenderer.DrawText(g, line, font, rect, color, TextFormatFlags.EndEllipsis | TextFormatFlags.VerticalCenter);
                     rect.Offset(0, rect.Height);
