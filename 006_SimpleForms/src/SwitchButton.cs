@@ -404,6 +404,8 @@ namespace Simple.Forms
                 _foreRect.Width = 0;
                 _foreRect.Height = this.Height;
             }
+            if (_group != null)
+                LayoutFore();
         }
         /// <summary>
         /// 当状态复制时调用。

@@ -86,6 +86,10 @@ namespace Tests.Forms
                 var b = XInput.Snap(sw);
                 Color bar = b.GetPixel(75, 25), track = b.GetPixel(20, 25);
                 Assert.True(bar.B > bar.R + 60 && track.B < track.R + 20, "选择条（蓝）在中间一格，左格是底色：" + bar + " / " + track);
+                sw.Width = 90;
+                b = XInput.Snap(sw);
+                bar = b.GetPixel(45, 25); track = b.GetPixel(75, 25);
+                Assert.True(bar.B > bar.R + 60 && track.B < track.R + 20, "改变大小后选择条随即回到中间一格：" + bar + " / " + track);
                 XInput.Click(sw, 20, 15);
                 XInput.Click(sw, 20, 15);
                 Assert.Equal(0, sw.SelectedIndex);
