@@ -58,6 +58,11 @@ namespace Tests.Forms
                 Assert.Equal(7, b.Top);
                 XInput.MoveTo(form, 198, 58);
                 Assert.True(XInput.Near(XInput.Snap(b).GetPixel(40, 25), Color.Orange, 40) && XInput.Near(XInput.Snap(a).GetPixel(40, 25), Color.Gray, 40), "活动与失焦外观");
+                sel.ActiveSelect(new SButton());
+                Assert.Equal(10, b.Top);
+                XInput.Click(a, 40, 20);
+                Assert.Equal(7, a.Top);
+                Assert.Equal(10, b.Top);
             }
         }
 

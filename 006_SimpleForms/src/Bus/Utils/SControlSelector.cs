@@ -334,20 +334,21 @@ namespace Bus.Utils
         {
             // Re-selecting the active control does nothing, so its position and size offsets are
             // never applied twice. Passing null or a control outside the group restyles the old
-            // active control as lost but leaves it as ActiveControl and PrevActive unchanged.
+            // active control as lost, makes it PrevActive and leaves no control active.
             if (_actSC != c)
             {
                 if (_actSC != null)
                 {
                     SetLostStus(_actSC);
                     SetLostPos(_actSC);
+                    _prevSC = _actSC;
+                    _actSC = null;
                 }
                 if (c != null && _ctrls.ContainsKey(c))
                     if (!c.Equals(_actSC))
                     {
                         SetActiveStus(c);
                         SetActivePos(c);
-                        _prevSC = _actSC;
                         _actSC = c;
                     }
             }
