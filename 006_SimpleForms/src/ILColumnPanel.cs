@@ -101,7 +101,7 @@ namespace Simple.Forms {
                     ctrl.Anchor = AnchorStyles.Top | AnchorStyles.Left;
                 }
                 return;
-            } else if(column.Equals(_autoColumn) || column.AutoColumn) {
+            } else if(column.Equals(_autoColumn)) {
                 return;
             } else {
                 if(_autoColumn != null) {

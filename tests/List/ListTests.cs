@@ -23,7 +23,7 @@ namespace Tests.List
         {
             var list = new ILList { Location = new Point(10, 10), Size = new Size(260, 200), ShowColumns = true, MultiSelect = true };
             list.Columns.Add("姓名").Width = 100;
-            list.Columns.Add("学号").AutoColumn = true;
+            list.Columns.Add(new ILListColumn("学号") { AutoColumn = true });
             list.Items.Add(new[] { "甲", "1" });
             list.Items.Add(new[] { "乙", "2" });
             list.Items.Add(new[] { "丙", "3" });
@@ -43,6 +43,7 @@ namespace Tests.List
                 list.SelectedChanged += (s, e) => log.Add(Names(e.OldSelectedItems) + ">" + Names(e.NewSelectedItems));
                 ILListItem a = list.Items[0], b = list.Items[1], c = list.Items[2];
                 Assert.True(b.Top > a.Bottom - 3 && c.Top > b.Bottom - 3, "rows laid out top to bottom");
+                Assert.Equal(list.Columns[1].Parent.Width - 100, list.Columns[1].Width);
 
                 XInput.Click(a, 60, a.Height / 2);
                 Assert.Equal(new[] { ">甲" }, log);
