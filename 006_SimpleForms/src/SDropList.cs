@@ -47,6 +47,11 @@ namespace Simple.Forms
 
         private Color _arrowColor = Color.Black;
 
+        /// <summary>
+        /// 下拉列表最大高度，关闭下拉时还原到列表上
+        /// </summary>
+        private int _maxDropHeight;
+
         #endregion
 
         #region property
@@ -92,11 +97,10 @@ namespace Simple.Forms
                 }
                 else
                 {
-                    // For -1 or any other negative value the selection is cleared here and the
-                    // event is raised directly, because no list item is involved. The displayed
-                    // text is left as it was.
-                    _selected = null;
-                    this.OnSelectIndexChanged();
+                    // For -1 or any other negative value the list's selection is cleared; the
+                    // SelectedChanged handler then clears the selection and text and raises the
+                    // event.
+                    _list.SelectedItems.Clear();
                 }
             }
         }
@@ -189,7 +193,7 @@ namespace Simple.Forms
         public int MaxDropHeight
         {
             get { return _list.MaximumSize.Height; }
-            set { _list.MaximumSize = new Size(_list.MaximumSize.Width, value); }
+            set { _list.MaximumSize = new Size(_list.MaximumSize.Width, _maxDropHeight = value); }
         }
 
         private MouseOperate MouseStatus
@@ -262,8 +266,8 @@ namespace Simple.Forms
             _list.SelectedChanged += this._list_SelectedChanged;
             _list.Columns.Add("DropListColumn").AutoColumn = true;
             _list.BorderColor = _list.StyleColor = base.GradientEnd;
-            // The first drop height is capped at half the primary screen's height.
-            _list.MaximumSize = new Size(0, Screen.PrimaryScreen.Bounds.Bottom / 2);
+            // The drop height is capped at half the primary screen's height by default.
+            MaxDropHeight = Screen.PrimaryScreen.Bounds.Bottom / 2;
         }
 
         /// <summary>
@@ -293,10 +297,9 @@ namespace Simple.Forms
             }
             else
             {
-                // Clearing the maximum size on close undoes any cap set while opening, so the next
-                // open measures the list at full height again. This also drops the half-screen
-                // limit set in the constructor.
-                _list.MaximumSize = Size.Empty;
+                // Restoring the maximum size on close undoes any cap set while opening, so the next
+                // open measures the list up to MaxDropHeight again.
+                _list.MaximumSize = new Size(0, _maxDropHeight);
             }
         }
 
@@ -526,6 +529,9 @@ namespace Simple.Forms
                     var item = _list._list.Items.Add(text);
                     item.ItemImage = icon;
                     item.Tag = value;
+                    // A click on the item already chosen changes no selection, so the popup is
+                    // closed here.
+                    item.Click += (s, e) => _list._frm.Hide();
                 }
                 return index;
             }
@@ -562,6 +568,9 @@ namespace Simple.Forms
                     var item = _list._list.Items.Insert(index, text);
                     item.ItemImage = icon;
                     item.Tag = value;
+                    // A click on the item already chosen changes no selection, so the popup is
+                    // closed here.
+                    item.Click += (s, e) => _list._frm.Hide();
                 }
             }
 

@@ -170,6 +170,20 @@ namespace Tests.List
                 Assert.Equal(-1, drop.SelectedIndex);
                 Assert.Null(drop.SelectedValue);
                 Assert.Equal(2, values.Count);
+
+                // 清除后再选同一行照常选中；MaxDropHeight 在关闭后仍有效；点已选中的行也关闭下拉。
+                drop.MaxDropHeight = 50;
+                for (int round = 0; round < 2; round++)
+                {
+                    XInput.Click(drop, 40, 13);
+                    Assert.True(popup.Visible);
+                    Assert.True(list.Height <= 50, "第 " + (round + 1) + " 次打开高度不超过 MaxDropHeight：" + list.Height);
+                    XInput.Click(item, 30, item.Height / 2);
+                    Assert.False(popup.Visible, "第 " + (round + 1) + " 次点中班后下拉关闭");
+                    Assert.Equal(1, drop.SelectedIndex);
+                    Assert.Equal(3, values.Count);
+                }
+                Assert.Equal(50, drop.MaxDropHeight);
             }
             finally
             {
