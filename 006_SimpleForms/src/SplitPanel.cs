@@ -122,6 +122,7 @@ namespace Simple.Forms
             set
             {
                 _ori = value;
+                _spliter.ChangeOrientation(value);
                 OnOrientationChanged(EventArgs.Empty);
             }
         }
@@ -242,6 +243,7 @@ namespace Simple.Forms
                         {
                             _pnl1.Hide();
                             _pnl2.Size = Size;
+                            _pnl2.Location = Point.Empty;
                         }
                     }
                     else if (_hidePnl == FixedPanel.Panel2)

@@ -78,6 +78,24 @@ namespace Tests.Forms
                 Assert.Equal(210, sp.Panel1.Width);
                 Assert.Equal(90, sp.Panel2.Width);
                 Assert.Equal(214, sp.Panel2.Left);
+
+                sp.HidePanel = FixedPanel.Panel1;
+                Assert.Equal(new Rectangle(Point.Empty, sp.Size), sp.Panel2.Bounds);
+                sp.HidePanel = FixedPanel.None;
+
+                // 竖排：比例 0.7 给 Panel1 高 67，分隔条在 67..71，向上拖 20。
+                sp.Orientation = Orientation.Vertical;
+                Assert.Equal(67, sp.Panel1.Height);
+                XInput.MoveTo(sp, 100, 30);
+                XInput.MoveTo(sp, 100, 69);
+                Assert.True(sp.Spliter.Visible, "指针到竖排分隔处时显示分隔条");
+                XInput.Button(true);
+                XInput.MoveTo(sp, 110, 59);
+                XInput.MoveTo(sp, 110, 49);
+                XInput.Button(false);
+                Assert.Equal(47, sp.Panel1.Height);
+                Assert.Equal(49, sp.Panel2.Height);
+                Assert.Equal(51, sp.Panel2.Top);
             }
         }
 
