@@ -127,7 +127,7 @@ namespace Simple.Forms
                 if (_patText != null && this.Text.Length > 0)
                     isMatch = _patText.IsMatch(this.Text);
                 else
-                    if (_patText == null && !MustInput)
+                    if (_patText == null && (!MustInput || this.Text.Length > 0))
                         isMatch = true;
                     else
                         if (MustInput && this.Text.Length < 1)

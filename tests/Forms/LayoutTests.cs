@@ -132,6 +132,12 @@ namespace Tests.Forms
                 XInput.Pump();
                 Assert.NotEqual(Color.Red, box.ForeColor);
             }
+
+            // 必填而无模式：空时不合格，有字即合格。
+            var must = new MatchTextBox { MustInput = true };
+            Assert.False(must.IsMatch);
+            must.Text = "王";
+            Assert.True(must.IsMatch, "必填框有字即合格");
         }
 
         [Fact]
