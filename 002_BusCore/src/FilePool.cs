@@ -74,10 +74,9 @@ namespace Bus.Core
             if (file.FileTag != null)
             {
                 // GetFilesByTag may build the tag list from SortedFiles, which already holds this
-                // file. The check below stops that single freshly built entry from being added
-                // twice.
+                // file. The check below stops it from being added twice.
                 var files = GetFilesByTag(file.FileTag.ID);
-                if (!(files.Count.Equals(1) && files[0].Equals(file)))
+                if (!files.Contains(file))
                 {
                     files.Add(file);
                 }
@@ -227,11 +226,10 @@ namespace Bus.Core
                 if ((file.FileTag != null) && s_tagFile.ContainsKey(file.FileTag.ID))
                 {
                     s_tagFile[file.FileTag.ID].Remove(file);
-
-                    if (s_tagFile.ContainsKey(destTag.ID))
-                    {
-                        s_tagFile[destTag.ID].Add(file);
-                    }
+                }
+                if (s_tagFile.ContainsKey(destTag.ID))
+                {
+                    s_tagFile[destTag.ID].Add(file);
                 }
                 file.FileTag = destTag;
                 file.Update(submit);

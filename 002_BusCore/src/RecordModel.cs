@@ -111,7 +111,7 @@ namespace Bus.Core
             if (vs != null && vs.Length > 0)
             {
                 _modelXml = XElement.Parse(vs[0].ToString());
-                var rs = _modelXml.Descendants("r").Select(r => new RecordMPRelat(r)).ToArray();
+                var rs = _modelXml.Descendants("r").Select(r => new RecordMPRelat(r)).Where(r => r.Stus != 0).ToArray();
                 // A stored template with no relations is treated as empty, and its change and
                 // create times are not read.
                 if (rs.Length < 1)

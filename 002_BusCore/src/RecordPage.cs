@@ -203,10 +203,8 @@ namespace Bus.Core
         {
             int result = 0;
             XElement xContext = null;
-            // This query, unlike the load query, does not filter by term, so it reads whichever
-            // matching row the scalar call returns.
             object objValue = dbConnecter.GetScalar(
-                string.Format("SELECT Data FROM RecordData WHERE ChildID={0} AND MID={1} AND OID={2};", childID, _parent.ID, OID)
+                string.Format("SELECT Data FROM RecordData WHERE ChildID={0} AND MID={1} AND OID={2} AND CTID={3};", childID, _parent.ID, OID, _parent.TermInfo.ID)
                 );
             if (objValue != null)
             {

@@ -88,9 +88,7 @@ namespace Bus.Core
             UserID = datas[1].ToInt32();
             GroupID = datas[2].ToInt32();
             Tags = datas[3].ToString();
-            // This sets the stored value as a single status bit instead of assigning it to
-            // StatusNumber, so it does not copy the mask the way the load methods do.
-            this.SetStatus(datas[4].ToInt32(), true);
+            StatusNumber = datas[4].ToInt32();
             Change = datas[5].ToDateTime();
             Intime = datas[6].ToDateTime();
         }

@@ -14,7 +14,7 @@ namespace Tests.Core
     // C1-C7: Bus.Core's jobs, each after a teacher's login against the stand-in server, on a new user database.
     public class CoreTests : IDisposable
     {
-        const string F70 = "7C1D0E55A7B04E7F9A1B2C3D4E5F6A70", F71 = "7C1D0E55A7B04E7F9A1B2C3D4E5F6A71", F72 = "7C1D0E55A7B04E7F9A1B2C3D4E5F6A72";
+        const string F70 = "7C1D0E55A7B04E7F9A1B2C3D4E5F6A70", F71 = "7C1D0E55A7B04E7F9A1B2C3D4E5F6A71", F72 = "7C1D0E55A7B04E7F9A1B2C3D4E5F6A72", F73 = "7C1D0E55A7B04E7F9A1B2C3D4E5F6A73";
         private readonly ToolsEnv _env = new ToolsEnv();
         private readonly TempDir _dir = new TempDir();
 
@@ -82,9 +82,17 @@ INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, @data,
                 F70, path, F71, F72, "<page id=\"501\" oid=\"1001\"><album id=\"1\"><img path=\"" + F70 + "\"/></album></page>");
 
             FilePool.InitFilePool();
-            Assert.Equal(new[] { F70, F71 }, FilePool.GetFilesByTag(1).Select(f => f.Fid));
+            // a file added to a tag whose list is not loaded yet is listed once
+            Sql("INSERT INTO Files (FID, ClassID, TermID, TagID, Path, Local, Stus, cLen, Intime) VALUES (@f73, 11, 21, 1, '', 1, 0, 100, '2024-10-04T08:00:00');", F73);
+            FilePool.AddFiles(new[] { F73 });
+            Assert.Equal(new[] { F70, F71, F73 }, FilePool.GetFilesByTag(1).Select(f => f.Fid));
             Assert.Equal(new[] { F71 }, FilePool.GetUpQueueFIDs());
             Assert.Equal(new[] { F72 }, FilePool.GetAssQueueFIDs());
+
+            // out of a tag whose list is not loaded, into a loaded one
+            BusFile f72 = FilePool.Files[F72];
+            Assert.True(FilePool.MoveToTag(f72, FileTag.Get(1), false));
+            Assert.Contains(f72, FilePool.GetFilesByTag(1));
 
             BusFile f70 = FilePool.Files[F70.ToLower()];
             Assert.True(FilePool.MoveToTag(f70, FileTag.Get(2), false));
@@ -119,6 +127,7 @@ INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, @data,
             var book = new RecordModel(1);
             Assert.Empty(book.Pages);
             book.SyncModelInfo();
+            // relation 1004 is deleted on the server: no page for it, here nor after a restart (again below)
             Assert.Equal(new[] { "我的自画像", "老师的话", "我的一天" }, book.Pages.Select(p => p.Name));
 
             // the fallback (the plain template, then each page) gives the same pages
@@ -152,6 +161,8 @@ INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, @data,
             Assert.Equal(text, traces[0].Element("page").Element("textarea").Value);
             Assert.Equal(text, ((XElement)words.Values[103]).Element("textarea").Value);
             Assert.Equal(2, words.GetTeacherDoneCount(102));
+            // filled last term (20) only: not done in this one
+            Sql("INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, @data, 0, 1002, 20, 1);", "<page id=\"502\" oid=\"1002\"><textarea id=\"1\">上学期的话</textarea></page>");
             Assert.Equal(0, words.GetTeacherDoneCount(101));
         }
 
@@ -183,6 +194,10 @@ INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, @data,
             Assert.Equal(2L, Scalar("SELECT Stus FROM TextWords WHERE ID=@id;", tw.ID));
             tw.UnShare();
             Assert.Equal(0, (int)onServer().Attribute("stus") & 2);
+            // shared in memory only: a refresh takes the stored (unshared) status
+            tw.IsShare = true;
+            tw.Refresh();
+            Assert.False(tw.IsShare);
 
             tw.Delete();
             Assert.Null(onServer());
