@@ -34,7 +34,7 @@ namespace Tests.Simple
         [Fact]
         public void MalformedLineIsSkipped()
         {
-            var ini = IniFile.Parse("[S]\na=1\nthis line has no equals sign\nb=2\n");
+            var ini = IniFile.Parse("[S]\na=1\nthis line has no equals sign\n/* note */\nb=2\n");
             Assert.Equal("1", ini["S"]["a"]);
             Assert.Equal("2", ini["S"]["b"]);
         }

@@ -102,6 +102,12 @@ namespace Simple.Config
                 }
                 else if (regDivBegin.IsMatch(line))
                 {
+                    // A block comment that closes on its own line skips just that line.
+                    if (regDivEnd.IsMatch(line))
+                    {
+                        line = iniSr.ReadLine();
+                        continue;
+                    }
                     while (line != null)
                     {
                         line = iniSr.ReadLine();
