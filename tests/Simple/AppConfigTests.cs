@@ -20,6 +20,7 @@ namespace Tests.Simple
   <ProxySettings proxy=""HTTP"" ignoreCaseSettings=""True"">
     <set key=""Host"" value=""127.0.0.1""/>
     <set key=""port"" value=""3128""/>
+    <set key=""User"" value=""u""/>
   </ProxySettings>
 </configuration>");
                 var db = dir.File("main.db");
@@ -32,6 +33,8 @@ namespace Tests.Simple
                 Assert.Null(conf.Groups["ReserveDns"]);
 
                 proxy["port"] = "8118";
+                proxy["Host"] = "10.0.0.1";
+                proxy["User"] = null;
                 conf.AppSettings["version"] = "1.2.3.4";
                 conf.Save();
                 conf.DbSettings["GardenID"] = "7";
@@ -41,6 +44,8 @@ namespace Tests.Simple
 
                 var again = new AppConfig(cfg, db);
                 Assert.Equal("8118", again.Groups["ProxySettings"]["port"]);
+                Assert.Equal("10.0.0.1", again.Groups["ProxySettings"]["host"]);
+                Assert.Null(again.Groups["ProxySettings"]["user"]);
                 Assert.Equal("1.2.3.4", again.AppSettings["version"]);
                 Assert.Equal("8", again.DbSettings["GardenID"]);
                 Assert.Null(again.DbSettings["Old"]);

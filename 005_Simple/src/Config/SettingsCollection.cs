@@ -116,10 +116,9 @@ namespace Simple.Config
                     return;
                 }
 
-                // The XML is matched with the already-lowered key, so a child whose key attribute
-                // is stored in mixed case is not found and a new child is added instead.
+                // The XML key is lowered the same way as the dictionary keys when case is ignored.
                 var setElement = _xSet.Elements(_nodeName)
-                    .Where(n => n.Attribute(_keyName).Value.Equals(key)).ToArray();
+                    .Where(n => (noCase ? n.Attribute(_keyName).Value.ToLower() : n.Attribute(_keyName).Value).Equals(key)).ToArray();
                 // A key no longer in the dictionary means it was just removed, so its element goes
                 // too; otherwise the element is updated or, if absent, created.
                 if (!_sets.ContainsKey(key) && setElement.Length > 0)
