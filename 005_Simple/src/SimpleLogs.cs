@@ -316,6 +316,7 @@ namespace Simple
                 }
                 if (writer != null)
                 {
+                    writer.Flush();
                     writer.BaseStream.Close();
                     writer.Close();
                     writer.Dispose();

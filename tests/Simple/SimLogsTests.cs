@@ -12,7 +12,7 @@ namespace Tests.Simple
     {
         static void Session(string file, params string[] texts)
         {
-            var w = new SimLogs(new StreamWriter(new FileStream(file, FileMode.Append, FileAccess.Write, FileShare.Read), Encoding.UTF8) { AutoFlush = true });
+            var w = new SimLogs(new StreamWriter(new FileStream(file, FileMode.Append, FileAccess.Write, FileShare.Read), Encoding.UTF8));
             var seen = new List<string>();
             w.LogingEvent += info => seen.Add(info.LogText);
             foreach (var t in texts) { w.Log(t); }
