@@ -39,6 +39,11 @@ namespace Tests.Simple
                     Assert.Equal(new string('b', 5000), File.ReadAllText(Path.Combine(outDir, "sub", "a.txt")));
                     Assert.Equal("x", File.ReadAllText(Path.Combine(outDir, "more")));
                 }
+
+                var empty = dir.File("e.simp");
+                new FilePacker(empty).Dispose();
+                using (var p = new FilePacker(empty))
+                    Assert.Equal(0, p.FileDictionary.Count);
             }
         }
 

@@ -186,7 +186,7 @@ namespace Simple.IO {
             flist = new byte[listLen];
             pack.Read(flist, 0, flist.Length);
             string[] names = Encoding.UTF8.GetString(flist, fileNum * 8, flist.Length - fileNum * 8).Split('|');
-            if (names.Length != fileNum) throw new Exception("文件格式错误，头信息中的文件数与列表中的文件数不一致。");
+            if (listLen > 0 && names.Length != fileNum) throw new Exception("文件格式错误，头信息中的文件数与列表中的文件数不一致。");
             for (int i = 0; i < fileNum; i++) {
                 int Index = i * 8;
                 dict.Add(names[i], new FileLocation(Util.ToInt32(flist, Index, 4), Util.ToInt32(flist, Index + 4, 4)));
