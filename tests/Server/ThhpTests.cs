@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using Simple.Net;
 using StandInServer;
@@ -60,6 +62,34 @@ namespace Tests.Server
 
                 Assert.NotEqual(0, resp.ResponseCode);
                 Assert.Contains("密码", text);
+            }
+        }
+
+        [Fact]
+        public void ServerClosesConnection_GivesSocketException()
+        {
+            // the server half-closes without a THHP reply, once straight away and once after an HTTP head line
+            foreach (string reply in new[] { "", "HTTP/1.1 200 OK\r\n" })
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                try
+                {
+                    Task<Socket> serve = listener.AcceptSocketAsync().ContinueWith(t =>
+                    {
+                        t.Result.Send(Encoding.ASCII.GetBytes(reply));
+                        t.Result.Shutdown(SocketShutdown.Send);
+                        return t.Result;
+                    });
+                    using (var req = new THHPRequest { ServerHost = "127.0.0.1", ServerPort = ((IPEndPoint)listener.LocalEndpoint).Port })
+                    {
+                        Task call = Task.Run(() => req.ExecFullName("UserCore.UserService:TeacherLogin", "wangli", "wl2024").WaitResponse());
+                        Assert.True(Task.WaitAny(new[] { call }, 10000) == 0, "reading a closed connection never returns");
+                        Assert.IsType<SocketException>(call.Exception.InnerException);
+                    }
+                    serve.Result.Close();
+                }
+                finally { listener.Stop(); }
             }
         }
 

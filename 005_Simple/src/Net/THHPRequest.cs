@@ -600,7 +600,9 @@ namespace Simple.Net
                 if (!socket.Connected) { throw new Exception("连接已中断。"); }
                 int os = size - offset;
                 if (os > 512) { os = 512; }
-                offset += socket.Receive(buffer, offset, os, SocketFlags.None);
+                int n = socket.Receive(buffer, offset, os, SocketFlags.None);
+                if (n == 0) { throw new SocketException((int)SocketError.ConnectionReset); }
+                offset += n;
             } while (offset < size);
         }
 

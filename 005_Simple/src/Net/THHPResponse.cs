@@ -445,6 +445,7 @@ namespace Simple.Net
                     }
                 }
                 nCnt = socket.Receive(buff, 1, SocketFlags.None);
+                if (nCnt == 0) { throw new SocketException((int)SocketError.ConnectionReset); }
                 if (nCnt > 0)
                 {
                     bytes.Add(buff[0]);
