@@ -468,8 +468,10 @@ namespace Bus.Tools
 				{
 					if (++currRetry < netRetry)
 					{
+						string lastSrv = s_shareReq.RequestService;
 						CloseShareRequester();
 						OpenShareRequester(s_alive);
+						s_shareReq.RequestService = lastSrv;
 						continue;
 					}
 					NetWatcher.CheckNow();

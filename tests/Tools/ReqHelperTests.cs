@@ -56,6 +56,9 @@ namespace Tests.Tools
 
             Assert.Equal(a, b);
             Assert.Equal(session, ReqHelper.SessionCode);
+            // 替身在同一端口上重启：通道的连接已断，重试重新打开的通道仍调用同一服务
+            StandIn.Start(StandIn.ThhpPort, StandIn.HttpPort, null, _env.Www);
+            Assert.Equal(a, Text(ReqHelper.GetByShareMethod("CheckVersion", "KT")));
             ReqHelper.CloseShareRequester();
             Assert.False(ReqHelper.ShareRequesterAlive);
             Assert.Null(ReqHelper.GetByShare(Check, "KT"));
