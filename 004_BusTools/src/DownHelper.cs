@@ -261,9 +261,12 @@ namespace Bus.Tools
                                 // exception marks it as a failure.
                                 downloadedCallBack(new DownloadedArgs(remoteFileName, savePath, DownloadedState.Success, e));
                             }
-                            // The rethrow happens on a thread-pool thread, where nothing catches
-                            // it, and "throw e" resets the stack trace.
-                            throw e;
+                            else
+                            {
+                                // Nothing catches a rethrow on a thread-pool thread, so without a
+                                // callback the failure goes to the error log.
+                                Simple.Simlog.TraceError("异步下载文件失败：" + remoteFileName, e);
+                            }
                         }
                     }
                 });

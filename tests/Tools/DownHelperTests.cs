@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Threading;
 using Bus.Tools;
+using Simple;
 using Simple.Net;
 using StandInServer;
 using Xunit;
@@ -94,6 +95,25 @@ namespace Tests.Tools
         {
             var e = Assert.Throws<WebException>(() => DownHelper.DownFile("files/none.bin", _save, RemoteFileNameType.RelativeUri));
             Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)e.Response).StatusCode);
+
+            // 异步：失败交给回调，没有回调时写入错误日志；程序不因此结束
+            var ended = new ManualResetEvent(false);
+            DownloadedArgs done = null;
+            DownHelper.DownFile("files/none.bin", _save, RemoteFileNameType.RelativeUri, null, null, a => { done = a; ended.Set(); }, true);
+            Assert.True(ended.WaitOne(10000));
+            Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)((WebException)done.Error).Response).StatusCode);
+
+            string name = "files/none-" + Guid.NewGuid().ToString("N") + ".bin", log = "";
+            DownHelper.DownFile(name, _save, RemoteFileNameType.RelativeUri, null, null, null, true);
+            for (int i = 0; i < 100 && !log.Contains(name); i++)
+            {
+                Thread.Sleep(100);
+                if (File.Exists(Simlog.LogFile))
+                    using (var r = new StreamReader(new FileStream(Simlog.LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                        log = r.ReadToEnd();
+            }
+            Assert.Contains(name, log);
+            Assert.Contains("404", log);
         }
     }
 }
