@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Xml.Linq;
 using Bus.Tools;
 using Simple;
@@ -77,9 +76,8 @@ namespace Tests.Tools
         [Fact]
         public void OemFileUndecodable_KeepsConfiguredHost()
         {
-            string rule = Pather.DomainPath + "Res\\lice.rule";
-            Directory.CreateDirectory(Pather.DomainPath + "Res");
-            if (!File.Exists(rule)) File.WriteAllText(rule, "q8ZyKZ2kM0wJ3Vn1bXo7Rg==");
+            // 程序目录下的 Res/lice.rule 是未加密的 OEM XML（随构建复制）：不经解密就读它会换掉主机
+            Assert.Equal("oem.example:9000", (string)XElement.Load(Pather.DomainPath + "Res/lice.rule").Attribute("hosts"));
 
             Assert.True(OEMConfig.OC.IsEmpty);
             Assert.Equal("", OEMConfig.OC.Hosts);
