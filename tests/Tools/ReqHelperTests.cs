@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Xml.Linq;
 using Bus.Tools;
 using Simple;
@@ -56,6 +55,9 @@ namespace Tests.Tools
 
             Assert.Equal(a, b);
             Assert.Equal(session, ReqHelper.SessionCode);
+            // 替身在同一端口上重启：通道的连接已断，重试重新打开的通道仍调用同一服务
+            StandIn.Start(StandIn.ThhpPort, StandIn.HttpPort, null, _env.Www);
+            Assert.Equal(a, Text(ReqHelper.GetByShareMethod("CheckVersion", "KT")));
             ReqHelper.CloseShareRequester();
             Assert.False(ReqHelper.ShareRequesterAlive);
             Assert.Null(ReqHelper.GetByShare(Check, "KT"));
@@ -74,9 +76,8 @@ namespace Tests.Tools
         [Fact]
         public void OemFileUndecodable_KeepsConfiguredHost()
         {
-            string rule = Pather.DomainPath + "Res\\lice.rule";
-            Directory.CreateDirectory(Pather.DomainPath + "Res");
-            if (!File.Exists(rule)) File.WriteAllText(rule, "q8ZyKZ2kM0wJ3Vn1bXo7Rg==");
+            // 程序目录下的 Res/lice.rule 是未加密的 OEM XML（随构建复制）：不经解密就读它会换掉主机
+            Assert.Equal("oem.example:9000", (string)XElement.Load(Pather.DomainPath + "Res/lice.rule").Attribute("hosts"));
 
             Assert.True(OEMConfig.OC.IsEmpty);
             Assert.Equal("", OEMConfig.OC.Hosts);
