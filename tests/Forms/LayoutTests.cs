@@ -1,3 +1,4 @@
+using System;
 using System.ComponentModel;
 using System.ComponentModel.Design.Serialization;
 using System.Drawing;
@@ -80,14 +81,19 @@ namespace Tests.Forms
             var sp = new SplitPanel { Location = new Point(0, 0), Size = new Size(304, 100) };
             using (var form = XInput.Show(new Size(320, 120), sp))
             {
+                // 指针从别处移到分隔处（显示分隔条），按下，经 mid 拖到 to 放开。
+                Action<Point, Point, Point, Point> drag = (away, at, mid, to) =>
+                {
+                    XInput.MoveTo(sp, away.X, away.Y);
+                    XInput.MoveTo(sp, at.X, at.Y);
+                    Assert.True(sp.Spliter.Visible, "指针到分隔处时显示分隔条");
+                    XInput.Button(true);
+                    XInput.MoveTo(sp, mid.X, mid.Y);
+                    XInput.MoveTo(sp, to.X, to.Y);
+                    XInput.Button(false);
+                };
                 Assert.Equal(150, sp.Panel1.Width);
-                XInput.MoveTo(sp, 100, 50);
-                XInput.MoveTo(sp, 151, 50);
-                Assert.True(sp.Spliter.Visible, "指针到分隔处时显示分隔条");
-                XInput.Button(true);
-                XInput.MoveTo(sp, 181, 60);
-                XInput.MoveTo(sp, 211, 60);
-                XInput.Button(false);
+                drag(new Point(100, 50), new Point(151, 50), new Point(181, 60), new Point(211, 60));
                 Assert.Equal(210, sp.Panel1.Width);
                 Assert.Equal(90, sp.Panel2.Width);
                 Assert.Equal(214, sp.Panel2.Left);
@@ -99,13 +105,7 @@ namespace Tests.Forms
                 // 竖排：比例 0.7 给 Panel1 高 67，分隔条在 67..71，向上拖 20。
                 sp.Orientation = Orientation.Vertical;
                 Assert.Equal(67, sp.Panel1.Height);
-                XInput.MoveTo(sp, 100, 30);
-                XInput.MoveTo(sp, 100, 69);
-                Assert.True(sp.Spliter.Visible, "指针到竖排分隔处时显示分隔条");
-                XInput.Button(true);
-                XInput.MoveTo(sp, 110, 59);
-                XInput.MoveTo(sp, 110, 49);
-                XInput.Button(false);
+                drag(new Point(100, 30), new Point(100, 69), new Point(110, 59), new Point(110, 49));
                 Assert.Equal(47, sp.Panel1.Height);
                 Assert.Equal(49, sp.Panel2.Height);
                 Assert.Equal(51, sp.Panel2.Top);
