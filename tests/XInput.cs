@@ -92,6 +92,16 @@ namespace Tests
             return bmp;
         }
 
+        /// <summary>控件从 (left, top) 到右下角的部分画有暗色（文字）像素。</summary>
+        public static bool Inked(Control c, int left, int top)
+        {
+            var bmp = Snap(c);
+            for (int x = left; x < c.Width; x++)
+                for (int y = top; y < c.Height; y++)
+                    if (bmp.GetPixel(x, y).GetBrightness() < 0.3f) return true;
+            return false;
+        }
+
         /// <summary>把指针移到控件内的点（控件坐标）。</summary>
         public static void MoveTo(Control c, int x, int y)
         {

@@ -26,20 +26,10 @@ namespace Tests.Forms
                 GradientEnd = Color.White, BorderColor = Color.Transparent, LightWidth = 0, Text = "确定要删除李小二的成长记录吗？" };
             using (var form = XInput.Show(new Size(400, 200), one, many, line))
             {
-                var l = XInput.Snap(line);
-                bool tail = false;
-                for (int x = line.Width * 3 / 4; x < line.Width; x++)
-                    for (int y = 0; y < line.Height; y++)
-                        tail |= l.GetPixel(x, y).R < 100;
-                Assert.True(tail, "与标签同宽的一行画全（右四分之一也有字）：" + line.Size);
+                Assert.True(XInput.Inked(line, line.Width * 3 / 4, 0), "与标签同宽的一行画全（右四分之一也有字）：" + line.Size);
                 Assert.True(many.Width <= 150, "宽不超过 MaximumSize：" + many.Width);
                 Assert.True(many.Height >= 3 * one.Height, "长文本折成多行：" + one.Height + " / " + many.Height);
-                var b = XInput.Snap(many);
-                bool inked = false;
-                for (int x = 0; x < b.Width; x++)
-                    for (int y = many.Height / 2; y < many.Height; y++)
-                        inked |= b.GetPixel(x, y).R < 100;
-                Assert.True(inked, "下半部也画了文字");
+                Assert.True(XInput.Inked(many, 0, many.Height / 2), "下半部也画了文字");
             }
         }
 

@@ -34,12 +34,7 @@ namespace Tests.Window
                 Assert.True(C(box, "btnRetry").Visible && C(box, "btnCancel").Visible);
                 Assert.False(C(box, "btnIgnore").Visible || C(box, "btnOK").Visible || C(box, "btnAbort").Visible, "RetryCancel 只有重试与取消");
                 Control msg = C(box, "labMsg");
-                var b = XInput.Snap(msg);
-                bool tail = false;
-                for (int x = msg.Width * 3 / 4; x < msg.Width; x++)
-                    for (int y = 0; y < msg.Height; y++)
-                        tail |= b.GetPixel(x, y).GetBrightness() < 0.3f;
-                Assert.True(tail, "整句都画出（右四分之一也有字）：" + msg.Size);
+                Assert.True(XInput.Inked(msg, msg.Width * 3 / 4, 0), "整句都画出（右四分之一也有字）：" + msg.Size);
                 XInput.Click(C(box, "btnRetry"));
             });
             Assert.Equal(DialogResult.Retry, result);
