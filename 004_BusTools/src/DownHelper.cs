@@ -257,9 +257,7 @@ namespace Bus.Tools
                         {
                             if (downloadedCallBack != null)
                             {
-                                // The failure is reported with state Success. Only the attached
-                                // exception marks it as a failure.
-                                downloadedCallBack(new DownloadedArgs(remoteFileName, savePath, DownloadedState.Success, e));
+                                downloadedCallBack(new DownloadedArgs(remoteFileName, savePath, DownloadedState.Failed, e));
                             }
                             else
                             {

@@ -101,6 +101,7 @@ namespace Tests.Tools
             DownloadedArgs done = null;
             DownHelper.DownFile("files/none.bin", _save, RemoteFileNameType.RelativeUri, null, null, a => { done = a; ended.Set(); }, true);
             Assert.True(ended.WaitOne(10000));
+            Assert.Equal(DownloadedState.Failed, done.State);
             Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)((WebException)done.Error).Response).StatusCode);
 
             string name = "files/none-" + Guid.NewGuid().ToString("N") + ".bin", log = "";
