@@ -207,6 +207,7 @@ namespace Bus.Tools
 
             DownloadedArgs args;
             FileInfo saveInfo = new FileInfo(savePath);
+            HttpClientEventHandler onBegin = null, onDownloading = null, onDownloaded = null;
             // One args object is shared by all three callbacks, and only its Data changes between
             // events. A callback that keeps args will see later values.
             if (downloadBeginCallBack != null || downloadedCallBack != null || downloadingCallBack != null)
@@ -214,9 +215,9 @@ namespace Bus.Tools
                 args = new DownloadedArgs(remoteFileName, savePath, DownloadedState.Success, null);
                 if (downloadBeginCallBack != null)
                 {
-                    // The handlers are added to the passed-in client and never removed. Reusing
-                    // the same client across calls stacks these callbacks.
-                    hc.BeginDownload += (s, e) =>
+                    // The handlers are added to the passed-in client only for this download and
+                    // removed after it, so a client reused across calls does not stack them.
+                    onBegin = (s, e) =>
                     {
                         args.Data = e;
                         downloadBeginCallBack(args);
@@ -224,7 +225,7 @@ namespace Bus.Tools
                 }
                 if (downloadingCallBack != null)
                 {
-                    hc.OnDownloading += (s, e) =>
+                    onDownloading = (s, e) =>
                     {
                         args.Data = e;
                         downloadingCallBack(args);
@@ -232,7 +233,7 @@ namespace Bus.Tools
                 }
                 if (downloadedCallBack != null)
                 {
-                    hc.Downloaded += (s, e) =>
+                    onDownloaded = (s, e) =>
                     {
                         args.Data = e;
                         downloadedCallBack(args);
@@ -246,6 +247,7 @@ namespace Bus.Tools
                     // Locking on the client keeps queued downloads on one client one at a time.
                     lock (hc)
                     {
+                        hc.BeginDownload += onBegin; hc.OnDownloading += onDownloading; hc.Downloaded += onDownloaded;
                         try
                         {
                             // The start offset is -1 when the file does not exist yet. It is the
@@ -266,6 +268,10 @@ namespace Bus.Tools
                                 Simple.Simlog.TraceError("异步下载文件失败：" + remoteFileName, e);
                             }
                         }
+                        finally
+                        {
+                            hc.BeginDownload -= onBegin; hc.OnDownloading -= onDownloading; hc.Downloaded -= onDownloaded;
+                        }
                     }
                 });
             }
@@ -273,7 +279,15 @@ namespace Bus.Tools
             {
                 // The synchronous branch passes the path string, while the async branch passes the
                 // FileInfo.
-                hc.Download(url, savePath, saveInfo.Exists ? (appendPos.Equals(-2) ? saveInfo.Length : appendPos) : -1);
+                hc.BeginDownload += onBegin; hc.OnDownloading += onDownloading; hc.Downloaded += onDownloaded;
+                try
+                {
+                    hc.Download(url, savePath, saveInfo.Exists ? (appendPos.Equals(-2) ? saveInfo.Length : appendPos) : -1);
+                }
+                finally
+                {
+                    hc.BeginDownload -= onBegin; hc.OnDownloading -= onDownloading; hc.Downloaded -= onDownloaded;
+                }
             }
         }
 

@@ -46,6 +46,13 @@ namespace Tests.Tools
             Assert.True(progress > 0);
             Assert.Equal(_save, done.SavePath);
             Assert.Equal(_data.Length, ((HttpClientEventArgs)done.Data).ResponseLength);
+
+            // 同一客户端再下载一次：只回调这一次的处理器
+            var hc = new HttpClient();
+            int first = 0, second = 0;
+            DownHelper.DownFile(hc, "files/成长档案.bin", _save, RemoteFileNameType.RelativeUri, null, null, a => first++);
+            DownHelper.DownFile(hc, "files/成长档案.bin", _save, RemoteFileNameType.RelativeUri, null, null, a => second++);
+            Assert.Equal(new[] { 1, 1 }, new[] { first, second });
         }
 
         [Fact]
