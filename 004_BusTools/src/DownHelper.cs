@@ -98,7 +98,7 @@ namespace Bus.Tools
         /// </summary>
         public static void DownFile(HttpClient hc, string remoteFileName, string savePath)
         {
-            DownFile(hc, remoteFileName, savePath, RemoteFileNameType.FullUrl, null, null, null, false);
+            DownFile(hc, remoteFileName, savePath, RemoteFileNameType.Auto, null, null, null, false);
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace Bus.Tools
         /// </summary>
         public static void DownFile(HttpClient hc, string remoteFileName, string savePath, Action<DownloadedArgs> downloadedCallBack, bool isAsync = false)
         {
-            DownFile(hc, remoteFileName, savePath, RemoteFileNameType.FullUrl, null, null, downloadedCallBack, isAsync);
+            DownFile(hc, remoteFileName, savePath, RemoteFileNameType.Auto, null, null, downloadedCallBack, isAsync);
         }
 
         /// <summary>
@@ -296,7 +296,7 @@ namespace Bus.Tools
         /// </summary>
         public static void DownFile(string remoteFileName, string savePath)
         {
-            DownFile(remoteFileName, savePath, RemoteFileNameType.FullUrl, null, null, null, false);
+            DownFile(remoteFileName, savePath, RemoteFileNameType.Auto, null, null, null, false);
         }
 
         /// <summary>
@@ -304,7 +304,7 @@ namespace Bus.Tools
         /// </summary>
         public static void DownFile(string remoteFileName, string savePath, Action<DownloadedArgs> downloadedCallBack, bool isAsync = false)
         {
-            DownFile(remoteFileName, savePath, RemoteFileNameType.FullUrl, null, null, downloadedCallBack, isAsync);
+            DownFile(remoteFileName, savePath, RemoteFileNameType.Auto, null, null, downloadedCallBack, isAsync);
         }
 
         /// <summary>

@@ -53,6 +53,11 @@ namespace Tests.Tools
             DownHelper.DownFile(hc, "files/成长档案.bin", _save, RemoteFileNameType.RelativeUri, null, null, a => first++);
             DownHelper.DownFile(hc, "files/成长档案.bin", _save, RemoteFileNameType.RelativeUri, null, null, a => second++);
             Assert.Equal(new[] { 1, 1 }, new[] { first, second });
+
+            // 不指明类型的重载：相对名同样可下载
+            File.Delete(_save);
+            DownHelper.DownFile("files/成长档案.bin", _save);
+            Assert.Equal(_data, File.ReadAllBytes(_save));
         }
 
         [Fact]
