@@ -310,6 +310,7 @@ namespace Bus.Tools
                             fs.Dispose();
                             if (File.Exists(filePath))
                                 File.Delete(filePath);
+                            throw;//解压失败，补丁文件夹不可标记为完成
                         }
                     }
                 }

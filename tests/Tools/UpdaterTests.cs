@@ -69,6 +69,21 @@ namespace Tests.Tools
         }
 
         [Fact]
+        public void CorruptPatch_UnZipThrowsAndLeavesItUnfinished()
+        {
+            Updater.CheckVersion();
+            Updater.DownloadPatch();
+            // 改坏第一项压缩数据中的一个字节
+            string patch = Pather.TempPath + "Update/" + Path.GetFileName(Updater.DownloadUrl);
+            byte[] zip = File.ReadAllBytes(patch);
+            zip[30 + BitConverter.ToUInt16(zip, 26) + BitConverter.ToUInt16(zip, 28) + 2] ^= 0xFF;
+            File.WriteAllBytes(patch, zip);
+
+            Assert.ThrowsAny<Exception>(() => Updater.UnZipPatch());
+            Assert.False(Updater.CheckFree());
+        }
+
+        [Fact]
         public void UnknownSoftwareCode_ThrowsServerMessage()
         {
             Updater.RequestArgs = new object[] { "XX" };
