@@ -22,7 +22,7 @@ namespace Bus.Tools
 
         static Updater()
         {
-            if (AppConfig.Default != null && AppConfig.DefaultAppSettings["version"].IsNullOrEmpty())
+            if (AppConfig.Default == null || AppConfig.DefaultAppSettings["version"].IsNullOrEmpty())
                 CurrentVersion = new XVersion(Assembly.GetEntryAssembly().GetName().Version.ToString());
             else
                 CurrentVersion = new XVersion(AppConfig.DefaultAppSettings["version"]);
