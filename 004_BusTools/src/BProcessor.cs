@@ -364,6 +364,13 @@ namespace Bus.Tools
                 {
                 }
                 m_workProc = null;
+                // A closed process raises no Exited, so its PID is taken out of the registry here.
+                lock (s_procs)
+                {
+                    BProcessor p;
+                    if (s_procs.TryGetValue(m_lastPID, out p) && p == this)
+                        s_procs.Remove(m_lastPID);
+                }
             }
         }
 

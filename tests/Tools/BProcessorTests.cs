@@ -59,6 +59,23 @@ namespace Tests.Tools
         }
 
         [Fact]
+        public void Stopped_NoLongerRegistered()
+        {
+            // 停止仍在运行的异步进程后不再登记：之后的 ClearAll 不再释放它、清掉它的事件
+            var got = new List<string>();
+            using (var bp = new BProcessor("/bin/sh") { AsyncExecute = true })
+            {
+                bp.OutputReceived += (s, e) => { if (e.Data != null) lock (got) got.Add(e.Data); };
+                bp.Start("-c \"sleep 10\"");
+                bp.Stop();
+                BProcessor.ClearAll();
+                bp.AsyncExecute = false;
+                bp.Start("-c \"echo 好\"");
+                Assert.Equal(new[] { "好" }, got);
+            }
+        }
+
+        [Fact]
         public void MissingProgram_Throws()
         {
             using (var bp = new BProcessor("/no/such/program"))
