@@ -157,8 +157,17 @@ namespace Bus.Tools
                 m_workProc.Exited += m_workProc_Exited;
             }
 
-            m_workProc.Start();
             HasExited = false;
+            lock (s_procs)
+            {
+                // Started under the lock, so the Exited of a command that ends at once waits
+                // until its PID is registered.
+                m_workProc.Start();
+                m_lastPID = m_workProc.Id;
+                // Dictionary.Add throws if a PID is still registered. This happens when an earlier
+                // process with a reused PID never raised OnExited.
+                s_procs.Add(m_lastPID, this);
+            }
             if (RedirectStandardOutput)
             {
                 // Async reading may begin only after Start, and only on streams that were
@@ -168,13 +177,6 @@ namespace Bus.Tools
             if (RedirectStandardError)
             {
                 m_workProc.BeginErrorReadLine();
-            }
-            lock (s_procs)
-            {
-                m_lastPID = m_workProc.Id;
-                // Dictionary.Add throws if a PID is still registered. This happens when an earlier
-                // process with a reused PID never raised OnExited.
-                s_procs.Add(m_lastPID, this);
             }
 
             if (!AsyncExecute)
