@@ -55,7 +55,10 @@ namespace Bus.Tools
 
                             infos.Clear();
                         }
-                        catch { }
+                        catch (Exception ex)
+                        {
+                            Simlog.TraceError("获取班级登录记录失败。", ex);
+                        }
                         #endregion
                         infos = null;
                     }
