@@ -98,7 +98,7 @@ namespace Bus.Tools
         /// </summary>
         public static void DownFile(HttpClient hc, string remoteFileName, string savePath)
         {
-            DownFile(hc, remoteFileName, savePath, RemoteFileNameType.FullUrl, null, null, null, false);
+            DownFile(hc, remoteFileName, savePath, RemoteFileNameType.Auto, null, null, null, false);
         }
 
         /// <summary>
@@ -106,7 +106,7 @@ namespace Bus.Tools
         /// </summary>
         public static void DownFile(HttpClient hc, string remoteFileName, string savePath, Action<DownloadedArgs> downloadedCallBack, bool isAsync = false)
         {
-            DownFile(hc, remoteFileName, savePath, RemoteFileNameType.FullUrl, null, null, downloadedCallBack, isAsync);
+            DownFile(hc, remoteFileName, savePath, RemoteFileNameType.Auto, null, null, downloadedCallBack, isAsync);
         }
 
         /// <summary>
@@ -207,6 +207,7 @@ namespace Bus.Tools
 
             DownloadedArgs args;
             FileInfo saveInfo = new FileInfo(savePath);
+            HttpClientEventHandler onBegin = null, onDownloading = null, onDownloaded = null;
             // One args object is shared by all three callbacks, and only its Data changes between
             // events. A callback that keeps args will see later values.
             if (downloadBeginCallBack != null || downloadedCallBack != null || downloadingCallBack != null)
@@ -214,9 +215,9 @@ namespace Bus.Tools
                 args = new DownloadedArgs(remoteFileName, savePath, DownloadedState.Success, null);
                 if (downloadBeginCallBack != null)
                 {
-                    // The handlers are added to the passed-in client and never removed. Reusing
-                    // the same client across calls stacks these callbacks.
-                    hc.BeginDownload += (s, e) =>
+                    // The handlers are added to the passed-in client only for this download and
+                    // removed after it, so a client reused across calls does not stack them.
+                    onBegin = (s, e) =>
                     {
                         args.Data = e;
                         downloadBeginCallBack(args);
@@ -224,7 +225,7 @@ namespace Bus.Tools
                 }
                 if (downloadingCallBack != null)
                 {
-                    hc.OnDownloading += (s, e) =>
+                    onDownloading = (s, e) =>
                     {
                         args.Data = e;
                         downloadingCallBack(args);
@@ -232,7 +233,7 @@ namespace Bus.Tools
                 }
                 if (downloadedCallBack != null)
                 {
-                    hc.Downloaded += (s, e) =>
+                    onDownloaded = (s, e) =>
                     {
                         args.Data = e;
                         downloadedCallBack(args);
@@ -246,6 +247,7 @@ namespace Bus.Tools
                     // Locking on the client keeps queued downloads on one client one at a time.
                     lock (hc)
                     {
+                        hc.BeginDownload += onBegin; hc.OnDownloading += onDownloading; hc.Downloaded += onDownloaded;
                         try
                         {
                             // The start offset is -1 when the file does not exist yet. It is the
@@ -257,9 +259,7 @@ namespace Bus.Tools
                         {
                             if (downloadedCallBack != null)
                             {
-                                // The failure is reported with state Success. Only the attached
-                                // exception marks it as a failure.
-                                downloadedCallBack(new DownloadedArgs(remoteFileName, savePath, DownloadedState.Success, e));
+                                downloadedCallBack(new DownloadedArgs(remoteFileName, savePath, DownloadedState.Failed, e));
                             }
                             else
                             {
@@ -268,6 +268,10 @@ namespace Bus.Tools
                                 Simple.Simlog.TraceError("异步下载文件失败：" + remoteFileName, e);
                             }
                         }
+                        finally
+                        {
+                            hc.BeginDownload -= onBegin; hc.OnDownloading -= onDownloading; hc.Downloaded -= onDownloaded;
+                        }
                     }
                 });
             }
@@ -275,7 +279,15 @@ namespace Bus.Tools
             {
                 // The synchronous branch passes the path string, while the async branch passes the
                 // FileInfo.
-                hc.Download(url, savePath, saveInfo.Exists ? (appendPos.Equals(-2) ? saveInfo.Length : appendPos) : -1);
+                hc.BeginDownload += onBegin; hc.OnDownloading += onDownloading; hc.Downloaded += onDownloaded;
+                try
+                {
+                    hc.Download(url, savePath, saveInfo.Exists ? (appendPos.Equals(-2) ? saveInfo.Length : appendPos) : -1);
+                }
+                finally
+                {
+                    hc.BeginDownload -= onBegin; hc.OnDownloading -= onDownloading; hc.Downloaded -= onDownloaded;
+                }
             }
         }
 
@@ -284,7 +296,7 @@ namespace Bus.Tools
         /// </summary>
         public static void DownFile(string remoteFileName, string savePath)
         {
-            DownFile(remoteFileName, savePath, RemoteFileNameType.FullUrl, null, null, null, false);
+            DownFile(remoteFileName, savePath, RemoteFileNameType.Auto, null, null, null, false);
         }
 
         /// <summary>
@@ -292,7 +304,7 @@ namespace Bus.Tools
         /// </summary>
         public static void DownFile(string remoteFileName, string savePath, Action<DownloadedArgs> downloadedCallBack, bool isAsync = false)
         {
-            DownFile(remoteFileName, savePath, RemoteFileNameType.FullUrl, null, null, downloadedCallBack, isAsync);
+            DownFile(remoteFileName, savePath, RemoteFileNameType.Auto, null, null, downloadedCallBack, isAsync);
         }
 
         /// <summary>

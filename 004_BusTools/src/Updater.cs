@@ -22,7 +22,7 @@ namespace Bus.Tools
 
         static Updater()
         {
-            if (AppConfig.Default != null && AppConfig.DefaultAppSettings["version"].IsNullOrEmpty())
+            if (AppConfig.Default == null || AppConfig.DefaultAppSettings["version"].IsNullOrEmpty())
                 CurrentVersion = new XVersion(Assembly.GetEntryAssembly().GetName().Version.ToString());
             else
                 CurrentVersion = new XVersion(AppConfig.DefaultAppSettings["version"]);
@@ -310,6 +310,7 @@ namespace Bus.Tools
                             fs.Dispose();
                             if (File.Exists(filePath))
                                 File.Delete(filePath);
+                            throw;//解压失败，补丁文件夹不可标记为完成
                         }
                     }
                 }

@@ -46,6 +46,18 @@ namespace Tests.Tools
             Assert.True(progress > 0);
             Assert.Equal(_save, done.SavePath);
             Assert.Equal(_data.Length, ((HttpClientEventArgs)done.Data).ResponseLength);
+
+            // 同一客户端再下载一次：只回调这一次的处理器
+            var hc = new HttpClient();
+            int first = 0, second = 0;
+            DownHelper.DownFile(hc, "files/成长档案.bin", _save, RemoteFileNameType.RelativeUri, null, null, a => first++);
+            DownHelper.DownFile(hc, "files/成长档案.bin", _save, RemoteFileNameType.RelativeUri, null, null, a => second++);
+            Assert.Equal(new[] { 1, 1 }, new[] { first, second });
+
+            // 不指明类型的重载：相对名同样可下载
+            File.Delete(_save);
+            DownHelper.DownFile("files/成长档案.bin", _save);
+            Assert.Equal(_data, File.ReadAllBytes(_save));
         }
 
         [Fact]
@@ -101,6 +113,7 @@ namespace Tests.Tools
             DownloadedArgs done = null;
             DownHelper.DownFile("files/none.bin", _save, RemoteFileNameType.RelativeUri, null, null, a => { done = a; ended.Set(); }, true);
             Assert.True(ended.WaitOne(10000));
+            Assert.Equal(DownloadedState.Failed, done.State);
             Assert.Equal(HttpStatusCode.NotFound, ((HttpWebResponse)((WebException)done.Error).Response).StatusCode);
 
             string name = "files/none-" + Guid.NewGuid().ToString("N") + ".bin", log = "";
