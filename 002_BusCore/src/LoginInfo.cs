@@ -68,10 +68,10 @@ namespace Bus.Core
                 //先获取最后一次登入记录的时间，再获取该时间之后的记录
                 object last = dbConnector.GetScalar("SELECT LoginTime FROM UserLogin ORDER BY LoginTime DESC LIMIT 1;");
                 if (last != null) { startDate = last.ToDateTime(); }
-                // The day count is truncated, so a fetch that starts mid-day still reaches back to
+                // The day count is rounded up, so a fetch that starts mid-day still reaches back to
                 // the last stored login; rows fetched again are absorbed by REPLACE INTO in
                 // WriteData.
-                THHPResponse rsp = ReqHelper.Get("UserCore.GardenService:GetLoginCount", ClassInfo.Current.ID, (int)(XDate.Now - startDate).TotalDays);
+                THHPResponse rsp = ReqHelper.Get("UserCore.GardenService:GetLoginCount", ClassInfo.Current.ID, (int)Math.Ceiling((XDate.Now - startDate).TotalDays));
                 string data = rsp.ReceiveText();
                 rsp.Dispose();
                 if (rsp.ResponseCode.Equals((short)0))
@@ -132,7 +132,7 @@ COUNT(1) as Count,
 (SELECT IP FROM UserLogin WHERE ChildID=o.ChildID ORDER BY LoginTime DESC LIMIT 1) as LastIP,
 MAX(LoginTime) as LastTime
 FROM UserLogin o WHERE (julianday('{0:s}') - julianday(LoginTime)) <= {1} GROUP BY ChildID;",
-                XDate.Now, (int)(XDate.Now - ClassInfo.Current.CurrentTerm.StartDate).TotalDays));
+                XDate.Now, (int)Math.Ceiling((XDate.Now - ClassInfo.Current.CurrentTerm.StartDate).TotalDays)));
                 // When the query returns nothing, the previous cache is kept rather than emptied,
                 // so Get keeps reporting the last loaded figures.
                 if (data != null && data.Count > 0)

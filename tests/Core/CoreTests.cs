@@ -122,6 +122,19 @@ INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, @data,
         }
 
         [Fact]
+        public void C3_LoginsSinceTheLastStoredOne_FetchedAndCountedFromTheTermStart()
+        {
+            // stored: one early on the term's first day, the last one a day and some hours ago; the server has one after it
+            DateTime last = DateTime.Today.AddDays(-1).AddHours(-2);
+            Sql("INSERT INTO UserLogin (UserID, ChildID, Client, IP, Info, LoginTime) VALUES (5104, 104, 1, '192.168.1.30', '家长端', '2024-09-01T00:30:00'), (5104, 104, 1, '192.168.1.30', '家长端', @t);", last.ToString("s"));
+            ServerData("GardenService").Add(new XElement("r", new XAttribute("userid", 5104), new XAttribute("childid", 104), new XAttribute("client", 1),
+                new XAttribute("userip", "192.168.1.30"), new XAttribute("info", "家长端"), new XAttribute("ago", (DateTime.Now - last.AddHours(1)).TotalDays)));
+            LoginInfo.SyncLoginInfo();
+            LoginInfo.InitLoginInfos();
+            Assert.Equal(3, LoginInfo.Get(104).CountTerm);
+        }
+
+        [Fact]
         public void C4_RecordBook_SyncedAndItsValuesCounted()
         {
             var book = new RecordModel(1);
