@@ -222,7 +222,7 @@ namespace Bus.Core
                 foreach (var o in vi.ToArray())
                 {
                     // Only teacher controls (bit 0x2) whose saved text is not empty count as done.
-                    if ((int.Parse(o.Ctrl.Attribute("type").Value) & 0x2) == 0x2 && !string.IsNullOrEmpty(o.Value.Value))
+                    if (o.Ctrl.Attribute("type") != null && (int.Parse(o.Ctrl.Attribute("type").Value) & 0x2) == 0x2 && !string.IsNullOrEmpty(o.Value.Value))
                         result++;
                 }
             }

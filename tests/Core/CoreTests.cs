@@ -167,12 +167,13 @@ INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, @data,
             RecordPage words = book.Pages.ElementAt(1);
             const string text = "Tom's 进步很大";
 
-            words.CopyPDataToChilds("<page><textarea id=\"1\">" + text + "</textarea><input id=\"2\">好</input></page>", new[] { ChildInfo.GetChild(102), ChildInfo.GetChild(103) }, DateTime.Now);
+            words.CopyPDataToChilds("<page><textarea id=\"1\">" + text + "</textarea><input id=\"2\">好</input><label id=\"3\">老师寄语</label></page>", new[] { ChildInfo.GetChild(102), ChildInfo.GetChild(103) }, DateTime.Now);
 
             var traces = ServerData("ModelService").Element("traces").Elements("trace").ToList();
             Assert.Equal(new[] { 102, 103 }, traces.Select(t => (int)t.Attribute("child")));
             Assert.Equal(text, traces[0].Element("page").Element("textarea").Value);
             Assert.Equal(text, ((XElement)words.Values[103]).Element("textarea").Value);
+            // the caption (no type) is no teacher entry
             Assert.Equal(2, words.GetTeacherDoneCount(102));
             // filled last term (20) only: not done in this one
             Sql("INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, @data, 0, 1002, 20, 1);", "<page id=\"502\" oid=\"1002\"><textarea id=\"1\">上学期的话</textarea></page>");
