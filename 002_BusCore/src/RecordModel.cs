@@ -265,6 +265,9 @@ namespace Bus.Core
                     var orgrs = ModelXml.Element("rs");
                     if (orgrs != null)
                     {
+                        // The changes list only the changed relations; stored ones they do not name
+                        // are kept.
+                        rs.Add(orgrs.Elements("r").Where(o => !rs.Elements("r").Any(r => r.Attribute("oid").Value == o.Attribute("oid").Value)).ToArray());
                         orgrs.Remove();
                     }
                     // Remove detaches the node from the changes tree; adding an attached element

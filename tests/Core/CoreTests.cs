@@ -157,6 +157,16 @@ INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, @data,
             Assert.Equal(3, again.Pages.Count());
             Assert.Equal(1, again.GetTeacherDoneCount(101));
             Assert.Equal(0, again.GetTeacherDoneCount(102));
+
+            // a later change lists only the changed relation (1003 moved to the front): the others stay
+            string later = DateTime.Now.AddMinutes(1).ToString("s");
+            XElement onServer = ServerData("ModelService").Element("book");
+            onServer.SetAttributeValue("change", later);
+            XElement moved = onServer.Element("rs").Elements("r").Single(r => (int)r.Attribute("oid") == 1003);
+            moved.SetAttributeValue("sort", 0);
+            moved.SetAttributeValue("change", later);
+            again.SyncModelInfo();
+            Assert.Equal(new[] { "我的一天", "我的自画像", "老师的话" }, again.Pages.Select(p => p.Name));
         }
 
         [Fact]

@@ -23,7 +23,7 @@ namespace StandInServer
         }
 
         /// <summary>
-        /// GetSchModelChanges(modelID, lastTime)：lastTime 之后有变更时为 &lt;book 各属性&gt;&lt;rs&gt;全部现有关系&lt;/rs&gt;
+        /// GetSchModelChanges(modelID, lastTime)：lastTime 之后有变更时为 &lt;book 各属性&gt;&lt;rs&gt;lastTime 之后变更的关系&lt;/rs&gt;
         /// 及变更过的页面的占位 &lt;p id/&gt;，否则为空的 &lt;book/&gt;。页面内容由 GetSchPage 取。
         /// </summary>
         public ThhpReply GetSchModelChanges(ThhpCall call)
@@ -73,7 +73,7 @@ namespace StandInServer
             changes = new XElement("book");
             if ((DateTime)book.Attribute("change") <= last) return null;
             changes.Add(book.Attributes().Where(a => a.Name != "change"));
-            changes.Add(new XElement(book.Element("rs")));
+            changes.Add(new XElement("rs", book.Element("rs").Elements("r").Where(r => ((DateTime?)r.Attribute("change") ?? (DateTime)book.Attribute("in")) > last)));
             changes.Add(book.Elements("page").Where(p => (DateTime)p.Attribute("change") > last).Select(ClientPage));
             return null;
         }
