@@ -321,9 +321,9 @@ namespace Bus.Core
         /// </summary>
         private void UpdateStatus()
         {
-            // The request sends the user, the current garden and the full status mask, but not
-            // this material's ID.
-            using (var rp = ReqHelper.Get("UserCore.WordsService:ShareTextWords", UserID, GardenInfo.Current.ID, StatusNumber))
+            // The request sends this material's ID, the user, the current garden and the full
+            // status mask.
+            using (var rp = ReqHelper.Get("UserCore.WordsService:ShareTextWords", ID, UserID, GardenInfo.Current.ID, StatusNumber))
             {
                 var str = rp.ReceiveText();
                 rp.Close();

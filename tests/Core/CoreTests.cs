@@ -215,6 +215,8 @@ INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, @data,
             Assert.Equal("午睡安静。", onServer().Value);
             tw.Share();
             Assert.Equal(2, (int)onServer().Attribute("stus") & 2);
+            // the teacher's other material stays as it was
+            Assert.Equal(1, (int)ServerData("WordsService").Elements("w").Single(w => (int)w.Attribute("id") == 303).Attribute("stus"));
             Assert.Equal(2L, Scalar("SELECT Stus FROM TextWords WHERE ID=@id;", tw.ID));
             tw.UnShare();
             Assert.Equal(0, (int)onServer().Attribute("stus") & 2);

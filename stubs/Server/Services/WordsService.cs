@@ -49,20 +49,18 @@ namespace StandInServer
         }
 
         /// <summary>
-        /// ShareTextWords(userID, gardenID, stus)：按 stus 的分享位（2）分享或收回该教师在本园的全部素材，应答 "1"。
-        /// 请求不带素材ID，所以作用于该教师的每条素材。
+        /// ShareTextWords(id, userID, gardenID, stus)：按 stus 的分享位（2）在本园分享或收回自己的这条素材，应答 "1"；
+        /// 不是自己的或不存在为 "0"。
         /// </summary>
         public ThhpReply ShareTextWords(ThhpCall call)
         {
-            if (call.IntArg(0) != call.Teacher.ID) return ThhpReply.Ok("0");
-            if (call.IntArg(1) != call.State.Garden.ID) return ThhpReply.Error(1, "幼儿园不存在：" + call.Arg(1));
-            bool share = (call.IntArg(2) & 2) == 2;
-            foreach (XElement w in call.State.Data("WordsService").Elements("w").Where(x => (int)x.Attribute("userid") == call.Teacher.ID))
-            {
-                int stus = (int)w.Attribute("stus");
-                w.SetAttributeValue("stus", share ? stus | 2 : stus & ~2);
-                w.SetAttributeValue("change", DateTime.Now.ToString("s"));
-            }
+            if (call.IntArg(1) != call.Teacher.ID) return ThhpReply.Ok("0");
+            if (call.IntArg(2) != call.State.Garden.ID) return ThhpReply.Error(1, "幼儿园不存在：" + call.Arg(2));
+            XElement w = Own(call, call.IntArg(0), call.IntArg(1));
+            if (w == null) return ThhpReply.Ok("0");
+            int stus = (int)w.Attribute("stus");
+            w.SetAttributeValue("stus", (call.IntArg(3) & 2) == 2 ? stus | 2 : stus & ~2);
+            w.SetAttributeValue("change", DateTime.Now.ToString("s"));
             return ThhpReply.Ok("1");
         }
 
