@@ -261,12 +261,15 @@ namespace Bus.Core
                         if (!rp.ResponseCode.Equals((short)0))
                             throw new Exception(string.Format("Server Error : {0}\r\n{1}", rp.ResponseCode, str));
 
-                        // A row stored earlier under the local (negative) ID is removed first. After
-                        // this the record has a positive ID, so it is written with REPLACE below.
+                        // A row stored earlier under the local (negative) ID is removed first, and the
+                        // cache is indexed by the new ID. After this the record has a positive ID, so
+                        // it is written with REPLACE below.
                         var query = new SQLQuery("DELETE FROM TextWords WHERE ID=@id;");
                         query.SetParmValue(ID);
                         dbConnecter.ExeSql(query);
+                        int localID = ID;
                         ID = str.ToInt32();
+                        s_txtwds.ChangeID(localID, this);
                         //自动添加
                         Intime = Change = XDate.Now;
                     }
@@ -471,6 +474,13 @@ namespace Bus.Core
             lst.Add(tword);
             _alist.Add(tword);
             _idDict.Add(tword.ID, tword);
+        }
+
+        /// <summary>素材换了ID（本地ID换为服务器ID）后，按新ID索引。
+        /// </summary>
+        internal void ChangeID(int oldID, TextWords tword)
+        {
+            if (_idDict.Remove(oldID)) _idDict.Add(tword.ID, tword);
         }
 
         /// <summary>新建标签。

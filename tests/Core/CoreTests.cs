@@ -205,9 +205,11 @@ INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, @data,
             var tw = new TextWords("午睡安静，自己穿好衣服。") { Tags = "生活" };
             tw.Update(false);
             Assert.True(tw.ID < 0);
+            TextWords.Texts.Add(tw);
             tw.Update(true);
             Func<XElement> onServer = () => ServerData("WordsService").Elements("w").FirstOrDefault(w => (int)w.Attribute("id") == tw.ID);
             Assert.Equal(tw.Text, onServer().Value);
+            Assert.Same(tw, TextWords.Texts.GetTextWordByID(tw.ID));
             Assert.Equal(1L, Scalar("SELECT COUNT(1) FROM TextWords WHERE Tags='生活';"));
 
             tw.Text = "午睡安静。";
