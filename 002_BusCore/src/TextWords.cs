@@ -276,9 +276,9 @@ namespace Bus.Core
                 }
             }
 
-            // Server-backed rows are upserted. Local-only rows use a plain INSERT, so writing the
-            // same negative ID twice fails.
-            if (ID > 0)
+            // Server-backed rows, and local-only rows already stored (Change is set), are upserted.
+            // A new local-only row uses a plain INSERT, so a negative ID already taken fails.
+            if (ID > 0 || Change != default(DateTime))
             {
                 dbConnecter.ExeSql(string.Format("REPLACE INTO TextWords (ID, Words, UserID, GroupID, Tags, Stus, Change) VALUES ({0},'{1}',{2},{3},'{4}',{5},'{6}');",
               ID, Bus.Tools.Expansion.SqlFmt(Text), UserID, GroupID, Bus.Tools.Expansion.SqlFmt(Tags), StatusNumber, Bus.Tools.Expansion.SqlFmt(XDate.Now)));
@@ -289,6 +289,7 @@ namespace Bus.Core
                 {
                     dbConnecter.ExeSql(string.Format("INSERT INTO TextWords (ID, Words, UserID, GroupID, Tags, Stus, Change) VALUES ({0},'{1}',{2},{3},'{4}',{5},'{6}');",
                     ID, Bus.Tools.Expansion.SqlFmt(Text), UserID, GroupID, Bus.Tools.Expansion.SqlFmt(Tags), StatusNumber, Bus.Tools.Expansion.SqlFmt(XDate.Now)));
+                    Change = XDate.Now;
                 }
                 catch
                 {

@@ -233,11 +233,13 @@ INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, @data,
         }
 
         [Fact]
-        public void C6_RepeatedMaterial_Refused()
+        public void C6_LocalMaterial_SavedAgain_AddedOnce()
         {
             var tw = new TextWords("重复的素材");
             tw.Update(false);
-            Assert.Equal("AddRepeat", Assert.Throws<Exception>(() => tw.Update(false)).Message);
+            tw.Text = "改过的素材";
+            tw.Update(false);
+            Assert.Equal("改过的素材", Scalar("SELECT Words FROM TextWords WHERE ID=@id;", tw.ID));
             TextWords.Texts.Add(tw);
             Assert.Throws<Exception>(() => TextWords.Texts.Add(tw));
         }
