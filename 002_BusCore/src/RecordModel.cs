@@ -338,12 +338,12 @@ namespace Bus.Core
                 }
                 if (root != null)
                 {
-                    // The retry counter is shared across all pages, so four failures in total, not
-                    // per page, abort the whole fetch.
-                    retryCount = 0;
+                    // The retry counter starts again for each page, so four failures of one page
+                    // abort the whole fetch.
                     var polns = root.Descendants("p").ToArray();
                     foreach (var polx in polns)
                     {
+                        retryCount = 0;
                         while (true)
                         {
                             try
