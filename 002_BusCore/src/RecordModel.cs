@@ -265,6 +265,9 @@ namespace Bus.Core
                     var orgrs = ModelXml.Element("rs");
                     if (orgrs != null)
                     {
+                        // The changes list only the changed relations; stored ones they do not name
+                        // are kept.
+                        rs.Add(orgrs.Elements("r").Where(o => !rs.Elements("r").Any(r => r.Attribute("oid").Value == o.Attribute("oid").Value)).ToArray());
                         orgrs.Remove();
                     }
                     // Remove detaches the node from the changes tree; adding an attached element
@@ -335,12 +338,12 @@ namespace Bus.Core
                 }
                 if (root != null)
                 {
-                    // The retry counter is shared across all pages, so four failures in total, not
-                    // per page, abort the whole fetch.
-                    retryCount = 0;
+                    // The retry counter starts again for each page, so four failures of one page
+                    // abort the whole fetch.
                     var polns = root.Descendants("p").ToArray();
                     foreach (var polx in polns)
                     {
+                        retryCount = 0;
                         while (true)
                         {
                             try

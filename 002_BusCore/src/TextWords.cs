@@ -261,21 +261,24 @@ namespace Bus.Core
                         if (!rp.ResponseCode.Equals((short)0))
                             throw new Exception(string.Format("Server Error : {0}\r\n{1}", rp.ResponseCode, str));
 
-                        // A row stored earlier under the local (negative) ID is removed first. After
-                        // this the record has a positive ID, so it is written with REPLACE below.
+                        // A row stored earlier under the local (negative) ID is removed first, and the
+                        // cache is indexed by the new ID. After this the record has a positive ID, so
+                        // it is written with REPLACE below.
                         var query = new SQLQuery("DELETE FROM TextWords WHERE ID=@id;");
                         query.SetParmValue(ID);
                         dbConnecter.ExeSql(query);
+                        int localID = ID;
                         ID = str.ToInt32();
+                        s_txtwds.ChangeID(localID, this);
                         //自动添加
                         Intime = Change = XDate.Now;
                     }
                 }
             }
 
-            // Server-backed rows are upserted. Local-only rows use a plain INSERT, so writing the
-            // same negative ID twice fails.
-            if (ID > 0)
+            // Server-backed rows, and local-only rows already stored (Change is set), are upserted.
+            // A new local-only row uses a plain INSERT, so a negative ID already taken fails.
+            if (ID > 0 || Change != default(DateTime))
             {
                 dbConnecter.ExeSql(string.Format("REPLACE INTO TextWords (ID, Words, UserID, GroupID, Tags, Stus, Change) VALUES ({0},'{1}',{2},{3},'{4}',{5},'{6}');",
               ID, Bus.Tools.Expansion.SqlFmt(Text), UserID, GroupID, Bus.Tools.Expansion.SqlFmt(Tags), StatusNumber, Bus.Tools.Expansion.SqlFmt(XDate.Now)));
@@ -286,6 +289,7 @@ namespace Bus.Core
                 {
                     dbConnecter.ExeSql(string.Format("INSERT INTO TextWords (ID, Words, UserID, GroupID, Tags, Stus, Change) VALUES ({0},'{1}',{2},{3},'{4}',{5},'{6}');",
                     ID, Bus.Tools.Expansion.SqlFmt(Text), UserID, GroupID, Bus.Tools.Expansion.SqlFmt(Tags), StatusNumber, Bus.Tools.Expansion.SqlFmt(XDate.Now)));
+                    Change = XDate.Now;
                 }
                 catch
                 {
@@ -321,9 +325,9 @@ namespace Bus.Core
         /// </summary>
         private void UpdateStatus()
         {
-            // The request sends the user, the current garden and the full status mask, but not
-            // this material's ID.
-            using (var rp = ReqHelper.Get("UserCore.WordsService:ShareTextWords", UserID, GardenInfo.Current.ID, StatusNumber))
+            // The request sends this material's ID, the user, the current garden and the full
+            // status mask.
+            using (var rp = ReqHelper.Get("UserCore.WordsService:ShareTextWords", ID, UserID, GardenInfo.Current.ID, StatusNumber))
             {
                 var str = rp.ReceiveText();
                 rp.Close();
@@ -471,6 +475,13 @@ namespace Bus.Core
             lst.Add(tword);
             _alist.Add(tword);
             _idDict.Add(tword.ID, tword);
+        }
+
+        /// <summary>素材换了ID（本地ID换为服务器ID）后，按新ID索引。
+        /// </summary>
+        internal void ChangeID(int oldID, TextWords tword)
+        {
+            if (_idDict.Remove(oldID)) _idDict.Add(tword.ID, tword);
         }
 
         /// <summary>新建标签。

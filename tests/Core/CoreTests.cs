@@ -122,6 +122,19 @@ INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, @data,
         }
 
         [Fact]
+        public void C3_LoginsSinceTheLastStoredOne_FetchedAndCountedFromTheTermStart()
+        {
+            // stored: one early on the term's first day, the last one a day and some hours ago; the server has one after it
+            DateTime last = DateTime.Today.AddDays(-1).AddHours(-2);
+            Sql("INSERT INTO UserLogin (UserID, ChildID, Client, IP, Info, LoginTime) VALUES (5104, 104, 1, '192.168.1.30', '家长端', '2024-09-01T00:30:00'), (5104, 104, 1, '192.168.1.30', '家长端', @t);", last.ToString("s"));
+            ServerData("GardenService").Add(new XElement("r", new XAttribute("userid", 5104), new XAttribute("childid", 104), new XAttribute("client", 1),
+                new XAttribute("userip", "192.168.1.30"), new XAttribute("info", "家长端"), new XAttribute("ago", (DateTime.Now - last.AddHours(1)).TotalDays)));
+            LoginInfo.SyncLoginInfo();
+            LoginInfo.InitLoginInfos();
+            Assert.Equal(3, LoginInfo.Get(104).CountTerm);
+        }
+
+        [Fact]
         public void C4_RecordBook_SyncedAndItsValuesCounted()
         {
             var book = new RecordModel(1);
@@ -144,6 +157,16 @@ INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, @data,
             Assert.Equal(3, again.Pages.Count());
             Assert.Equal(1, again.GetTeacherDoneCount(101));
             Assert.Equal(0, again.GetTeacherDoneCount(102));
+
+            // a later change lists only the changed relation (1003 moved to the front): the others stay
+            string later = DateTime.Now.AddMinutes(1).ToString("s");
+            XElement onServer = ServerData("ModelService").Element("book");
+            onServer.SetAttributeValue("change", later);
+            XElement moved = onServer.Element("rs").Elements("r").Single(r => (int)r.Attribute("oid") == 1003);
+            moved.SetAttributeValue("sort", 0);
+            moved.SetAttributeValue("change", later);
+            again.SyncModelInfo();
+            Assert.Equal(new[] { "我的一天", "我的自画像", "老师的话" }, again.Pages.Select(p => p.Name));
         }
 
         [Fact]
@@ -154,12 +177,13 @@ INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, @data,
             RecordPage words = book.Pages.ElementAt(1);
             const string text = "Tom's 进步很大";
 
-            words.CopyPDataToChilds("<page><textarea id=\"1\">" + text + "</textarea><input id=\"2\">好</input></page>", new[] { ChildInfo.GetChild(102), ChildInfo.GetChild(103) }, DateTime.Now);
+            words.CopyPDataToChilds("<page><textarea id=\"1\">" + text + "</textarea><input id=\"2\">好</input><label id=\"3\">老师寄语</label></page>", new[] { ChildInfo.GetChild(102), ChildInfo.GetChild(103) }, DateTime.Now);
 
             var traces = ServerData("ModelService").Element("traces").Elements("trace").ToList();
             Assert.Equal(new[] { 102, 103 }, traces.Select(t => (int)t.Attribute("child")));
             Assert.Equal(text, traces[0].Element("page").Element("textarea").Value);
             Assert.Equal(text, ((XElement)words.Values[103]).Element("textarea").Value);
+            // the caption (no type) is no teacher entry
             Assert.Equal(2, words.GetTeacherDoneCount(102));
             // filled last term (20) only: not done in this one
             Sql("INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, @data, 0, 1002, 20, 1);", "<page id=\"502\" oid=\"1002\"><textarea id=\"1\">上学期的话</textarea></page>");
@@ -181,9 +205,11 @@ INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, @data,
             var tw = new TextWords("午睡安静，自己穿好衣服。") { Tags = "生活" };
             tw.Update(false);
             Assert.True(tw.ID < 0);
+            TextWords.Texts.Add(tw);
             tw.Update(true);
             Func<XElement> onServer = () => ServerData("WordsService").Elements("w").FirstOrDefault(w => (int)w.Attribute("id") == tw.ID);
             Assert.Equal(tw.Text, onServer().Value);
+            Assert.Same(tw, TextWords.Texts.GetTextWordByID(tw.ID));
             Assert.Equal(1L, Scalar("SELECT COUNT(1) FROM TextWords WHERE Tags='生活';"));
 
             tw.Text = "午睡安静。";
@@ -191,6 +217,8 @@ INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, @data,
             Assert.Equal("午睡安静。", onServer().Value);
             tw.Share();
             Assert.Equal(2, (int)onServer().Attribute("stus") & 2);
+            // the teacher's other material stays as it was
+            Assert.Equal(1, (int)ServerData("WordsService").Elements("w").Single(w => (int)w.Attribute("id") == 303).Attribute("stus"));
             Assert.Equal(2L, Scalar("SELECT Stus FROM TextWords WHERE ID=@id;", tw.ID));
             tw.UnShare();
             Assert.Equal(0, (int)onServer().Attribute("stus") & 2);
@@ -205,11 +233,13 @@ INSERT INTO RecordData (ChildID, Data, Stus, OID, CTID, MID) VALUES (101, @data,
         }
 
         [Fact]
-        public void C6_RepeatedMaterial_Refused()
+        public void C6_LocalMaterial_SavedAgain_AddedOnce()
         {
             var tw = new TextWords("重复的素材");
             tw.Update(false);
-            Assert.Equal("AddRepeat", Assert.Throws<Exception>(() => tw.Update(false)).Message);
+            tw.Text = "改过的素材";
+            tw.Update(false);
+            Assert.Equal("改过的素材", Scalar("SELECT Words FROM TextWords WHERE ID=@id;", tw.ID));
             TextWords.Texts.Add(tw);
             Assert.Throws<Exception>(() => TextWords.Texts.Add(tw));
         }
