@@ -63,6 +63,13 @@ namespace Tests.Forms
                 Assert.Equal(7, a.Top);
                 Assert.Equal(10, b.Top);
             }
+
+            // 由一组控件构造：唯一的橙色者为活动控件，灰色组的首个成员（不是 Control）给出失焦外观。
+            var act = new SButton { GradientStart = Color.Orange };
+            var lost = new ISControlStatus { GradientStart = Color.Gray };
+            var sel2 = new SControlSelector(new ISControl[] { act, lost, new SButton { GradientStart = Color.Gray } });
+            Assert.Same(act, sel2.ActiveControl);
+            Assert.Equal(Color.Gray, sel2.LostStatus.GradientStart);
         }
 
         [Fact]

@@ -141,16 +141,17 @@ namespace Bus.Utils
                         _actSC = (g.ToArray())[0];
                         var control = _actSC as Control;
                         Simple.Forms.SControl.CopyProperty(_actSC, _ActiveStus);
-                        // The control is taken from the ISControl cast without a null check, so
-                        // every control passed here must derive from Control.
-                        _ActiveForeColor = control.ForeColor;
+                        // A member that is not a Control has no ForeColor, so the default stays.
+                        if (control != null)
+                            _ActiveForeColor = control.ForeColor;
                     }
                     else
                     {
                         var n = (g.ToArray())[0];
                         Simple.Forms.SControl.CopyProperty(n, _LostStus);
                         var control = n as Control;
-                        _LostForeColor = control.ForeColor;
+                        if (control != null)
+                            _LostForeColor = control.ForeColor;
                     }
                 }
         }
