@@ -144,8 +144,9 @@ namespace Simple.Forms
             // 258 is WM_CHAR. The candidate text is built from the current text and selection as
             // if the key were applied. If the pattern rejects it, the message is dropped. For
             // example, with "^\d*$", typing 'a' into "12" gives "12a", and the key is discarded.
-            // Typing is only filtered while IsKeyMatch is true.
-            if (m.Msg == 258 && IsKeyMatch && _patText != null)//WM_CHAR
+            // Typing is only filtered while IsKeyMatch is true. Characters 1, 3, 22, 24 and 26
+            // come from Ctrl+A, C, V, X and Z; these shortcuts pass through unchecked.
+            if (m.Msg == 258 && IsKeyMatch && _patText != null && Array.IndexOf(new[] { 1, 3, 22, 24, 26 }, m.WParam.ToInt32()) < 0)//WM_CHAR
             {
                 var selectText = this.Text;
                 // Character 8 is backspace. It removes either the selection or the character
