@@ -82,7 +82,7 @@ namespace Simple.Forms {
 
         /// <summary>
         /// Finds the first slot with a matching Index and then scans the run of equal indexes for
-        /// this exact item; returns -1 once the Index changes.
+        /// this exact item; returns -1 when the run holds no such item.
         /// </summary>
         public Int32 IndexOf(ILListItem item) {
             Int32 index = -1;
@@ -100,6 +100,8 @@ namespace Simple.Forms {
                             break;
                         }
                     }
+                    // The run of equal indexes can end with the list and not hold the item.
+                    if(index >= 0 && !_items[index].Equals(item)) index = -1;
                 }
             }
             return index;

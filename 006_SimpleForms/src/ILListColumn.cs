@@ -104,7 +104,7 @@ namespace Simple.Forms
                 // repaints too.
                 if(Parent != null && Parent.Parent != null) {
                     ILList list = Parent.Parent as ILList;
-                    if(list.ListPanel != null) {
+                    if(list != null && list.ListPanel != null) {
                         list.ListPanel.Invalidate(true);
                     }
                 }

@@ -108,6 +108,8 @@ namespace Simple.Forms
                             break;
                         }
                     }
+                    // The run of equal indexes can end with the list and not hold the column.
+                    if(index >= 0 && !_cols[index].Equals(column)) index = -1;
                 }
             }
             return index;

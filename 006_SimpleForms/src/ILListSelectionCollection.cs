@@ -210,6 +210,8 @@ namespace Simple.Forms {
 							break;
 						}
 					}
+					// The run of equal indices can end with the list and not hold the item.
+					if(result >= 0 && !_items[result].Equals(item)) result = -1;
 				}
 			}
 			return result;

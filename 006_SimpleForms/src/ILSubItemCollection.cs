@@ -134,6 +134,9 @@ namespace Simple.Forms
                             index = i;
                             break;
                         }
+                // The run of equal indexes can end with the list and not hold the cell.
+                if (index >= 0 && !_subItems[index].Equals(item))
+                    index = -1;
             }
             return index;
         }

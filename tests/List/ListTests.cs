@@ -111,6 +111,36 @@ namespace Tests.List
         }
 
         [Fact]
+        public void LookupsFindOnlyTheirOwnEntries()
+        {
+            // 两个列表各三项；乙表末项与甲表末项的 Index 相同，却不属于甲表。
+            var a = new ILList { MultiSelect = true };
+            var b = new ILList { MultiSelect = true };
+            foreach (var l in new[] { a, b })
+            {
+                l.Columns.Add("姓名");
+                l.Columns.Add("学号");
+                foreach (var t in new[] { "甲", "乙", "丙" }) l.Items.Add(new[] { t, "1", "2" });
+                l.Items[2].Checked = l.Items[2].Selected = true;
+            }
+            ILListItem own = a.Items[2], other = b.Items[2];
+            Assert.False(a.Items.Contains(other));
+            Assert.False(a.CheckedItems.Contains(other));
+            Assert.False(a.SelectedItems.Contains(other));
+            Assert.False(a.Columns.Contains(b.Columns[1]));
+            Assert.False(own.SubItems.Contains(other.SubItems[1]));
+            a.Items.Remove(other);
+            own.SubItems.Remove(other.SubItems[1]);
+            Assert.Equal("甲,乙,丙", Names(a.Items.Cast<ILListItem>()));
+            Assert.Equal(2, own.SubItems.Count);
+
+            // 不在列表里的列也能设置项文字的对齐。
+            var loose = new ILListColumn("备注");
+            new Panel().Controls.Add(new Panel { Controls = { loose } });
+            loose.ItemTextAlign = TextAlign.Right;
+        }
+
+        [Fact]
         public void KeysMoveSelectionAndEnterActivates()
         {
             Form form;
