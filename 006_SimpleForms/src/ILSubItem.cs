@@ -147,18 +147,27 @@ namespace Simple.Forms
             return list;
         }
 
+        /// <summary>
+        /// An empty area hides the controls; the next real area shows them again.
+        /// </summary>
+        private bool _hidden;
+
         private void Layout()
         {
             lock (this)
+            {
                 foreach (var c in _ctrls)
                     if (_rect.IsEmpty)
                         c.Visible = false;
-                    else if (c.Visible)
+                    else if (c.Visible || _hidden)
                     {
+                        c.Visible = true;
                         var pt = _rect.Location;
                         pt.Offset(c.Margin.Left, c.Margin.Top);
                         c.Location = pt;
                     }
+                _hidden = _rect.IsEmpty;
+            }
         }
 
         internal void Paint(Graphics g)

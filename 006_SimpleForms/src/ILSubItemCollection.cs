@@ -15,7 +15,7 @@ namespace Simple.Forms
     {
         /// <summary>
         /// The row item that owns these cells; every cell added gets it as FirstItem, and its
-        /// Controls list is cleared and indexed alongside the cells.
+        /// Controls list holds the cells' controls and is cleared with the cells.
         /// </summary>
         private ILListItem _first;
         private List<ILSubItem> _subItems = new List<ILSubItem>(20);
@@ -157,9 +157,8 @@ namespace Simple.Forms
                 if (index < 0)
                     return;
                 _subItems.RemoveAt(index);
-                // Removes the row control at the same position, which assumes the row's Controls
-                // line up one to one with the cells.
-                _first.Controls.RemoveAt(index);
+                // Only the removed cell's own controls leave the row.
+                foreach (var c in item.Controls) _first.Controls.Remove(c);
                 // Cells after the removed one move down by one so that Index still equals
                 // position; for example, removing index 1 from four cells turns indexes 2 and 3
                 // into 1 and 2.
@@ -179,8 +178,8 @@ namespace Simple.Forms
         {
             lock (this)
             {
+                foreach (var c in _subItems[index].Controls) _first.Controls.Remove(c);
                 _subItems.RemoveAt(index);
-                _first.Controls.RemoveAt(index);
                 for (int i = index; i < _subItems.Count; i++)
                 {
                     var child = _subItems[i];

@@ -141,6 +141,35 @@ namespace Tests.List
         }
 
         [Fact]
+        public void SubItemControlsFollowTheirCells()
+        {
+            Form form;
+            var list = ShowList(out form);
+            try
+            {
+                ILListItem a = list.Items[0];
+                var box = new CheckBox { Size = new Size(14, 14) };
+                var col = new ILListColumn("备注") { Width = 60 };
+                list.Columns.Add(col);
+                a.SubItems.Add("备注").AddControl(box);
+                list.Columns.Remove(col);
+                XInput.Pump();
+                Assert.False(box.Visible, "没有列的子项藏起它的控件");
+                list.Columns.Add(col);
+                col.Width = 70;
+                XInput.Pump();
+                Assert.True(box.Visible, "列回来后控件再显示出来");
+
+                // 删去没有控件的子项，别的子项的控件留在行上；删去带控件的子项，它的控件随之离开。
+                a.SubItems.Remove(a.SubItems[0]);
+                Assert.Same(a, box.Parent);
+                a.SubItems.RemoveAt(0);
+                Assert.Null(box.Parent);
+            }
+            finally { form.Dispose(); }
+        }
+
+        [Fact]
         public void KeysMoveSelectionAndEnterActivates()
         {
             Form form;
