@@ -81,8 +81,8 @@ namespace Simple.Forms
         AutoResetEvent _setScroll = new AutoResetEvent(false);
         Thread _tdScroll;
         /// <summary>
-        /// No SynchronizingObject is set, so Elapsed, and with it ScrollEvent in async mode, runs
-        /// on a thread-pool thread rather than the UI thread.
+        /// The control is the SynchronizingObject, so Elapsed, and with it ScrollEvent in async
+        /// mode, runs on the UI thread.
         /// </summary>
         Timer _timer = new Timer();
 
@@ -113,6 +113,7 @@ namespace Simple.Forms
             _clrMouseOver = PaintHelper.GetColor(_clrStyle, 24, 24, 24);
             _timer.BeginInit();
             _timer.Interval = 50;
+            _timer.SynchronizingObject = this;
             // The handler stops the timer after one ScrollEvent. Async mode therefore reports once
             // per interval, using whatever position the shared _scrollEventArgs holds when the
             // timer fires.
@@ -204,11 +205,11 @@ namespace Simple.Forms
                     return;
                 }
                 float v = 0F;
-                // Clamped to 0 … _maxScroll. The upper bound is tested first, so a negative
-                // maximum wins over the zero floor.
+                // Clamped to 0 … _maxScroll. A negative maximum (content shorter than the view)
+                // counts as 0.
                 if (value > _maxScroll)
                 {
-                    v = _maxScroll;
+                    v = Math.Max(_maxScroll, 0F);
                 }
                 else if (value < 0F)
                 {

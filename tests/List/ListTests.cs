@@ -170,6 +170,30 @@ namespace Tests.List
         }
 
         [Fact]
+        public void ScrollbarStaysInItsRangeAndReportsOnTheUiThread()
+        {
+            var bar = new ILScrollbar { Size = new Size(16, 100) };
+            var form = XInput.Show(new Size(100, 120), bar);
+            try
+            {
+                // 内容比视区矮：向下滚也停在 0。
+                bar.ScrollInfo = new ILScrollInfo(100, 60);
+                bar.ScrollPostion += 120;
+                Assert.Equal(0f, bar.ScrollPostion);
+
+                var ui = System.Threading.Thread.CurrentThread;
+                var onUi = new List<bool>();
+                bar.ScrollInfo = new ILScrollInfo(100, 400);
+                bar.AsyncScroll = true;
+                bar.ScrollEvent += (s, e) => onUi.Add(System.Threading.Thread.CurrentThread == ui);
+                bar.ScrollPostion = 150;
+                XInput.Pump(300);
+                Assert.Equal(new[] { true }, onUi);
+            }
+            finally { form.Dispose(); }
+        }
+
+        [Fact]
         public void KeysMoveSelectionAndEnterActivates()
         {
             Form form;
