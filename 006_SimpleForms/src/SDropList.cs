@@ -571,6 +571,8 @@ namespace Simple.Forms
                     // A click on the item already chosen changes no selection, so the popup is
                     // closed here.
                     item.Click += (s, e) => _list._frm.Hide();
+                    // The chosen item keeps its selection; its index follows its new position.
+                    _list._selectIndex = _list._selected == null ? -1 : _list._selected.Index;
                 }
             }
 
@@ -592,6 +594,8 @@ namespace Simple.Forms
                     if (index < 0) return;
                     _items.RemoveAt(index);
                     _list._list.Items.RemoveAt(index);
+                    // The chosen item keeps its selection; its index follows its new position.
+                    _list._selectIndex = _list._selected == null ? -1 : _list._selected.Index;
                 }
             }
 
@@ -601,6 +605,8 @@ namespace Simple.Forms
                 {
                     _items.RemoveAt(index);
                     _list._list.Items.RemoveAt(index);
+                    // The chosen item keeps its selection; its index follows its new position.
+                    _list._selectIndex = _list._selected == null ? -1 : _list._selected.Index;
                 }
             }
 

@@ -277,5 +277,22 @@ namespace Tests.List
                     f.Dispose();
             }
         }
+
+        [Fact]
+        public void DropListSelectionFollowsItsItem()
+        {
+            var drop = new SDropList();
+            drop.Items.Add("大班", 3);
+            drop.Items.Add("中班", 2);
+            drop.Items.Add("小班", 1);
+            drop.SelectedIndex = 2;
+            drop.Items.RemoveAt(0);
+            Assert.Equal(1, drop.SelectedIndex);
+            drop.Items.Insert(0, "托班", 4);
+            Assert.Equal(2, drop.SelectedIndex);
+            drop.Items.Remove(1);
+            Assert.Equal(-1, drop.SelectedIndex);
+            Assert.Null(drop.SelectedValue);
+        }
     }
 }
