@@ -155,10 +155,9 @@ namespace Simple.Forms {
 						item.SetNext(_items[next]);
 					}
 
-					// In list style the width here is the panel width minus 2, while Add uses
-					// minus 4.
+					// In list style the width is the panel width minus 4, as in Add.
 					if(_list.ListStyle == ListStyle.List) {
-						item.Width = _panel.Width - 2;
+						item.Width = _panel.Width - 4;
 						item.Height = _list.ItemSize.Height;
 						item.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 					} else {
