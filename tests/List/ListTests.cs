@@ -111,6 +111,89 @@ namespace Tests.List
         }
 
         [Fact]
+        public void LookupsFindOnlyTheirOwnEntries()
+        {
+            // 两个列表各三项；乙表末项与甲表末项的 Index 相同，却不属于甲表。
+            var a = new ILList { MultiSelect = true };
+            var b = new ILList { MultiSelect = true };
+            foreach (var l in new[] { a, b })
+            {
+                l.Columns.Add("姓名");
+                l.Columns.Add("学号");
+                foreach (var t in new[] { "甲", "乙", "丙" }) l.Items.Add(new[] { t, "1", "2" });
+                l.Items[2].Checked = l.Items[2].Selected = true;
+            }
+            ILListItem own = a.Items[2], other = b.Items[2];
+            Assert.False(a.Items.Contains(other));
+            Assert.False(a.CheckedItems.Contains(other));
+            Assert.False(a.SelectedItems.Contains(other));
+            Assert.False(a.Columns.Contains(b.Columns[1]));
+            Assert.False(own.SubItems.Contains(other.SubItems[1]));
+            a.Items.Remove(other);
+            own.SubItems.Remove(other.SubItems[1]);
+            Assert.Equal("甲,乙,丙", Names(a.Items.Cast<ILListItem>()));
+            Assert.Equal(2, own.SubItems.Count);
+
+            // 不在列表里的列也能设置项文字的对齐。
+            var loose = new ILListColumn("备注");
+            new Panel().Controls.Add(new Panel { Controls = { loose } });
+            loose.ItemTextAlign = TextAlign.Right;
+        }
+
+        [Fact]
+        public void SubItemControlsFollowTheirCells()
+        {
+            Form form;
+            var list = ShowList(out form);
+            try
+            {
+                ILListItem a = list.Items[0];
+                var box = new CheckBox { Size = new Size(14, 14) };
+                var col = new ILListColumn("备注") { Width = 60 };
+                list.Columns.Add(col);
+                a.SubItems.Add("备注").AddControl(box);
+                list.Columns.Remove(col);
+                XInput.Pump();
+                Assert.False(box.Visible, "没有列的子项藏起它的控件");
+                list.Columns.Add(col);
+                col.Width = 70;
+                XInput.Pump();
+                Assert.True(box.Visible, "列回来后控件再显示出来");
+
+                // 删去没有控件的子项，别的子项的控件留在行上；删去带控件的子项，它的控件随之离开。
+                a.SubItems.Remove(a.SubItems[0]);
+                Assert.Same(a, box.Parent);
+                a.SubItems.RemoveAt(0);
+                Assert.Null(box.Parent);
+            }
+            finally { form.Dispose(); }
+        }
+
+        [Fact]
+        public void ScrollbarStaysInItsRangeAndReportsOnTheUiThread()
+        {
+            var bar = new ILScrollbar { Size = new Size(16, 100) };
+            var form = XInput.Show(new Size(100, 120), bar);
+            try
+            {
+                // 内容比视区矮：向下滚也停在 0。
+                bar.ScrollInfo = new ILScrollInfo(100, 60);
+                bar.ScrollPostion += 120;
+                Assert.Equal(0f, bar.ScrollPostion);
+
+                var ui = System.Threading.Thread.CurrentThread;
+                var onUi = new List<bool>();
+                bar.ScrollInfo = new ILScrollInfo(100, 400);
+                bar.AsyncScroll = true;
+                bar.ScrollEvent += (s, e) => onUi.Add(System.Threading.Thread.CurrentThread == ui);
+                bar.ScrollPostion = 150;
+                XInput.Pump(300);
+                Assert.Equal(new[] { true }, onUi);
+            }
+            finally { form.Dispose(); }
+        }
+
+        [Fact]
         public void KeysMoveSelectionAndEnterActivates()
         {
             Form form;
@@ -193,6 +276,23 @@ namespace Tests.List
                 foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "SDropListFrom").ToList())
                     f.Dispose();
             }
+        }
+
+        [Fact]
+        public void DropListSelectionFollowsItsItem()
+        {
+            var drop = new SDropList();
+            drop.Items.Add("大班", 3);
+            drop.Items.Add("中班", 2);
+            drop.Items.Add("小班", 1);
+            drop.SelectedIndex = 2;
+            drop.Items.RemoveAt(0);
+            Assert.Equal(1, drop.SelectedIndex);
+            drop.Items.Insert(0, "托班", 4);
+            Assert.Equal(2, drop.SelectedIndex);
+            drop.Items.Remove(1);
+            Assert.Equal(-1, drop.SelectedIndex);
+            Assert.Null(drop.SelectedValue);
         }
     }
 }
