@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Simple.DB;
 using Xunit;
 
@@ -12,6 +13,8 @@ namespace Tests.Simple
         {
             var q = new SQLQuery("SELECT * FROM t WHERE a=@a AND b=@B OR c=@A AND d='x@@y'");
             Assert.Equal(new[] { "@a", "@B" }, q.Parameters.ConvertAll(p => p.Name).ToArray());
+            // 比较器把只差大小写的参数名视为同一个
+            Assert.Equal(2, q.Parameters.Concat(new[] { new SQLQuery.Parameter("@A") }).Distinct(new SQLQuery.SqlParComparer()).Count());
 
             q.SetParmValue(1, "two");
             q.SetParType("int,nvarchar");

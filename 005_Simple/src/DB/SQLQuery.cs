@@ -23,7 +23,7 @@ namespace Simple.DB
             }
             int IEqualityComparer<SQLQuery.Parameter>.GetHashCode(SQLQuery.Parameter obj)
             {
-                return obj.Name.GetHashCode();
+                return StringComparer.CurrentCultureIgnoreCase.GetHashCode(obj.Name);
             }
         }
 
