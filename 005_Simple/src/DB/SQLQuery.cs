@@ -134,7 +134,7 @@ namespace Simple.DB
         /// </summary>
         public string SQLString
         {
-            get { return m_sql.Replace('~', '@'); }//当SQL语句中包含@字符时使用
+            get { return m_sql == null ? null : m_sql.Replace('~', '@'); }//当SQL语句中包含@字符时使用
             set
             {
                 // The text must be stored before parsing, because parsing reads m_sql.
