@@ -69,7 +69,7 @@ namespace Simple
         /// <returns></returns>
         public static Exception NewException(string errCode, string errMsg, Exception innerException, params object[] args)
         {
-            return NewException(errCode, errMsg, null, null, innerException, innerException.TargetSite, args);
+            return NewException(errCode, errMsg, null, null, innerException, innerException == null ? null : innerException.TargetSite, args);
         }
 
         /// <summary>
@@ -236,8 +236,13 @@ namespace Simple
                 }
                 Simlog.TraceError(subEx, sb.ToString(), true);
                 // When building fails, the caller receives the original inner exception instead of
-                // a new one.
+                // a new one; without one, a plain exception with the caller's message and code.
                 ex = innerException;
+                if (ex == null)
+                {
+                    ex = new Exception(errMsg);
+                    ex.Data.Add(KEY_EER_CODE, errCode);
+                }
             }
             return ex;
         }

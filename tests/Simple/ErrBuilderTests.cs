@@ -25,6 +25,9 @@ namespace Tests.Simple
             Assert.Contains("错误代码 : E100", text);
             Assert.Contains("班级ID : 12", text);
             Assert.Contains("这是异常嵌套的第２级", text);
+
+            // 源异常为 null 时照常构建
+            Assert.Equal("E101", ErrBuilder.NewException("E101", "读取失败", (Exception)null, "a.txt").GetErrCode());
         }
 
         [Fact]
@@ -45,6 +48,11 @@ namespace Tests.Simple
             Assert.NotNull(mine);
             Assert.Equal(SimLogs.LOG_TYPE_ERROR, mine.LogType);
             Assert.Contains("源异常", mine.LogText);
+
+            // 没有源异常时仍返回带调用者代码和消息的异常
+            ex = ErrBuilder.NewException("E2", marker, (Exception)null, method);
+            Assert.Equal("E2", ex.GetErrCode());
+            Assert.Equal(marker, ex.Message);
         }
     }
 }
