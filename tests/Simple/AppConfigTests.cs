@@ -30,6 +30,7 @@ namespace Tests.Simple
                 var proxy = conf.Groups["ProxySettings"];
                 Assert.Equal("HTTP", proxy.Attributes["proxy"]);
                 Assert.Equal("127.0.0.1", proxy["HOST"]);
+                Assert.True(proxy.ContainsKey("HOST"));
                 Assert.Null(conf.Groups["ReserveDns"]);
 
                 proxy["port"] = "8118";

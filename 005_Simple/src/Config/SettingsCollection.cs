@@ -221,9 +221,8 @@ namespace Simple.Config
         /// <returns></returns>
         public bool ContainsKey(string key)
         {
-            // The key is not lowered here, so with case-insensitive keys a mixed-case key reports
-            // false even when the indexer would find it.
-            return _sets.ContainsKey(key);
+            // With case-insensitive keys the key is lowered as the indexer lowers it.
+            return _sets.ContainsKey(noCase ? key.ToLower() : key);
         }
 
         /// <summary>
