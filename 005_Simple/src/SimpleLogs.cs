@@ -96,6 +96,7 @@ namespace Simple
         LogsType logsType;
 
         long stime = 0;
+        bool listenerFailed;
         public void Log(string type, string log)
         {
             // A reader-only instance has no writer, so logging on it silently does nothing.
@@ -146,8 +147,13 @@ namespace Simple
                 catch (Exception er)
                 {
                     // A throwing listener is logged as an error entry, which notifies listeners
-                    // again; a listener that always throws recurses until the stack runs out.
-                    this.WriteLog(er);
+                    // again; an exception from that notice is not logged, so the recursion ends.
+                    if (!listenerFailed)
+                    {
+                        listenerFailed = true;
+                        this.WriteLog(er);
+                        listenerFailed = false;
+                    }
                 }
 
                 swlog.Reset();

@@ -44,5 +44,17 @@ namespace Tests.Simple
                 reader.Close();
             }
         }
+
+        [Fact]
+        public void ThrowingListenerIsLoggedOnce()
+        {
+            var ms = new MemoryStream();
+            var w = new SimLogs(new StreamWriter(ms, Encoding.UTF8));
+            w.LogingEvent += info => { throw new InvalidOperationException("监听失败"); };
+            w.Log("a1");
+            w.Close();
+            var entries = new SimLogs(new StreamReader(new MemoryStream(ms.ToArray()), Encoding.UTF8)).ReadAll();
+            Assert.Equal(new[] { SimLogs.LOG_TYPE_NORMAL, SimLogs.LOG_TYPE_ERROR }, entries.ConvertAll(l => l.LogType).ToArray());
+        }
     }
 }
