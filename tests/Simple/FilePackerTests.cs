@@ -47,6 +47,24 @@ namespace Tests.Simple
             }
         }
 
+        static void AddAndDrop(string file)
+        {
+            new FilePacker(file).AddText("k", "1");
+        }
+
+        [Fact]
+        public void UndisposedPackIsFinalized()
+        {
+            using (var dir = new TempDir())
+            {
+                AddAndDrop(dir.File("u.simp"));
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                using (var p = new FilePacker(dir.File("u.simp")))
+                    Assert.Equal("1", p.UnPackText("k"));
+            }
+        }
+
         [Fact]
         public void RepeatedKeyIsRefused()
         {

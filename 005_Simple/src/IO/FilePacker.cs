@@ -211,6 +211,8 @@ namespace Simple.IO {
         #region IDisposable 成员
 
         ~FilePacker() {
+            //终结时打包文件流已由其自身终结，不再刷新或关闭
+            doClose = false;
             Dispose();
         }
 
