@@ -12,7 +12,7 @@
 //         }
 //     }
 //
-// Paths compare without letter case (DynamicService lower-cases its URL). One instance per server start.
+// Paths compare without letter case. One instance per server start.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -32,6 +32,18 @@ namespace Tests.Server
 
             Assert.Equal(42, svc.InvokeMethod<int>("Add", 40, 2));
             Assert.Equal("abab", svc.InvokeMethod<string>("Repeat", "ab", 2));
+
+            // 不用缓存时再次构造，重新取 WSDL
+            DynamicService.UseCache = false;
+            try { Assert.Equal(5, new DynamicService(string.Format("http://127.0.0.1:{0}/Calc.asmx", StandIn.HttpPort)).InvokeMethod<int>("Add", 2, 3)); }
+            finally { DynamicService.UseCache = true; }
+
+            // 路径区分大小写的服务：其 WSDL 在 www/Svc/Calc.asmx
+            Directory.CreateDirectory(_tmp.File(Path.Combine("www", "Svc")));
+            using (var wc = new System.Net.WebClient())
+                wc.DownloadFile(string.Format("http://127.0.0.1:{0}/calc.asmx?WSDL", StandIn.HttpPort), _tmp.File(Path.Combine("www", "Svc", "Calc.asmx")));
+            svc = new DynamicService(string.Format("http://127.0.0.1:{0}/Svc/Calc.asmx", StandIn.HttpPort));
+            Assert.Equal(3, svc.InvokeMethod<int>("Add", 1, 2));
         }
 
         [Fact]

@@ -58,24 +58,25 @@ namespace Simple.Net
             System.CodeDom.Compiler.CodeDomProvider codeProvider;
             System.CodeDom.Compiler.CompilerParameters compParams;
             System.CodeDom.Compiler.CompilerResults result;
-            // Lowercasing makes this the cache key, so URLs that differ only in letter case share
-            // one cached type and instance.
-            url = url.ToLower();
+            // The lowercased URL is only the cache key, so URLs that differ only in letter case
+            // share one cached type and instance; the URL itself is requested as given.
+            string key = url.ToLower();
             //如果启用缓存，并且缓存有效，即重用之。
-            if (useCache && tpCaches.ContainsKey(url))
+            if (useCache && tpCaches.ContainsKey(key))
             {
-                this.svcType = tpCaches[url];
+                this.svcType = tpCaches[key];
                 // Every DynamicService built for this URL shares this one proxy instance.
-                this.inst = itCaches[url];
+                this.inst = itCaches[key];
                 return;
             }
-            webClient = new System.Net.WebClient();
-
-            //获取WSDL
-            stream = webClient.OpenRead(url + "?WSDL");
-            this.webUrl = url;
-            desc = ServiceDescription.Read(stream);
-            remote = XElement.Parse(webClient.DownloadString(url + "?WSDL"));
+            //获取WSDL，读完即关闭流和连接
+            using (webClient = new System.Net.WebClient())
+            using (stream = webClient.OpenRead(url + "?WSDL"))
+            {
+                this.webUrl = url;
+                desc = ServiceDescription.Read(stream);
+                remote = XElement.Parse(webClient.DownloadString(url + "?WSDL"));
+            }
             // This takes the first service element in the WSDL's own namespace. Its name attribute
             // becomes the proxy class name.
             service = remote.Element(XName.Get("service", remote.Name.NamespaceName));
@@ -118,8 +119,8 @@ namespace Simple.Net
                 this.inst = System.Activator.CreateInstance(this.svcType);
                 if (useCache)
                 {
-                    tpCaches.Add(url, this.svcType);
-                    itCaches.Add(url, this.inst);
+                    tpCaches.Add(key, this.svcType);
+                    itCaches.Add(key, this.inst);
                 }
             }
             else
