@@ -577,8 +577,8 @@ namespace Simple.DB
             }
             catch (Exception ex)
             {
-                // A null argument would make ToString throw here, inside the catch.
-                throw new Exception(String.Format(TextEncoder.CurrentCultureInfo, "ExeSqlSaving异常:\r\n存储过程名称:{0};参数:\r\n{1};\r\n错误信息:{2};", saving, String.Join("\r\n", parvalue.Select(t => t.ToString()).ToArray()), ex.ToString()));
+                // A null argument is shown as "null".
+                throw new Exception(String.Format(TextEncoder.CurrentCultureInfo, "ExeSqlSaving异常:\r\n存储过程名称:{0};参数:\r\n{1};\r\n错误信息:{2};", saving, String.Join("\r\n", parvalue.Select(t => t == null ? "null" : t.ToString()).ToArray()), ex.ToString()));
             }
             finally
             {
@@ -757,7 +757,7 @@ namespace Simple.DB
             }
             catch (Exception ex)
             {
-                throw new Exception(String.Format(TextEncoder.CurrentCultureInfo, "ExeStoreProc异常:\r\n存储过程名称:{0};参数:\r\n{1};\r\n错误信息:{2};", storename, String.Join("\r\n", pars.Select(t => t.ToString()).ToArray()), ex.ToString()));
+                throw new Exception(String.Format(TextEncoder.CurrentCultureInfo, "ExeStoreProc异常:\r\n存储过程名称:{0};参数:\r\n{1};\r\n错误信息:{2};", storename, String.Join("\r\n", pars.Select(t => t == null ? "null" : t.ToString()).ToArray()), ex.ToString()));
             }
             finally
             {
