@@ -193,6 +193,7 @@ namespace Simple.Forms
 			// disposes it, right after drawing.
 			using (new AntiAliasGraphics(e.Graphics))
 			SControlRender.DrawISControl(this, e.Graphics, ClientRectangle);
+			base.OnPaint(e);
 		}
 
 		/// <summary>当客件的大小该表时发生。</summary>

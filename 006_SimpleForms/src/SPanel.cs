@@ -374,6 +374,7 @@ namespace Simple.Forms
                 SControlRender.DrawGlass(this, e.Graphics, ClientRectangle);
                 SControlRender.DrawBorder(this, e.Graphics, ClientRectangle);
             }
+            base.OnPaint(e);
         }
     }
 }

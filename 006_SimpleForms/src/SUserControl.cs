@@ -279,6 +279,7 @@ namespace Simple.Forms
                 // ISControl properties, over the whole client area.
                 Simple.Forms.Drawing.SControlRender.DrawISControl(this, e.Graphics, this.ClientRectangle);
             }
+            base.OnPaint(e);
         }
         /// <summary>
         /// 响应控件的大小已更改事件。

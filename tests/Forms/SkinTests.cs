@@ -61,6 +61,17 @@ namespace Tests.Forms
                 b = XInput.Snap(bg);
                 Assert.True(b.GetPixel(79, 40).G > 150 && b.GetPixel(60, 54).G > 150, "居中的图羽化带也贴着图的右、下边：" + b.GetPixel(79, 40) + " / " + b.GetPixel(60, 54));
             }
+
+            // 订阅的 Paint 照常触发。
+            int painted = 0;
+            var sc = new SControl { Size = new Size(20, 20) };
+            var su = new SUserControl { Size = new Size(20, 20) };
+            var sp = new SPanel { Size = new Size(20, 20) };
+            sc.Paint += (s, e) => painted |= 1;
+            su.Paint += (s, e) => painted |= 2;
+            sp.Paint += (s, e) => painted |= 4;
+            foreach (Control c in new Control[] { sc, su, sp }) XInput.Snap(c);
+            Assert.Equal(7, painted);
         }
 
         static Bitmap Strip(params Color[] colors)
