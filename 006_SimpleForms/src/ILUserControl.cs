@@ -194,7 +194,7 @@ namespace Simple.Forms
             Rectangle rectangle = ClientRectangle;
             // LinearGradientBrush throws on a rectangle with zero width or height, so painting
             // stops here.
-            if (rectangle.Size.IsEmpty)
+            if (rectangle.Width < 1 || rectangle.Height < 1)
                 return;
 
             // Color.Equals also compares whether a color is named, so only Color.Transparent
