@@ -62,7 +62,7 @@ namespace Tests.Forms
                 Assert.True(b.GetPixel(79, 40).G > 150 && b.GetPixel(60, 54).G > 150, "居中的图羽化带也贴着图的右、下边：" + b.GetPixel(79, 40) + " / " + b.GetPixel(60, 54));
             }
 
-            // 订阅的 Paint 照常触发；宽为 0 的 ILUserControl 画时不抛出。
+            // 订阅的 Paint 照常触发；宽为 0 的 ILUserControl、高 2 像素的 SControl 画时不抛出。
             int painted = 0;
             var sc = new SControl { Size = new Size(20, 20) };
             var su = new SUserControl { Size = new Size(20, 20) };
@@ -73,6 +73,7 @@ namespace Tests.Forms
             foreach (Control c in new Control[] { sc, su, sp }) XInput.Snap(c);
             Assert.Equal(7, painted);
             new ILUserControl { Size = new Size(0, 40) }.DrawToBitmap(new Bitmap(1, 40), new Rectangle(0, 0, 1, 40));
+            new SControl { Size = new Size(40, 2), GlassHeight = 0.5f }.DrawToBitmap(new Bitmap(40, 2), new Rectangle(0, 0, 40, 2));
         }
 
         static Bitmap Strip(params Color[] colors)

@@ -399,7 +399,8 @@ namespace Simple.Forms.Drawing
         /// <param name="correction"></param>
         public static void DrawGlass(Graphics g, Rectangle clientRect, float glassSize, GlassFlow flow, Color startColor, Color endColor, int radius, RoundStyle round, bool correction = true)
         {
-            if (clientRect.Size.IsEmpty)
+            // The band needs a non-empty rectangle, after the 1-pixel correction as well.
+            if (clientRect.Width < (correction ? 3 : 1) || clientRect.Height < (correction ? 3 : 1))
             {
                 return;
             }
@@ -483,12 +484,13 @@ namespace Simple.Forms.Drawing
         /// <param name="round"></param>
         public static void DrawInnerLight(Graphics g, Rectangle clientRect, Color lightColor, int lightWidth, int radius, RoundStyle round)
         {
-            if (clientRect.Size.IsEmpty || lightWidth < 1 || lightColor.Equals(Color.Empty) || lightColor.Equals(Color.Transparent))
+            if (clientRect.Width < 3 || clientRect.Height < 3 || lightWidth < 1 || lightColor.Equals(Color.Empty) || lightColor.Equals(Color.Transparent))
             {
                 return;
             }
-            // The glow is drawn inside a 1-pixel margin. Four bands of lightWidth fade from the
-            // edge inward on the left, top, right and bottom.
+            // The glow is drawn inside a 1-pixel margin, so a client area with no pixel inside it
+            // draws none. Four bands of lightWidth fade from the edge inward on the left, top,
+            // right and bottom.
             clientRect.Inflate(-1, -1);
             Rectangle rect = new Rectangle(clientRect.Location, new Size(lightWidth, clientRect.Height));
             using (GraphicsPath path = PaintHelper.CreateRoundPath(rect, radius, round))
