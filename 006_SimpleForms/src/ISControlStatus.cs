@@ -32,8 +32,8 @@ namespace Simple.Forms
 		private GlassFlow _glassFlow = GlassFlow.Top;
 		private Color _innerLight = Color.SkyBlue;
 		/// <summary>
-		/// The default here is 0, while SControl defaults LightWidth to 3. Copying settings between
-		/// the two leaves LightWidth untouched either way.
+		/// The default here is 0, while SControl defaults LightWidth to 3. CopyMember leaves
+		/// LightWidth untouched; SControl.CopyProperty copies it.
 		/// </summary>
 		private int _lightWidth;
 

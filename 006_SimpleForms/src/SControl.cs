@@ -225,6 +225,10 @@ namespace Simple.Forms
 			if (to.GlassHeight != from.GlassHeight) to.GlassHeight = from.GlassHeight;
 			if (to.GlassStart != from.GlassStart) to.GlassStart = from.GlassStart;
 			if (to.GlassEnd != from.GlassEnd) to.GlassEnd = from.GlassEnd;
+			if (to.InnerBorder != from.InnerBorder) to.InnerBorder = from.InnerBorder;
+			if (to.GlassFlow != from.GlassFlow) to.GlassFlow = from.GlassFlow;
+			if (to.InnerLight != from.InnerLight) to.InnerLight = from.InnerLight;
+			if (to.LightWidth != from.LightWidth) to.LightWidth = from.LightWidth;
 		}
 	}
 }

@@ -347,8 +347,6 @@ namespace Simple.Forms
                 {
                     to.FeatheredColor = from.FeatheredColor;
                 }
-                // InnerBorder, GlassFlow, InnerLight and LightWidth are not among the copied
-                // values.
                 if (to.GlassHeight != from.GlassHeight)
                 {
                     to.GlassHeight = from.GlassHeight;
@@ -360,6 +358,22 @@ namespace Simple.Forms
                 if (to.GlassEnd != from.GlassEnd)
                 {
                     to.GlassEnd = from.GlassEnd;
+                }
+                if (to.InnerBorder != from.InnerBorder)
+                {
+                    to.InnerBorder = from.InnerBorder;
+                }
+                if (to.GlassFlow != from.GlassFlow)
+                {
+                    to.GlassFlow = from.GlassFlow;
+                }
+                if (to.InnerLight != from.InnerLight)
+                {
+                    to.InnerLight = from.InnerLight;
+                }
+                if (to.LightWidth != from.LightWidth)
+                {
+                    to.LightWidth = from.LightWidth;
                 }
             }
         }

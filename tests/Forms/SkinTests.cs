@@ -74,6 +74,14 @@ namespace Tests.Forms
             Assert.Equal(7, painted);
             new ILUserControl { Size = new Size(0, 40) }.DrawToBitmap(new Bitmap(1, 40), new Rectangle(0, 0, 1, 40));
             new SControl { Size = new Size(40, 2), GlassHeight = 0.5f }.DrawToBitmap(new Bitmap(40, 2), new Rectangle(0, 0, 40, 2));
+
+            // 复制外观也带上玻璃方向、内边框与内发光。
+            var from = new SControl { GlassFlow = GlassFlow.Bottom, InnerBorder = false, InnerLight = Color.Red, LightWidth = 5 };
+            var to = new SControl();
+            SControl.CopyProperty(from, to);
+            SUserControl.CopyProperty(from, su);
+            foreach (ISControl c in new ISControl[] { to, su })
+                Assert.Equal(new object[] { GlassFlow.Bottom, false, Color.Red, 5 }, new object[] { c.GlassFlow, c.InnerBorder, c.InnerLight, c.LightWidth });
         }
 
         static Bitmap Strip(params Color[] colors)
