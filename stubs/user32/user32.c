@@ -45,11 +45,9 @@ int MessageBeep(unsigned int uType)
  * own capture (Control.Capture); nothing here sets one, so it is only ever cleared. */
 static void *s_capture = NULL;
 
-/* GetCapture: Simple.Forms declares it with a window argument, which Win32 does not take; the
- * argument is accepted and ignored. Returns the window holding the capture, or 0 for none. */
-void *GetCapture(void *hwnd)
+/* GetCapture: returns the window holding the capture, or 0 for none. */
+void *GetCapture(void)
 {
-    (void)hwnd;
     return s_capture;
 }
 

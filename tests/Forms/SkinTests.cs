@@ -82,6 +82,11 @@ namespace Tests.Forms
             SUserControl.CopyProperty(from, su);
             foreach (ISControl c in new ISControl[] { to, su })
                 Assert.Equal(new object[] { GlassFlow.Bottom, false, Color.Red, 5 }, new object[] { c.GlassFlow, c.InnerBorder, c.InnerLight, c.LightWidth });
+
+            // 九百万像素的白图平均仍是白色。
+            var photo = new Bitmap(3000, 3000);
+            using (var g = Graphics.FromImage(photo)) g.Clear(Color.White);
+            Assert.Equal(Color.White.ToArgb(), PaintHelper.GetImageColor(photo).ToArgb());
         }
 
         static Bitmap Strip(params Color[] colors)

@@ -13,12 +13,11 @@ namespace Simple.Forms.Drawing {
     /// </summary>
     public static class PaintHelper {
         /// <summary>
-        ///     获取指定句柄的鼠标窗口句柄
+        ///     获取捕获鼠标的窗口句柄
         /// </summary>
-        /// <param name="hwnd">控件句柄</param>
         /// <returns>控件句柄, 失败则返回0值</returns>
         [DllImport("User32", EntryPoint = "GetCapture")]
-        public static extern IntPtr GetCapture(IntPtr hwnd);
+        public static extern IntPtr GetCapture();
 
         /// <summary>
         ///     解除鼠标消息绑定
@@ -325,10 +324,10 @@ namespace Simple.Forms.Drawing {
             var width = bm.Width;
             var height = bm.Height;
             var pixCount = width * height;
-            var r = 0;
-            var g = 0;
-            var b = 0;
-            var a = 0;
+            var r = 0L;
+            var g = 0L;
+            var b = 0L;
+            var a = 0L;
             var p = Color.Empty;
             for (var w = 0; w < width; w++) {
                 for (var h = 0; h < height; h++) {
@@ -345,7 +344,7 @@ namespace Simple.Forms.Drawing {
             g = g / pixCount;
             b = b / pixCount;
             a = a / pixCount;
-            p = Color.FromArgb(a, r, g, b);
+            p = Color.FromArgb((int)a, (int)r, (int)g, (int)b);
             return p;
         }
 
