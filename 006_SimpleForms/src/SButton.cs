@@ -789,7 +789,7 @@ Description("鼠标按下按钮时的按钮状态样式。")]
                 case TextImageRelation.TextAboveImage:
                     imageRect = new Rectangle((Width - ImageWidth) / 2 + _imageMargin.Left, Height - ImageWidth - _imageMargin.Bottom,
                      ImageWidth, ImageWidth);
-                    textRect = new Rectangle(0, 2, Width, Height - imageRect.Y - 2);
+                    textRect = new Rectangle(0, 2, Width, imageRect.Y - _imageMargin.Top - 2);
                     break;
                 case TextImageRelation.ImageBeforeText:
                     imageRect = new Rectangle(_imageMargin.Left, (Height - ImageWidth) / 2 + _imageMargin.Top, ImageWidth, ImageWidth);

@@ -121,6 +121,12 @@ namespace Tests.Forms
                 btn.Enabled = false;
                 Assert.True(XInput.Near(XInput.Snap(btn).GetPixel(50, 30), Color.Gray), "禁用用最后一格");
             }
+
+            // 文字在图上：高按钮的文字占图上方的空间（居中），不挤在顶上一条里。
+            var tall = new SButton { Size = new Size(100, 90), Text = "保存", ForeColor = Color.Black, GradientStart = Color.White, GradientEnd = Color.White,
+                BorderColor = Color.Transparent, GlassHeight = 0, Image = Strip(Color.Yellow), TextImageRelation = TextImageRelation.TextAboveImage };
+            using (var form = XInput.Show(new Size(120, 100), tall))
+                Assert.True(XInput.Inked(tall, 0, 24), "文字在图上方的空间里居中");
         }
 
         [Fact]
