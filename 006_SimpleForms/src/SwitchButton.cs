@@ -156,6 +156,8 @@ namespace Simple.Forms
                 {
                     _foreRect.Width = (int)Math.Ceiling(this.Width / (float)_group.Length);
                 }
+                if (_group != null)
+                    LayoutFore();
                 this.Invalidate();
             }
         }
@@ -248,7 +250,7 @@ namespace Simple.Forms
         {
             imageRect = Rectangle.Empty;
             textRect = Rectangle.Empty;
-            if (this.Image == null)
+            if (this.Image == null && _multiStusImage == null)
             {
                 textRect = new Rectangle(_foreRect.X, _foreRect.Y, _foreRect.Width - 2, _foreRect.Height);
                 return;
@@ -278,7 +280,7 @@ namespace Simple.Forms
                             this.ImageWidth, this.ImageWidth);
 
                         textRect = new Rectangle(_foreRect.X + 2, _foreRect.Y,
-                            _foreRect.Width - 4, _foreRect.Height - imageRect.Y - 2);
+                            _foreRect.Width - 4, imageRect.Y - _foreRect.Y - this.ImageMargin.Top - 2);
 
                     }
                     break;
@@ -287,8 +289,8 @@ namespace Simple.Forms
                         imageRect = new Rectangle(_foreRect.X + this.ImageMargin.Left, _foreRect.Y + (_foreRect.Height - this.ImageWidth) / 2 + this.ImageMargin.Top,
                             this.ImageWidth, this.ImageWidth);
 
-                        textRect = new Rectangle(_foreRect.X + imageRect.Right + this.ImageMargin.Right, _foreRect.Y,
-                            _foreRect.Width - imageRect.Right - this.ImageMargin.Left, _foreRect.Height);
+                        textRect = new Rectangle(imageRect.Right + this.ImageMargin.Right, _foreRect.Y,
+                            _foreRect.Right - imageRect.Right - this.ImageMargin.Left, _foreRect.Height);
                     }
                     break;
                 case TextImageRelation.TextBeforeImage:
@@ -297,7 +299,7 @@ namespace Simple.Forms
                             this.ImageWidth, this.ImageWidth);
 
                         textRect = new Rectangle(_foreRect.X + 2, _foreRect.Y,
-                            imageRect.X - this.ImageMargin.Left, _foreRect.Height);
+                            imageRect.X - _foreRect.X - this.ImageMargin.Left, _foreRect.Height);
 
                     }
                     break;
@@ -306,10 +308,9 @@ namespace Simple.Forms
             }
             if (this.RightToLeft == System.Windows.Forms.RightToLeft.Yes)
             {
-                // For right-to-left layout the rectangles are mirrored within the bar width,
-                // measured from the bar's left edge.
-                imageRect.X = _foreRect.Width - imageRect.Right;
-                textRect.X = _foreRect.Width - textRect.Right;
+                // For right-to-left layout the rectangles are mirrored within the bar.
+                imageRect.X = _foreRect.X + _foreRect.Right - imageRect.Right;
+                textRect.X = _foreRect.X + _foreRect.Right - textRect.Right;
             }
         }
         internal static TextFormatFlags GetTextFormatFlags(ContentAlignment alignment, bool rightToleft)

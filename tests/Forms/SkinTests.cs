@@ -147,6 +147,9 @@ namespace Tests.Forms
                 b = XInput.Snap(sw);
                 bar = b.GetPixel(45, 25); track = b.GetPixel(75, 25);
                 Assert.True(bar.B > bar.R + 60 && track.B < track.R + 20, "改变大小后选择条随即回到中间一格：" + bar + " / " + track);
+                sw.BarWidth = 0.5f;
+                bar = XInput.Snap(sw).GetPixel(25, 25);
+                Assert.True(bar.B > bar.R + 60, "改选择条宽度后条仍在两端之间居中：" + bar);
                 XInput.Click(sw, 20, 15);
                 XInput.Click(sw, 20, 15);
                 Assert.Equal(0, sw.SelectedIndex);
@@ -154,6 +157,18 @@ namespace Tests.Forms
                 Assert.Equal(0, sw.SelectedIndex);
                 Assert.Equal("甲;乙;丙", sw.Text);
                 XInput.MoveTo(form, 198, 58);
+            }
+
+            // 只给各项的状态图（红、绿）、图在文字前：选第二项时图与文字都在选择条里，从右到左时图在条的右端。
+            var pic = new SwitchButton { Size = new Size(200, 40), GlassHeight = 0, Text = "甲;乙", BackgroundColor = Color.White,
+                TextImageRelation = TextImageRelation.ImageBeforeText, MultiStatusImage = new MultiStatusImage(Strip(Color.Red, Color.Lime), 2) };
+            using (var form = XInput.Show(new Size(220, 60), pic))
+            {
+                pic.SelectedIndex = 1;
+                Assert.True(XInput.Near(XInput.Snap(pic).GetPixel(112, 20), Color.Lime), "第二项的状态图在条的左端：" + XInput.Snap(pic).GetPixel(112, 20));
+                Assert.True(XInput.Inked(pic, 122, 0), "文字在图后、条内");
+                pic.RightToLeft = RightToLeft.Yes;
+                Assert.True(XInput.Near(XInput.Snap(pic).GetPixel(188, 20), Color.Lime), "从右到左时状态图在条的右端：" + XInput.Snap(pic).GetPixel(188, 20));
             }
         }
     }
