@@ -31,6 +31,10 @@ namespace Tests.Forms
                 Assert.True(many.Height >= 3 * one.Height, "长文本折成多行：" + one.Height + " / " + many.Height);
                 Assert.True(XInput.Inked(many, 0, many.Height / 2), "下半部也画了文字");
             }
+
+            // 比一个汉字还窄的标签照样量出、画出（每行至少一个字）。
+            var narrow = new SLabel { Size = new Size(10, 60), ForeColor = Color.Black, GradientStart = Color.White, GradientEnd = Color.White, Text = "李小二" };
+            Assert.True(XInput.Inked(narrow, 0, 0), "窄标签画出文字");
         }
 
         [Fact]

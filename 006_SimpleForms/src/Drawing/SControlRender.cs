@@ -576,8 +576,8 @@ namespace Simple.Forms.Drawing
                 int fontByteWidth = (int)font.GetHeight() / 2;
                 // One byte width is taken off the clip width before dividing, which leaves a
                 // margin. For a 200-pixel clip with 8-pixel bytes, (200 - 8) / 8 gives 24 bytes
-                // per row.
-                int clipByteWidth = (clipSize.Width - fontByteWidth) / fontByteWidth;
+                // per row. A row holds at least one double-byte character.
+                int clipByteWidth = Math.Max(2, (clipSize.Width - fontByteWidth) / fontByteWidth);
                 Encoder encoder = s_gbkCode.GetEncoder();
                 byte[] buffer = new byte[clipByteWidth];
                 foreach (string line in lines)
@@ -632,8 +632,9 @@ namespace Simple.Forms.Drawing
             Size testSize = TextRenderer.MeasureText("Test文本Text", font);
             int fontPixelWidth = (int)font.GetHeight() / 2;
             // Unlike the measuring method, no margin is subtracted here. For a 200-pixel clip and
-            // a 16-pixel font, 200 / 8 gives 25 bytes per row.
-            int clipByteWidth = clipRect.Width / fontPixelWidth;
+            // a 16-pixel font, 200 / 8 gives 25 bytes per row. A row holds at least one
+            // double-byte character.
+            int clipByteWidth = Math.Max(2, clipRect.Width / fontPixelWidth);
             Encoder encoder = s_gbkCode.GetEncoder();
             byte[] buffer = new byte[clipByteWidth];
             string[] lines = text.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
