@@ -13,10 +13,10 @@ namespace Simple.Forms
         public static Rectangle GetZoom(this Rectangle p, Size s)
         {
             var f = Rectangle.Empty;
-            // The longer side of the image decides the fit: landscape images fill the area's width
-            // and are centred vertically, otherwise they fill the height and are centred
+            // The aspect ratios decide the fit: an image wider in shape than the area fills the
+            // area's width and is centred vertically, otherwise it fills the height and is centred
             // horizontally.
-            if (s.Width > s.Height)
+            if ((long)s.Width * p.Height > (long)s.Height * p.Width)
             {
                 // For example, a 200x100 image in an area 50 wide becomes 50x25.
                 s = new Size(p.Width, (int)((double)p.Width / s.Width * s.Height));

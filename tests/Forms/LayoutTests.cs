@@ -38,6 +38,13 @@ namespace Tests.Forms
         }
 
         [Fact]
+        public void GetZoom_fits_an_image_inside_its_area_keeping_its_shape()
+        {
+            Assert.Equal(new Rectangle(30, 0, 40, 20), new Rectangle(0, 0, 100, 20).GetZoom(new Size(200, 100)));
+            Assert.Equal(new Rectangle(0, 40, 20, 20), new Rectangle(0, 0, 20, 100).GetZoom(new Size(50, 50)));
+        }
+
+        [Fact]
         public void SControlSelector_keeps_one_active_control_with_active_and_lost_looks()
         {
             var a = new SButton { Location = new Point(10, 10), Size = new Size(80, 30), Text = "甲" };
