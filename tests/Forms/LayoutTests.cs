@@ -2,6 +2,8 @@ using System;
 using System.ComponentModel;
 using System.ComponentModel.Design.Serialization;
 using System.Drawing;
+using System.Globalization;
+using System.Threading;
 using System.Windows.Forms;
 using Bus.Utils;
 using Simple.Forms;
@@ -164,6 +166,12 @@ namespace Tests.Forms
             var desc = (InstanceDescriptor)conv.ConvertTo(v, typeof(InstanceDescriptor));
             Assert.Equal(v, (FeatheredSize)desc.Invoke());
             Assert.Equal(FeatheredSize.Empty, (FeatheredSize)conv.ConvertFromInvariantString("一, 二, 三, 四"));
+            // 小数点是逗号的区域设置下，文本与值来回转换不变。
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            var w = new FeatheredSize(1.5f, 2, 3, 4.25f);
+            try { Assert.Equal(w, (FeatheredSize)conv.ConvertFromString(conv.ConvertToString(w))); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
     }
 }

@@ -66,8 +66,8 @@ namespace Simple.Forms.Drawing {
                 FeatheredSize size = (FeatheredSize)value;
                 if (destinationType == typeof(string)) {
                     // The format "####0.##" keeps at most two decimals: 1.256 gives "1.26" and 3
-                    // gives "3".
-                    return String.Join(", ", size.Left.ToString("####0.##"), size.Top.ToString("####0.##"), size.Right.ToString("####0.##"), size.Bottom.ToString("####0.##"));
+                    // gives "3". The separator is always '.', as the parse pattern expects.
+                    return String.Join(", ", size.Left.ToString("####0.##", CultureInfo.InvariantCulture), size.Top.ToString("####0.##", CultureInfo.InvariantCulture), size.Right.ToString("####0.##", CultureInfo.InvariantCulture), size.Bottom.ToString("####0.##", CultureInfo.InvariantCulture));
                 } else if (destinationType == typeof(InstanceDescriptor)) {
                     // The designer writes new FeatheredSize(left, top, right, bottom) into
                     // generated code, so this lookup must match the four-float constructor.
