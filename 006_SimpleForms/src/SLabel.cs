@@ -207,11 +207,11 @@ namespace Simple.Forms
         public float LineHeight
         {
             get { return _lineHeight; }
-            // Unlike the other layout properties, this does not re-measure, so the auto size is
-            // updated only at the next layout change.
+            // Like the other layout properties, this re-measures the size and drawing rectangle.
             set
             {
                 _lineHeight = value;
+                SetSizeByText(base.Text);
                 Invalidate();
             }
         }

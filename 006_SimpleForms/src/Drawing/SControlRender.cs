@@ -344,7 +344,7 @@ namespace Simple.Forms.Drawing
                     feathered = sc.FeatheredSize;
                     if (feathered.Bottom > 0)
                     {
-                        RoundStyle bottomRound = round & RoundStyle.BottomRight;
+                        RoundStyle bottomRound = round & RoundStyle.Bottom;
 
                         // The bottom band ends at the bottom edge of the drawn picture.
                         RectangleF brushEffeceRect = new RectangleF(destRect.X, destRect.Bottom - sc.FeatheredSize.Bottom, (float)destRect.Width, sc.FeatheredSize.Bottom);
