@@ -238,6 +238,10 @@ namespace Simple.Forms
 			if (dest.GlassHeight != from.GlassHeight) dest.GlassHeight = from.GlassHeight;
 			if (dest.GlassStart!= from.GlassStart) dest.GlassStart = from.GlassStart;
 			if (dest.GlassEnd != from.GlassEnd) dest.GlassEnd = from.GlassEnd;
+			if (dest.InnerBorder != from.InnerBorder) dest.InnerBorder = from.InnerBorder;
+			if (dest.GlassFlow != from.GlassFlow) dest.GlassFlow = from.GlassFlow;
+			if (dest.InnerLight != from.InnerLight) dest.InnerLight = from.InnerLight;
+			if (dest.LightWidth != from.LightWidth) dest.LightWidth = from.LightWidth;
 		}
 	}
 }

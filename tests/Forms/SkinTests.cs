@@ -80,7 +80,8 @@ namespace Tests.Forms
             var to = new SControl();
             SControl.CopyProperty(from, to);
             SUserControl.CopyProperty(from, su);
-            foreach (ISControl c in new ISControl[] { to, su })
+            ISControlStatus.CopyISCProperty(sc, from);
+            foreach (ISControl c in new ISControl[] { to, su, sc })
                 Assert.Equal(new object[] { GlassFlow.Bottom, false, Color.Red, 5 }, new object[] { c.GlassFlow, c.InnerBorder, c.InnerLight, c.LightWidth });
 
             // 九百万像素的白图平均仍是白色。
