@@ -279,6 +279,7 @@ namespace Simple.Forms
                 // ISControl properties, over the whole client area.
                 Simple.Forms.Drawing.SControlRender.DrawISControl(this, e.Graphics, this.ClientRectangle);
             }
+            base.OnPaint(e);
         }
         /// <summary>
         /// 响应控件的大小已更改事件。
@@ -346,8 +347,6 @@ namespace Simple.Forms
                 {
                     to.FeatheredColor = from.FeatheredColor;
                 }
-                // InnerBorder, GlassFlow, InnerLight and LightWidth are not among the copied
-                // values.
                 if (to.GlassHeight != from.GlassHeight)
                 {
                     to.GlassHeight = from.GlassHeight;
@@ -359,6 +358,22 @@ namespace Simple.Forms
                 if (to.GlassEnd != from.GlassEnd)
                 {
                     to.GlassEnd = from.GlassEnd;
+                }
+                if (to.InnerBorder != from.InnerBorder)
+                {
+                    to.InnerBorder = from.InnerBorder;
+                }
+                if (to.GlassFlow != from.GlassFlow)
+                {
+                    to.GlassFlow = from.GlassFlow;
+                }
+                if (to.InnerLight != from.InnerLight)
+                {
+                    to.InnerLight = from.InnerLight;
+                }
+                if (to.LightWidth != from.LightWidth)
+                {
+                    to.LightWidth = from.LightWidth;
                 }
             }
         }

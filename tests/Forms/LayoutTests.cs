@@ -2,6 +2,8 @@ using System;
 using System.ComponentModel;
 using System.ComponentModel.Design.Serialization;
 using System.Drawing;
+using System.Globalization;
+using System.Threading;
 using System.Windows.Forms;
 using Bus.Utils;
 using Simple.Forms;
@@ -31,6 +33,17 @@ namespace Tests.Forms
                 Assert.True(many.Height >= 3 * one.Height, "长文本折成多行：" + one.Height + " / " + many.Height);
                 Assert.True(XInput.Inked(many, 0, many.Height / 2), "下半部也画了文字");
             }
+
+            // 比一个汉字还窄的标签照样量出、画出（每行至少一个字）。
+            var narrow = new SLabel { Size = new Size(10, 60), ForeColor = Color.Black, GradientStart = Color.White, GradientEnd = Color.White, Text = "李小二" };
+            Assert.True(XInput.Inked(narrow, 0, 0), "窄标签画出文字");
+        }
+
+        [Fact]
+        public void GetZoom_fits_an_image_inside_its_area_keeping_its_shape()
+        {
+            Assert.Equal(new Rectangle(30, 0, 40, 20), new Rectangle(0, 0, 100, 20).GetZoom(new Size(200, 100)));
+            Assert.Equal(new Rectangle(0, 40, 20, 20), new Rectangle(0, 0, 20, 100).GetZoom(new Size(50, 50)));
         }
 
         [Fact]
@@ -160,6 +173,12 @@ namespace Tests.Forms
             var desc = (InstanceDescriptor)conv.ConvertTo(v, typeof(InstanceDescriptor));
             Assert.Equal(v, (FeatheredSize)desc.Invoke());
             Assert.Equal(FeatheredSize.Empty, (FeatheredSize)conv.ConvertFromInvariantString("一, 二, 三, 四"));
+            // 小数点是逗号的区域设置下，文本与值来回转换不变。
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            var w = new FeatheredSize(1.5f, 2, 3, 4.25f);
+            try { Assert.Equal(w, (FeatheredSize)conv.ConvertFromString(conv.ConvertToString(w))); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
     }
 }

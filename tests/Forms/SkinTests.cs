@@ -61,6 +61,33 @@ namespace Tests.Forms
                 b = XInput.Snap(bg);
                 Assert.True(b.GetPixel(79, 40).G > 150 && b.GetPixel(60, 54).G > 150, "居中的图羽化带也贴着图的右、下边：" + b.GetPixel(79, 40) + " / " + b.GetPixel(60, 54));
             }
+
+            // 订阅的 Paint 照常触发；宽为 0 的 ILUserControl、高 2 像素的 SControl 画时不抛出。
+            int painted = 0;
+            var sc = new SControl { Size = new Size(20, 20) };
+            var su = new SUserControl { Size = new Size(20, 20) };
+            var sp = new SPanel { Size = new Size(20, 20) };
+            sc.Paint += (s, e) => painted |= 1;
+            su.Paint += (s, e) => painted |= 2;
+            sp.Paint += (s, e) => painted |= 4;
+            foreach (Control c in new Control[] { sc, su, sp }) XInput.Snap(c);
+            Assert.Equal(7, painted);
+            new ILUserControl { Size = new Size(0, 40) }.DrawToBitmap(new Bitmap(1, 40), new Rectangle(0, 0, 1, 40));
+            new SControl { Size = new Size(40, 2), GlassHeight = 0.5f }.DrawToBitmap(new Bitmap(40, 2), new Rectangle(0, 0, 40, 2));
+
+            // 复制外观也带上玻璃方向、内边框与内发光。
+            var from = new SControl { GlassFlow = GlassFlow.Bottom, InnerBorder = false, InnerLight = Color.Red, LightWidth = 5 };
+            var to = new SControl();
+            SControl.CopyProperty(from, to);
+            SUserControl.CopyProperty(from, su);
+            ISControlStatus.CopyISCProperty(sc, from);
+            foreach (ISControl c in new ISControl[] { to, su, sc })
+                Assert.Equal(new object[] { GlassFlow.Bottom, false, Color.Red, 5 }, new object[] { c.GlassFlow, c.InnerBorder, c.InnerLight, c.LightWidth });
+
+            // 九百万像素的白图平均仍是白色。
+            var photo = new Bitmap(3000, 3000);
+            using (var g = Graphics.FromImage(photo)) g.Clear(Color.White);
+            Assert.Equal(Color.White.ToArgb(), PaintHelper.GetImageColor(photo).ToArgb());
         }
 
         static Bitmap Strip(params Color[] colors)
@@ -95,6 +122,12 @@ namespace Tests.Forms
                 btn.Enabled = false;
                 Assert.True(XInput.Near(XInput.Snap(btn).GetPixel(50, 30), Color.Gray), "禁用用最后一格");
             }
+
+            // 文字在图上：高按钮的文字占图上方的空间（居中），不挤在顶上一条里。
+            var tall = new SButton { Size = new Size(100, 90), Text = "保存", ForeColor = Color.Black, GradientStart = Color.White, GradientEnd = Color.White,
+                BorderColor = Color.Transparent, GlassHeight = 0, Image = Strip(Color.Yellow), TextImageRelation = TextImageRelation.TextAboveImage };
+            using (var form = XInput.Show(new Size(120, 100), tall))
+                Assert.True(XInput.Inked(tall, 0, 24), "文字在图上方的空间里居中");
         }
 
         [Fact]
@@ -115,6 +148,9 @@ namespace Tests.Forms
                 b = XInput.Snap(sw);
                 bar = b.GetPixel(45, 25); track = b.GetPixel(75, 25);
                 Assert.True(bar.B > bar.R + 60 && track.B < track.R + 20, "改变大小后选择条随即回到中间一格：" + bar + " / " + track);
+                sw.BarWidth = 0.5f;
+                bar = XInput.Snap(sw).GetPixel(25, 25);
+                Assert.True(bar.B > bar.R + 60, "改选择条宽度后条仍在两端之间居中：" + bar);
                 XInput.Click(sw, 20, 15);
                 XInput.Click(sw, 20, 15);
                 Assert.Equal(0, sw.SelectedIndex);
@@ -122,6 +158,18 @@ namespace Tests.Forms
                 Assert.Equal(0, sw.SelectedIndex);
                 Assert.Equal("甲;乙;丙", sw.Text);
                 XInput.MoveTo(form, 198, 58);
+            }
+
+            // 只给各项的状态图（红、绿）、图在文字前：选第二项时图与文字都在选择条里，从右到左时图在条的右端。
+            var pic = new SwitchButton { Size = new Size(200, 40), GlassHeight = 0, Text = "甲;乙", BackgroundColor = Color.White,
+                TextImageRelation = TextImageRelation.ImageBeforeText, MultiStatusImage = new MultiStatusImage(Strip(Color.Red, Color.Lime), 2) };
+            using (var form = XInput.Show(new Size(220, 60), pic))
+            {
+                pic.SelectedIndex = 1;
+                Assert.True(XInput.Near(XInput.Snap(pic).GetPixel(112, 20), Color.Lime), "第二项的状态图在条的左端：" + XInput.Snap(pic).GetPixel(112, 20));
+                Assert.True(XInput.Inked(pic, 122, 0), "文字在图后、条内");
+                pic.RightToLeft = RightToLeft.Yes;
+                Assert.True(XInput.Near(XInput.Snap(pic).GetPixel(188, 20), Color.Lime), "从右到左时状态图在条的右端：" + XInput.Snap(pic).GetPixel(188, 20));
             }
         }
     }

@@ -344,7 +344,7 @@ namespace Simple.Forms.Drawing
                     feathered = sc.FeatheredSize;
                     if (feathered.Bottom > 0)
                     {
-                        RoundStyle bottomRound = round & RoundStyle.BottomRight;
+                        RoundStyle bottomRound = round & RoundStyle.Bottom;
 
                         // The bottom band ends at the bottom edge of the drawn picture.
                         RectangleF brushEffeceRect = new RectangleF(destRect.X, destRect.Bottom - sc.FeatheredSize.Bottom, (float)destRect.Width, sc.FeatheredSize.Bottom);
@@ -399,7 +399,8 @@ namespace Simple.Forms.Drawing
         /// <param name="correction"></param>
         public static void DrawGlass(Graphics g, Rectangle clientRect, float glassSize, GlassFlow flow, Color startColor, Color endColor, int radius, RoundStyle round, bool correction = true)
         {
-            if (clientRect.Size.IsEmpty)
+            // The band needs a non-empty rectangle, after the 1-pixel correction as well.
+            if (clientRect.Width < (correction ? 3 : 1) || clientRect.Height < (correction ? 3 : 1))
             {
                 return;
             }
@@ -483,12 +484,13 @@ namespace Simple.Forms.Drawing
         /// <param name="round"></param>
         public static void DrawInnerLight(Graphics g, Rectangle clientRect, Color lightColor, int lightWidth, int radius, RoundStyle round)
         {
-            if (clientRect.Size.IsEmpty || lightWidth < 1 || lightColor.Equals(Color.Empty) || lightColor.Equals(Color.Transparent))
+            if (clientRect.Width < 3 || clientRect.Height < 3 || lightWidth < 1 || lightColor.Equals(Color.Empty) || lightColor.Equals(Color.Transparent))
             {
                 return;
             }
-            // The glow is drawn inside a 1-pixel margin. Four bands of lightWidth fade from the
-            // edge inward on the left, top, right and bottom.
+            // The glow is drawn inside a 1-pixel margin, so a client area with no pixel inside it
+            // draws none. Four bands of lightWidth fade from the edge inward on the left, top,
+            // right and bottom.
             clientRect.Inflate(-1, -1);
             Rectangle rect = new Rectangle(clientRect.Location, new Size(lightWidth, clientRect.Height));
             using (GraphicsPath path = PaintHelper.CreateRoundPath(rect, radius, round))
@@ -574,8 +576,8 @@ namespace Simple.Forms.Drawing
                 int fontByteWidth = (int)font.GetHeight() / 2;
                 // One byte width is taken off the clip width before dividing, which leaves a
                 // margin. For a 200-pixel clip with 8-pixel bytes, (200 - 8) / 8 gives 24 bytes
-                // per row.
-                int clipByteWidth = (clipSize.Width - fontByteWidth) / fontByteWidth;
+                // per row. A row holds at least one double-byte character.
+                int clipByteWidth = Math.Max(2, (clipSize.Width - fontByteWidth) / fontByteWidth);
                 Encoder encoder = s_gbkCode.GetEncoder();
                 byte[] buffer = new byte[clipByteWidth];
                 foreach (string line in lines)
@@ -630,8 +632,9 @@ namespace Simple.Forms.Drawing
             Size testSize = TextRenderer.MeasureText("Test文本Text", font);
             int fontPixelWidth = (int)font.GetHeight() / 2;
             // Unlike the measuring method, no margin is subtracted here. For a 200-pixel clip and
-            // a 16-pixel font, 200 / 8 gives 25 bytes per row.
-            int clipByteWidth = clipRect.Width / fontPixelWidth;
+            // a 16-pixel font, 200 / 8 gives 25 bytes per row. A row holds at least one
+            // double-byte character.
+            int clipByteWidth = Math.Max(2, clipRect.Width / fontPixelWidth);
             Encoder encoder = s_gbkCode.GetEncoder();
             byte[] buffer = new byte[clipByteWidth];
             string[] lines = text.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
