@@ -1,5 +1,5 @@
 // Stand-in for the product's THHP server: the TCP listener and the wire format, as
-// 005_Simple/src/Net/THHPRequest.cs writes requests and THHPResponse.cs reads replies.
+// Simple/src/Net/THHPRequest.cs writes requests and THHPResponse.cs reads replies.
 using System;
 using System.Collections.Generic;
 using System.IO;
