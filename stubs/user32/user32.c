@@ -1,6 +1,6 @@
 /* Stand-in for Windows' user32.dll (Mono has none): only the three calls Simple.Forms makes,
  * MessageBeep (MsgBox) and GetCapture / ReleaseCapture (Drawing/PaintHelper). Not the product's code.
- * Built with gcc into libuser32.so by 006_SimpleForms/Simple.Forms.csproj; Simple.Forms.dll.config
+ * Built with gcc into libuser32.so by Simple.Forms/Simple.Forms.csproj; Simple.Forms.dll.config
  * maps "user32.dll" and "User32" to it. */
 #include <dlfcn.h>
 #include <stddef.h>
