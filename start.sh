@@ -16,7 +16,7 @@ build() { # build 程序 项目 源目录…
     dotnet build "$proj" -nologo -v q >&2
   fi
 }
-build "$CLIENT" 007_BusStart/Bus.Start.csproj 001_BusApx/ Bus.Core/ Bus.Lang/ Bus.Tools/ Simple/ Simple.Forms/ 007_BusStart/
+build "$CLIENT" 007_BusStart/Bus.Start.csproj Bus.Apx/ Bus.Core/ Bus.Lang/ Bus.Tools/ Simple/ Simple.Forms/ 007_BusStart/
 build "$SERVER" stubs/Server/Server.csproj stubs/Server/
 
 mono "$SERVER" --thhp 8080 --http 8081 &
