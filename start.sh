@@ -6,7 +6,7 @@
 set -e
 cd "$(dirname "$0")"
 OUT=${BUILD_ROOT:+$BUILD_ROOT/bin/}
-CLIENT=${OUT:-007_BusStart/bin/}${OUT:+Bus.Start/}Debug/Bus.Start.exe
+CLIENT=${OUT:-Bus.Start/bin/}${OUT:+Bus.Start/}Debug/Bus.Start.exe
 SERVER=${OUT:-stubs/Server/bin/}${OUT:+Server/}Debug/StandInServer.exe
 
 # 没有构建过或源文件比程序新时构建。
@@ -16,7 +16,7 @@ build() { # build 程序 项目 源目录…
     dotnet build "$proj" -nologo -v q >&2
   fi
 }
-build "$CLIENT" 007_BusStart/Bus.Start.csproj Bus.Apx/ Bus.Core/ Bus.Lang/ Bus.Tools/ Simple/ Simple.Forms/ 007_BusStart/
+build "$CLIENT" Bus.Start/Bus.Start.csproj Bus.Apx/ Bus.Core/ Bus.Lang/ Bus.Tools/ Simple/ Simple.Forms/ Bus.Start/
 build "$SERVER" stubs/Server/Server.csproj stubs/Server/
 
 mono "$SERVER" --thhp 8080 --http 8081 &
