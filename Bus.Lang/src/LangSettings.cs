@@ -103,13 +103,13 @@ namespace Bus.Lang
             // "section.".
             Regex areaRegex = new Regex(@"\[([^\]]{1,255})\]");
             Regex commentRegex = new Regex(@"^(?:#|\*|//|/\*)");
-            Regex comment1 = new Regex(@"^/\*");
-            Regex comment2 = new Regex(@"\*/$");
+            Regex blockCommentStart = new Regex(@"^/\*");
+            Regex blockCommentEnd = new Regex(@"\*/$");
 
             while (line != null)
             {
                 line = line.TrimStart();
-                if (line.Length > 0 && !commentRegex.IsMatch(line) && !comment2.IsMatch(line))
+                if (line.Length > 0 && !commentRegex.IsMatch(line) && !blockCommentEnd.IsMatch(line))
                 {
                     char ch = line[0];
                     if (ch.Equals('[') && areaRegex.IsMatch(line))
@@ -156,11 +156,11 @@ namespace Bus.Lang
                         }
                     }
                 }
-                else if (comment1.IsMatch(line))
+                else if (blockCommentStart.IsMatch(line))
                 {
                     // A block comment that opens and closes on one line, or sits on the last line,
                     // skips just that line.
-                    if (comment2.IsMatch(line) || langSr.EndOfStream)
+                    if (blockCommentEnd.IsMatch(line) || langSr.EndOfStream)
                     {
                         line = langSr.ReadLine();
                         continue;
@@ -169,7 +169,7 @@ namespace Bus.Lang
                     while (!langSr.EndOfStream)
                     {
                         line = langSr.ReadLine();
-                        if (comment2.IsMatch(line)) 
+                        if (blockCommentEnd.IsMatch(line)) 
                         {
                             if (langSr.EndOfStream)
                             {
