@@ -111,8 +111,7 @@ namespace Bus.Lang
                 line = line.TrimStart();
                 if (line.Length > 0 && !commentRegex.IsMatch(line) && !blockCommentEnd.IsMatch(line))
                 {
-                    char ch = line[0];
-                    if (ch.Equals('[') && areaRegex.IsMatch(line))
+                    if (line[0].Equals('[') && areaRegex.IsMatch(line))
                     {
                         area = areaRegex.Match(line).Groups[1].Value;
                         line = langSr.ReadLine();
