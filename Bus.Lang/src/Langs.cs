@@ -17,11 +17,11 @@ namespace Bus.Lang
 
         public static Langs Sets
         {
-            get { return _lang; }
+            get { return s_sets; }
         }
 
         private static LangSettings s_lang = null;
-        private static Langs _lang = new Langs();
+        private static Langs s_sets = new Langs();
 
         /// <summary>
         /// 加载指定语言包，并立即生效。
