@@ -22,7 +22,7 @@ namespace Bus.Core
             {
                 lock (s_locker)
                 {
-                    return s_reflection > 0;
+                    return s_loadCount > 0;
                 }
             }
         }
@@ -61,7 +61,7 @@ namespace Bus.Core
                         }
                     }
                 }
-                s_reflection++;
+                s_loadCount++;
             }
         }
 
@@ -71,7 +71,7 @@ namespace Bus.Core
             {
                 // The tables are torn down only when the last matching Unload brings the count
                 // below one; an Unload with nothing loaded leaves the count as it is.
-                if (s_areas != null && (--s_reflection) < 1)
+                if (s_areas != null && (--s_loadCount) < 1)
                 {
                     foreach (var kvp in s_areas)
                     {
@@ -121,7 +121,7 @@ namespace Bus.Core
             return s_tops.GetEnumerator();
         }
 
-        private static int s_reflection = 0;
+        private static int s_loadCount = 0;
 
         private static AreaCitys s_inst = new AreaCitys();
     }
