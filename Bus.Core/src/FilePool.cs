@@ -147,7 +147,7 @@ namespace Bus.Core
 
             // Owners are read before the file is deleted and unlinked. They are returned to the
             // caller and used below to remove the file from each owner.
-            var fre = Bus.Core.FileRelations.GetFileOwner(f.Fid);
+            var owners = Bus.Core.FileRelations.GetFileOwner(f.Fid);
             switch (option)
             {
                 case FilePoolRemoveOption.Data:
@@ -189,16 +189,16 @@ namespace Bus.Core
 
             s_flist.Remove(f);
 
-            if (fre != null)
+            if (owners != null)
             {
-                foreach (var fff in fre)
+                foreach (var owner in owners)
                 {
-                    if (FileRelations.ContainsChild(fff.ID))
-                        FileRelations[fff.ID].Remove(f);
+                    if (FileRelations.ContainsChild(owner.ID))
+                        FileRelations[owner.ID].Remove(f);
                 }
             }
 
-            return fre;
+            return owners;
         }
 
         #endregion
