@@ -307,7 +307,7 @@ namespace Bus.Core
                     try
                     {
                         resp = ReqHelper.Get(7, (byte)1, "UserCore.ModelService:GetSchModelChanges", new object[] { mid, lastTime });
-                        string request = resp.ReceiveText();
+                        string reply = resp.ReceiveText();
                         // The response is disposed right after reading; only ResponseCode is read
                         // afterwards.
                         resp.Dispose();
@@ -317,11 +317,11 @@ namespace Bus.Core
                             {
                                 continue;
                             }
-                            throw new Exception(string.Format("获取模版异常：{0} --> {1}", resp.ResponseCode, request));
+                            throw new Exception(string.Format("获取模版异常：{0} --> {1}", resp.ResponseCode, reply));
                         }
                         else
                         {
-                            root = XElement.Parse(request);
+                            root = XElement.Parse(reply);
                         }
                         break;
                     }
@@ -349,7 +349,7 @@ namespace Bus.Core
                             try
                             {
                                 resp = ReqHelper.Get(7, (byte)1, "UserCore.ModelService:GetSchPage", new object[] { (polx.Attribute("id").Value) });
-                                string request = resp.ReceiveText();
+                                string reply = resp.ReceiveText();
                                 resp.Dispose();
                                 if (!resp.ResponseCode.Equals(0))
                                 {
@@ -357,11 +357,11 @@ namespace Bus.Core
                                     {
                                         continue;
                                     }
-                                    throw new Exception(string.Format("获取页面异常：{0} --> {1}", resp.ResponseCode, request));
+                                    throw new Exception(string.Format("获取页面异常：{0} --> {1}", resp.ResponseCode, reply));
                                 }
                                 else
                                 {
-                                    var page = XElement.Parse(request);
+                                    var page = XElement.Parse(reply);
                                     // Removing the placeholder while iterating is fine because the
                                     // "p" nodes were copied to an array first.
                                     polx.Remove();
@@ -412,7 +412,7 @@ namespace Bus.Core
                 try
                 {
                     resp = ReqHelper.Get(7, (byte)1, "UserCore.ModelService:GetSchModelChangesExc", new object[] { mid, lastTime });
-                    string request = resp.ReceiveText();
+                    string reply = resp.ReceiveText();
                     resp.Dispose();
                     if (!resp.ResponseCode.Equals(0))
                     {
@@ -422,11 +422,11 @@ namespace Bus.Core
                         }
                         // This exception is caught by the handler below; since retryCount is
                         // already 4 it goes straight to the fallback.
-                        throw new Exception(string.Format("获取模版异常 EXC：{0} --> {1}", resp.ResponseCode, request));
+                        throw new Exception(string.Format("获取模版异常 EXC：{0} --> {1}", resp.ResponseCode, reply));
                     }
                     else
                     {
-                        string value = Bus.Tools.ZlibCompress.DecompressString(request);
+                        string value = Bus.Tools.ZlibCompress.DecompressString(reply);
                         root = XElement.Parse(value);
                     }
                 }
