@@ -103,14 +103,14 @@ namespace Bus.Core
         /// </summary>
         public void Refresh()
         {
-            object[] vs = null;
+            object[] row = null;
             using (var db = new Simple.DB.SQLiter(Pather.UserDBFile))
             {
-                vs = db.GetRow(string.Format("SELECT MXML, Change, Intime FROM Model WHERE ID={0}", _id));
+                row = db.GetRow(string.Format("SELECT MXML, Change, Intime FROM Model WHERE ID={0}", _id));
             }
-            if (vs != null && vs.Length > 0)
+            if (row != null && row.Length > 0)
             {
-                _modelXml = XElement.Parse(vs[0].ToString());
+                _modelXml = XElement.Parse(row[0].ToString());
                 var rs = _modelXml.Descendants("r").Select(r => new RecordMPRelat(r)).Where(r => r.Stus != 0).ToArray();
                 // A stored template with no relations is treated as empty, and its change and
                 // create times are not read.
@@ -122,8 +122,8 @@ namespace Bus.Core
                     _xPages = new Dictionary<int, XElement>(96);
                     return;
                 }
-                _lastModify = Simple.Expansion.ToDateTime(vs[1], XDate.MinValue);
-                _createTime = Simple.Expansion.ToDateTime(vs[2], XDate.MinValue);
+                _lastModify = Simple.Expansion.ToDateTime(row[1], XDate.MinValue);
+                _createTime = Simple.Expansion.ToDateTime(row[2], XDate.MinValue);
                 _relats = new SortedArray<RecordMPRelat>(rs.Length);
                 foreach (var item in rs)
                 {
@@ -340,15 +340,15 @@ namespace Bus.Core
                 {
                     // The retry counter starts again for each page, so four failures of one page
                     // abort the whole fetch.
-                    var polns = root.Descendants("p").ToArray();
-                    foreach (var polx in polns)
+                    var placeholders = root.Descendants("p").ToArray();
+                    foreach (var placeholder in placeholders)
                     {
                         retryCount = 0;
                         while (true)
                         {
                             try
                             {
-                                resp = ReqHelper.Get(7, (byte)1, "UserCore.ModelService:GetSchPage", new object[] { (polx.Attribute("id").Value) });
+                                resp = ReqHelper.Get(7, (byte)1, "UserCore.ModelService:GetSchPage", new object[] { (placeholder.Attribute("id").Value) });
                                 string reply = resp.ReceiveText();
                                 resp.Dispose();
                                 if (!resp.ResponseCode.Equals(0))
@@ -364,7 +364,7 @@ namespace Bus.Core
                                     var page = XElement.Parse(reply);
                                     // Removing the placeholder while iterating is fine because the
                                     // "p" nodes were copied to an array first.
-                                    polx.Remove();
+                                    placeholder.Remove();
                                     root.Add(page);
                                 }
                                 break;
