@@ -83,14 +83,14 @@ namespace Bus.Core
         public void Refresh(SQLiter dbConnecter)
         {
             // Throws if no row has this ID, because element [0] of the result is read directly.
-            var datas = dbConnecter.GetArray(string.Format("SELECT Words, UserID, GroupID, Tags, Stus, Change, Intime FROM TextWords WHERE ID={0};", ID))[0];
-            Text = datas[0].ToString();
-            UserID = datas[1].ToInt32();
-            GroupID = datas[2].ToInt32();
-            Tags = datas[3].ToString();
-            StatusNumber = datas[4].ToInt32();
-            Change = datas[5].ToDateTime();
-            Intime = datas[6].ToDateTime();
+            var row = dbConnecter.GetArray(string.Format("SELECT Words, UserID, GroupID, Tags, Stus, Change, Intime FROM TextWords WHERE ID={0};", ID))[0];
+            Text = row[0].ToString();
+            UserID = row[1].ToInt32();
+            GroupID = row[2].ToInt32();
+            Tags = row[3].ToString();
+            StatusNumber = row[4].ToInt32();
+            Change = row[5].ToDateTime();
+            Intime = row[6].ToDateTime();
         }
 
         #region 查询=================================
