@@ -306,7 +306,7 @@ namespace Bus.Core
                 {
                     try
                     {
-                        resp = ReqHelper.Get(7, (byte)1, "UserCore.ModelService:GetSchModelChanges", new object[] { mid, lastTime });
+                        resp = ReqHelper.Get(7, 1, "UserCore.ModelService:GetSchModelChanges", new object[] { mid, lastTime });
                         string reply = resp.ReceiveText();
                         // The response is disposed right after reading; only ResponseCode is read
                         // afterwards.
@@ -348,7 +348,7 @@ namespace Bus.Core
                         {
                             try
                             {
-                                resp = ReqHelper.Get(7, (byte)1, "UserCore.ModelService:GetSchPage", new object[] { (placeholder.Attribute("id").Value) });
+                                resp = ReqHelper.Get(7, 1, "UserCore.ModelService:GetSchPage", new object[] { placeholder.Attribute("id").Value });
                                 string reply = resp.ReceiveText();
                                 resp.Dispose();
                                 if (!resp.ResponseCode.Equals(0))
@@ -411,7 +411,7 @@ namespace Bus.Core
             {
                 try
                 {
-                    resp = ReqHelper.Get(7, (byte)1, "UserCore.ModelService:GetSchModelChangesExc", new object[] { mid, lastTime });
+                    resp = ReqHelper.Get(7, 1, "UserCore.ModelService:GetSchModelChangesExc", new object[] { mid, lastTime });
                     string reply = resp.ReceiveText();
                     resp.Dispose();
                     if (!resp.ResponseCode.Equals(0))
