@@ -103,14 +103,14 @@ namespace Bus.Core
         /// </summary>
         public void Refresh()
         {
-            object[] vs = null;
+            object[] row = null;
             using (var db = new Simple.DB.SQLiter(Pather.UserDBFile))
             {
-                vs = db.GetRow(string.Format("SELECT MXML, Change, Intime FROM Model WHERE ID={0}", _id));
+                row = db.GetRow(string.Format("SELECT MXML, Change, Intime FROM Model WHERE ID={0}", _id));
             }
-            if (vs != null && vs.Length > 0)
+            if (row != null && row.Length > 0)
             {
-                _modelXml = XElement.Parse(vs[0].ToString());
+                _modelXml = XElement.Parse(row[0].ToString());
                 var rs = _modelXml.Descendants("r").Select(r => new RecordMPRelat(r)).Where(r => r.Stus != 0).ToArray();
                 // A stored template with no relations is treated as empty, and its change and
                 // create times are not read.
@@ -122,8 +122,8 @@ namespace Bus.Core
                     _xPages = new Dictionary<int, XElement>(96);
                     return;
                 }
-                _lastModify = Simple.Expansion.ToDateTime(vs[1], XDate.MinValue);
-                _createTime = Simple.Expansion.ToDateTime(vs[2], XDate.MinValue);
+                _lastModify = Simple.Expansion.ToDateTime(row[1], XDate.MinValue);
+                _createTime = Simple.Expansion.ToDateTime(row[2], XDate.MinValue);
                 _relats = new SortedArray<RecordMPRelat>(rs.Length);
                 foreach (var item in rs)
                 {
@@ -306,8 +306,8 @@ namespace Bus.Core
                 {
                     try
                     {
-                        resp = ReqHelper.Get(7, (byte)1, "UserCore.ModelService:GetSchModelChanges", new object[] { mid, lastTime });
-                        string request = resp.ReceiveText();
+                        resp = ReqHelper.Get(7, 1, "UserCore.ModelService:GetSchModelChanges", new object[] { mid, lastTime });
+                        string reply = resp.ReceiveText();
                         // The response is disposed right after reading; only ResponseCode is read
                         // afterwards.
                         resp.Dispose();
@@ -317,11 +317,11 @@ namespace Bus.Core
                             {
                                 continue;
                             }
-                            throw new Exception(string.Format("获取模版异常：{0} --> {1}", resp.ResponseCode, request));
+                            throw new Exception(string.Format("获取模版异常：{0} --> {1}", resp.ResponseCode, reply));
                         }
                         else
                         {
-                            root = XElement.Parse(request);
+                            root = XElement.Parse(reply);
                         }
                         break;
                     }
@@ -340,16 +340,16 @@ namespace Bus.Core
                 {
                     // The retry counter starts again for each page, so four failures of one page
                     // abort the whole fetch.
-                    var polns = root.Descendants("p").ToArray();
-                    foreach (var polx in polns)
+                    var placeholders = root.Descendants("p").ToArray();
+                    foreach (var placeholder in placeholders)
                     {
                         retryCount = 0;
                         while (true)
                         {
                             try
                             {
-                                resp = ReqHelper.Get(7, (byte)1, "UserCore.ModelService:GetSchPage", new object[] { (polx.Attribute("id").Value) });
-                                string request = resp.ReceiveText();
+                                resp = ReqHelper.Get(7, 1, "UserCore.ModelService:GetSchPage", new object[] { placeholder.Attribute("id").Value });
+                                string reply = resp.ReceiveText();
                                 resp.Dispose();
                                 if (!resp.ResponseCode.Equals(0))
                                 {
@@ -357,14 +357,14 @@ namespace Bus.Core
                                     {
                                         continue;
                                     }
-                                    throw new Exception(string.Format("获取页面异常：{0} --> {1}", resp.ResponseCode, request));
+                                    throw new Exception(string.Format("获取页面异常：{0} --> {1}", resp.ResponseCode, reply));
                                 }
                                 else
                                 {
-                                    var page = XElement.Parse(request);
+                                    var page = XElement.Parse(reply);
                                     // Removing the placeholder while iterating is fine because the
                                     // "p" nodes were copied to an array first.
-                                    polx.Remove();
+                                    placeholder.Remove();
                                     root.Add(page);
                                 }
                                 break;
@@ -411,8 +411,8 @@ namespace Bus.Core
             {
                 try
                 {
-                    resp = ReqHelper.Get(7, (byte)1, "UserCore.ModelService:GetSchModelChangesExc", new object[] { mid, lastTime });
-                    string request = resp.ReceiveText();
+                    resp = ReqHelper.Get(7, 1, "UserCore.ModelService:GetSchModelChangesExc", new object[] { mid, lastTime });
+                    string reply = resp.ReceiveText();
                     resp.Dispose();
                     if (!resp.ResponseCode.Equals(0))
                     {
@@ -422,11 +422,11 @@ namespace Bus.Core
                         }
                         // This exception is caught by the handler below; since retryCount is
                         // already 4 it goes straight to the fallback.
-                        throw new Exception(string.Format("获取模版异常 EXC：{0} --> {1}", resp.ResponseCode, request));
+                        throw new Exception(string.Format("获取模版异常 EXC：{0} --> {1}", resp.ResponseCode, reply));
                     }
                     else
                     {
-                        string value = Bus.Tools.ZlibCompress.DecompressString(request);
+                        string value = Bus.Tools.ZlibCompress.DecompressString(reply);
                         root = XElement.Parse(value);
                     }
                 }
