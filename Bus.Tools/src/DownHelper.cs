@@ -58,10 +58,10 @@ namespace Bus.Tools
                                     Encoding.UTF8.GetBytes(uri),
                                     refer.BodyScramble)));
 
-            // Whole seconds since SERVER_BASE_TICKS (ticks / 10,000,000), cut to int. This stays
+            // Whole seconds since SERVER_BASE_TICKS, cut to int. This stays
             // positive only for about 68 years after the base. The four bytes are then scrambled
             // with the number key, so the __E_ value can be negative.
-            byte[] enum_Num = ScrambleRefer.ScrambleBytes((BitConverter.GetBytes((int)(((XDate.Now.Ticks - SERVER_BASE_TICKS) / 10000000L))))
+            byte[] enum_Num = ScrambleRefer.ScrambleBytes(BitConverter.GetBytes((int)((XDate.Now.Ticks - SERVER_BASE_TICKS) / TimeSpan.TicksPerSecond))
                        , refer.NumberScramble);
             timenum = BitConverter.ToInt32(enum_Num, 0);
             String scala = "";
