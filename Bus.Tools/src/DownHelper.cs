@@ -61,9 +61,9 @@ namespace Bus.Tools
             // Whole seconds since SERVER_BASE_TICKS, cut to int. This stays
             // positive only for about 68 years after the base. The four bytes are then scrambled
             // with the number key, so the __E_ value can be negative.
-            byte[] enum_Num = ScrambleRefer.ScrambleBytes(BitConverter.GetBytes((int)((XDate.Now.Ticks - SERVER_BASE_TICKS) / TimeSpan.TicksPerSecond))
+            byte[] timeBytes = ScrambleRefer.ScrambleBytes(BitConverter.GetBytes((int)((XDate.Now.Ticks - SERVER_BASE_TICKS) / TimeSpan.TicksPerSecond))
                        , refer.NumberScramble);
-            timenum = BitConverter.ToInt32(enum_Num, 0);
+            timenum = BitConverter.ToInt32(timeBytes, 0);
             String scala = "";
             // Size.Empty means no scaling, and then the __M_ part is left out altogether.
             if(!scalaImage.IsEmpty)
