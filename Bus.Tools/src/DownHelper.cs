@@ -43,7 +43,6 @@ namespace Bus.Tools
         public static string GetScrambleUrl(string uri, Size scalaImage)
         {
             //http://IP:Port/u.do?__Y_rannum__E_time__S_encodese;
-            String ret = String.Empty;
             // Only the low 16 bits of this random number seed the scramble key, but the full
             // number goes into the __Y_ field. The receiver has to mask it the same way.
             int rann = s_random.Next();
@@ -73,8 +72,7 @@ namespace Bus.Tools
                 scala = string.Format("__M_{0}", scalaImage.ToInt32());
             }
             //加入缩放大小。
-            ret = string.Format("__Y_{0}__E_{1}__S_{2}{3}", rann, timenum, uri, scala);
-            return ret;
+            return string.Format("__Y_{0}__E_{1}__S_{2}{3}", rann, timenum, uri, scala);
         }
 
         /// <summary>
