@@ -226,7 +226,7 @@ namespace Bus.Tools
 				// open.
 				if (alive > 0)
 				{
-					s_alive = (byte)alive;
+					s_alive = alive;
 				}
 				else
 				{
