@@ -123,15 +123,15 @@ namespace Bus.Tools
 					// Hosts holds "host" or "host:port". For example, "srv.example:9000" gives
 					// host srv.example and port 9000. Splitting into at most 2 keeps any further
 					// ':' inside the port part.
-					string[] hsts = OEMConfig.OC.Hosts.Split(new char[] { ':' }, 2);
-					if (!Expansion.IsNullOrEmpty(hsts[0]))
+					string[] hostParts = OEMConfig.OC.Hosts.Split(new char[] { ':' }, 2);
+					if (!Expansion.IsNullOrEmpty(hostParts[0]))
 					{
-						ServerHost = hsts[0];
+						ServerHost = hostParts[0];
 					}
-					if (hsts.Length > 1 && !Expansion.IsNullOrEmpty(hsts[1]))
+					if (hostParts.Length > 1 && !Expansion.IsNullOrEmpty(hostParts[1]))
 					{
 						// 8080 is passed as the fallback for a port that is not a number.
-						ServerTHHPPort = Expansion.ToInt32(hsts[1], 8080);
+						ServerTHHPPort = Expansion.ToInt32(hostParts[1], 8080);
 					}
 				}
 			}
@@ -159,17 +159,17 @@ namespace Bus.Tools
 							ReqHelper.ProxyInfo = new Socks5Proxy(pxyConf["host"], Expansion.IsNullOrEmpty(pxyConf["port"]) ? 0 : int.Parse(pxyConf["port"]), pxyConf["uid"], TextEncoder.Decrypt(pxyConf["pwd"]));
 							break;
 						case "IE":
-							RegistryKey rk1 = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings"); 
+							RegistryKey ieSettings = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Internet Settings"); 
 							// The IE proxy is used only when ProxyEnable reads exactly "1". A
 							// missing value or 0 means no proxy.
-							if (rk1.GetValue("ProxyEnable") == null || !rk1.GetValue("ProxyEnable").ToString().Equals("1"))
+							if (ieSettings.GetValue("ProxyEnable") == null || !ieSettings.GetValue("ProxyEnable").ToString().Equals("1"))
 							{
 								ReqHelper.ProxyInfo = null;
 							}
 							else
 							{
-								object ips = rk1.GetValue("ProxyServer");
-								if (ips == null)
+								object proxyServer = ieSettings.GetValue("ProxyServer");
+								if (proxyServer == null)
 								{
 									ReqHelper.ProxyInfo = null;
 								}
@@ -179,14 +179,14 @@ namespace Bus.Tools
 									// of a per-protocol list. For example,
 									// "http=p.example:3128;https=p.example:443" gives p.example
 									// and 3128.
-									Match m1 = Regex.Match(ips.ToString(), @"(?:^|http=)([^:=]+)\:(\d{1,5})", RegexOptions.IgnoreCase);
-									if (!m1.Success)
+									Match match = Regex.Match(proxyServer.ToString(), @"(?:^|http=)([^:=]+)\:(\d{1,5})", RegexOptions.IgnoreCase);
+									if (!match.Success)
 									{
 										ReqHelper.ProxyInfo = null;
 									}
 									else
 									{
-										ReqHelper.ProxyInfo = new HttpProxy(m1.Groups[1].Value, int.Parse(m1.Groups[2].Value));
+										ReqHelper.ProxyInfo = new HttpProxy(match.Groups[1].Value, int.Parse(match.Groups[2].Value));
 									}
 								}
 							}
