@@ -318,7 +318,7 @@ namespace Bus.Tools
             #endregion
 
             #region 更改文件夹名
-            for (int ofst = 0; ; )
+            for (int tries = 0; ; )
             {
                 try
                 {
@@ -327,7 +327,7 @@ namespace Bus.Tools
                 }
                 catch
                 {
-                    if (++ofst < 4)
+                    if (++tries < 4)
                     {
                         System.Threading.Thread.Sleep(500);
                         continue;
@@ -422,16 +422,16 @@ namespace Bus.Tools
 
             #region 覆盖配置文件中的版本值
             string cfgPath = Pather.DomainPath + @"set.config";
-            var xce = XElement.Load(cfgPath);
-            var edto = xce.Elements("set").Where(e => e.Attribute("key").Value.Equals("version")).FirstOrDefault();
-            if (edto == null)
+            var setConfig = XElement.Load(cfgPath);
+            var versionSet = setConfig.Elements("set").Where(e => e.Attribute("key").Value.Equals("version")).FirstOrDefault();
+            if (versionSet == null)
             {
-                edto = new XElement("set", new XAttribute("key", "version"), new XAttribute("value", Version));
-                xce.AddFirst(edto);
+                versionSet = new XElement("set", new XAttribute("key", "version"), new XAttribute("value", Version));
+                setConfig.AddFirst(versionSet);
             }
             else
-                edto.SetAttributeValue("value", Version);
-            xce.Save(cfgPath);
+                versionSet.SetAttributeValue("value", Version);
+            setConfig.Save(cfgPath);
             #endregion
 
             #region 清除下载补丁文件缓存
