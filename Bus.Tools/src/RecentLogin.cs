@@ -143,15 +143,15 @@ namespace Bus.Tools
                 if (s_logins.Count > 0)
                 {
                     //取出在登录小记中的班级并按登录历史进行排序
-                    var query1 = from lg in s_logins
+                    var logged = from lg in s_logins
                                  join ud in s_udict
                                  on lg.UserName.ToLower() equals ud.Value.UserName.ToLower()
                                  select ud.Value;
 
-                    foreach (ClassLoginItem q in query1)
+                    foreach (ClassLoginItem q in logged)
                         names.Remove(q);
 
-                    names.InsertRange(0, query1);
+                    names.InsertRange(0, logged);
                 }
                 return names.ToArray();
             }
@@ -193,9 +193,9 @@ namespace Bus.Tools
         /// <returns></returns>
         public static LoginItem GetRecentLoginByClassName(string name)
         {
-            ClassLoginItem tmp = null;
-            if (s_udict.TryGetValue(name, out tmp))
-                return (from l in s_logins where l.UserName.EqualsIgnoreCase(tmp.UserName) select l).FirstOrDefault();
+            ClassLoginItem classLogin = null;
+            if (s_udict.TryGetValue(name, out classLogin))
+                return (from l in s_logins where l.UserName.EqualsIgnoreCase(classLogin.UserName) select l).FirstOrDefault();
             return null;
         }
 
