@@ -207,15 +207,15 @@ namespace Bus.Tools
         public bool WaitForExit(int milisec)
         {
             bool ret = true;
-            int p = 0;
+            int waited = 0;
             // The wait polls the HasExited flag every 5 ms, so the timeout is only as exact as
             // Sleep allows. The loop depends on the flag being set, which happens in async mode,
             // on Kill and on sync exit.
             while (m_workProc != null && !this.HasExited)
             {
                 Thread.Sleep(5);
-                p += 5;
-                if (p >= milisec && !this.HasExited)
+                waited += 5;
+                if (waited >= milisec && !this.HasExited)
                 {
                     ret = false;
                     break;
