@@ -64,7 +64,7 @@ namespace Bus.Tools
 
     static readonly Dictionary<int, int> QuaHP = new Dictionary<int, int>(3)
     {
-      {LowQuallity, HighQuality},
+      {LowQuallity, 1080},
       {DefaultQuality, 2048},
       {HighQuality, 4096}
     };
