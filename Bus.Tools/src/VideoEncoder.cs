@@ -120,7 +120,7 @@ namespace Bus.Tools
       {
         throw new FileNotFoundException("can't get info when file not exists.", file);
       }
-      string duration = null, size = null, fps = "25", hz = null, vrate = null, srate = null;
+      string duration = null, size = null, fps = "25", hz = null, vrate = null, abr = null;
       using (var pr = new BProcessor(s_ffmpeg) { RedirectStandardError = true, RedirectStandardOutput = false })
       {
         pr.ErrorReceived += (sender, args) =>
@@ -150,7 +150,7 @@ namespace Bus.Tools
             if (s_patAudio.IsMatch(err))
             {
               hz = s_patAudio.Match(err).Groups[1].Value;
-              srate = s_patAbr.Match(err).Groups[1].Value;
+              abr = s_patAbr.Match(err).Groups[1].Value;
               return;
             }
           };
@@ -172,8 +172,8 @@ namespace Bus.Tools
         parts = size.Split('x');
         if (parts.Length >= 2)
         {
-          var sie = new System.Drawing.Size(parts[0].ToInt32(), parts[1].ToInt32());
-          return new VideoInfo(file, length, sie, fps.ToFloat(), vrate.ToInt32(), hz.ToInt32(), srate.ToInt32());
+          var frameSize = new System.Drawing.Size(parts[0].ToInt32(), parts[1].ToInt32());
+          return new VideoInfo(file, length, frameSize, fps.ToFloat(), vrate.ToInt32(), hz.ToInt32(), abr.ToInt32());
         }
         else
         {
@@ -192,7 +192,7 @@ namespace Bus.Tools
       }
       var max = Math.Max(srcWidth, srcHeight);
       bool isPV = srcHeight > srcWidth;  //竖向  
-      var sie = Size.Empty;
+      var size = Size.Empty;
       if (!saveDir.EndsWith("\\"))
         saveDir += "\\";
       int zoom = len;
@@ -201,22 +201,22 @@ namespace Bus.Tools
       var percent = h.ToDouble() / max;
       if (isPV)
       {
-        sie = new Size((int)(srcWidth * percent), h);
+        size = new Size((int)(srcWidth * percent), h);
       }
       else
       {
-        sie = new Size(h, (int)(srcHeight * percent));
+        size = new Size(h, (int)(srcHeight * percent));
       }
       var savePath = Path.ChangeExtension(saveDir + name, ".jpg");
       if (!File.Exists(savePath))
       {
-        if (sie.Width > srcWidth)
+        if (size.Width > srcWidth)
         {
-          sie = new Size(srcWidth, srcHeight);
+          size = new Size(srcWidth, srcHeight);
         }
         using (var bp = new BProcessor(s_ffmpeg) { RedirectStandardOutput = false, RedirectStandardError = false })
         {
-          bp.Start(string.Format(s_fmtVScr, file, savePath, second, sie.Width, sie.Height));
+          bp.Start(string.Format(s_fmtVScr, file, savePath, second, size.Width, size.Height));
         }
       }
       for (var i = 1; i < len; i++)
@@ -227,15 +227,15 @@ namespace Bus.Tools
         percent = Images.ScaleNumber[i] / max;
         if (isPV)
         {
-          sie = new Size((int)(srcWidth * percent), (int)Images.ScaleNumber[i]);
+          size = new Size((int)(srcWidth * percent), (int)Images.ScaleNumber[i]);
         }
         else
         {
-          sie = new Size((int)Images.ScaleNumber[i], (int)(srcHeight * percent));
+          size = new Size((int)Images.ScaleNumber[i], (int)(srcHeight * percent));
         }
         var savePath2 = Path.ChangeExtension(saveDir + name.Remove(35, 1).Insert(35, zoom.ToString()), ".jpg");
         if (!File.Exists(savePath2))
-          Simple.Imaging.BitmapSimpleZoom.ZoomImage(savePath, savePath2, sie.Width, sie.Height);
+          Simple.Imaging.BitmapSimpleZoom.ZoomImage(savePath, savePath2, size.Width, size.Height);
       }
 
     }
@@ -676,10 +676,10 @@ namespace Bus.Tools
       var data = args.Data;
       if (data.IsNullOrEmpty())
         return;
-      var matc = s_parHBPerc.Match(data);
-      if (matc.Success)
+      var match = s_parHBPerc.Match(data);
+      if (match.Success)
       {
-        _args.Percent = (int)Math.Ceiling(matc.Groups[1].Value.ToDouble(0));
+        _args.Percent = (int)Math.Ceiling(match.Groups[1].Value.ToDouble(0));
         OnVideoConvertStateChanged(_args);
       }
     }
