@@ -97,7 +97,7 @@ namespace Bus.Tools
 
       s_genralFormats = new string[] { ".rmvb", ".avi", ".wmv", ".mpeg", ".mpg", ".3gp", ".flv", ".mkv", ".mov" };
       s_patMCPerc = new Regex(@"Pos: {0,6}(\d{1,6}(?:\.\d)?)s {1,10}(\d{1,6})f \( ?(\d{1,2})%\) {1,6}(\d{1,6}(?:\.\d{2})?)fps Trem: {0,6}(\d{1,6})min {0,6}(\d{1,6})mb ", RegexOptions.IgnoreCase);
-      s_parHBPerc = new Regex(@"^Encoding: task 1 of 1, (\d{1,3}(?:\.\d{1,2})) \%", RegexOptions.IgnoreCase);
+      s_patHBPerc = new Regex(@"^Encoding: task 1 of 1, (\d{1,3}(?:\.\d{1,2})) \%", RegexOptions.IgnoreCase);
       s_patTime = new Regex(@"(?:\s|^)Duration: (\d{2}:\d{2}:\d{2})(?:\.\d{2})?", RegexOptions.IgnoreCase);
       s_patVideo = new Regex(@"(?:\s|^)Stream #\d\.\d[^:]{0,20}: Video:[ ,\w\(\)]{0,40} (\d{1,4}x\d{1,4})(?:(?: \[[^\]]+\])?, (\d{1,6}) kb/s)?(?: [^,]{1,30})?", RegexOptions.IgnoreCase);
       s_patFps = new Regex(@"(\d{1,2}(?:\.\d{1,3})?) (?:fps|tbr)");
@@ -279,7 +279,7 @@ namespace Bus.Tools
     static readonly string s_fmtEndOption;
     static readonly string[] s_genralFormats;
     static readonly Regex s_patMCPerc;
-    static readonly Regex s_parHBPerc;
+    static readonly Regex s_patHBPerc;
     static readonly Regex s_patTime;
     static readonly Regex s_patVideo;
     static readonly Regex s_patFps;
@@ -676,7 +676,7 @@ namespace Bus.Tools
       var data = args.Data;
       if (data.IsNullOrEmpty())
         return;
-      var match = s_parHBPerc.Match(data);
+      var match = s_patHBPerc.Match(data);
       if (match.Success)
       {
         _args.Percent = (int)Math.Ceiling(match.Groups[1].Value.ToDouble(0));
