@@ -45,9 +45,9 @@ namespace Bus.Tools
         int ahz;
         int arate;
 
-        public VideoInfo(string fil, TimeSpan t, Size s, float f, int vbr, int h, int abr)
+        public VideoInfo(string srcFile, TimeSpan duration, Size frameSize, float frameRate, int videoBitRate, int audioRate, int audioBitRate)
         {
-            file = fil; time = t; size = s; fps = f; vrate = vbr; ahz = h; arate = abr;
+            file = srcFile; time = duration; size = frameSize; fps = frameRate; vrate = videoBitRate; ahz = audioRate; arate = audioBitRate;
         }
 
         public static VideoInfo Empty = new VideoInfo("", new TimeSpan(0), Size.Empty, 0, 0, 0, 0);
