@@ -43,7 +43,6 @@ namespace Bus.Tools
         public static string GetScrambleUrl(string uri, Size scalaImage)
         {
             //http://IP:Port/u.do?__Y_rannum__E_time__S_encodese;
-            String ret = String.Empty;
             // Only the low 16 bits of this random number seed the scramble key, but the full
             // number goes into the __Y_ field. The receiver has to mask it the same way.
             int rann = s_random.Next();
@@ -58,12 +57,12 @@ namespace Bus.Tools
                                     Encoding.UTF8.GetBytes(uri),
                                     refer.BodyScramble)));
 
-            // Whole seconds since SERVER_BASE_TICKS (ticks / 10,000,000), cut to int. This stays
+            // Whole seconds since SERVER_BASE_TICKS, cut to int. This stays
             // positive only for about 68 years after the base. The four bytes are then scrambled
             // with the number key, so the __E_ value can be negative.
-            byte[] enum_Num = ScrambleRefer.ScrambleBytes((BitConverter.GetBytes((int)(((XDate.Now.Ticks - SERVER_BASE_TICKS) / 10000000L))))
+            byte[] timeBytes = ScrambleRefer.ScrambleBytes(BitConverter.GetBytes((int)((XDate.Now.Ticks - SERVER_BASE_TICKS) / TimeSpan.TicksPerSecond))
                        , refer.NumberScramble);
-            timenum = BitConverter.ToInt32(enum_Num, 0);
+            timenum = BitConverter.ToInt32(timeBytes, 0);
             String scala = "";
             // Size.Empty means no scaling, and then the __M_ part is left out altogether.
             if(!scalaImage.IsEmpty)
@@ -73,8 +72,7 @@ namespace Bus.Tools
                 scala = string.Format("__M_{0}", scalaImage.ToInt32());
             }
             //加入缩放大小。
-            ret = string.Format("__Y_{0}__E_{1}__S_{2}{3}", rann, timenum, uri, scala);
-            return ret;
+            return string.Format("__Y_{0}__E_{1}__S_{2}{3}", rann, timenum, uri, scala);
         }
 
         /// <summary>
