@@ -157,7 +157,7 @@ namespace Simple.Net
                 catch (WebException we)
                 {
                     HttpWebResponse r = we.Response as HttpWebResponse;
-                    if (startPos > 0 && r != null && (int)r.StatusCode == 416)
+                    if (startPos > 0 && r != null && r.StatusCode == HttpStatusCode.RequestedRangeNotSatisfiable)
                     {
                         //续传位置已在文件末尾：已下载完
                         r.Close();
