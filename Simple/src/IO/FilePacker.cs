@@ -33,7 +33,7 @@ namespace Simple.IO {
         }
 
         public FilePacker(string filePath, FileMode mode)
-            : this((Stream)new FileStream(filePath, mode, FileAccess.ReadWrite, FileShare.Read)) {
+            : this(new FileStream(filePath, mode, FileAccess.ReadWrite, FileShare.Read)) {
             doClose = true;
         }
         public FilePacker(string filePath)

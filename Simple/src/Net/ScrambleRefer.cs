@@ -66,8 +66,8 @@ namespace Simple.Net
             byte AD = (byte)((AB & Q1) | (CD & Q2));
             byte BC = (byte)((CD & Q1) | (AB & Q2));
 
-            int sumADBC = (int)AD + (int)BC;
-            int sumABCD = (int)AB + (int)CD;
+            int sumADBC = AD + BC;
+            int sumABCD = AB + CD;
 
             if ((sumADBC & 1) == 1)
             {

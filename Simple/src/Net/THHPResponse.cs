@@ -202,7 +202,7 @@ namespace Simple.Net
                 //解扰
                 ScrambleRefer.ScrambleBytes(buffer, sdBody, eHeaderLen);
 
-                _extHeader = CharSet.GetString(buffer, 0, (int)eHeaderLen);
+                _extHeader = CharSet.GetString(buffer, 0, eHeaderLen);
             }
 
             //读取包结构
