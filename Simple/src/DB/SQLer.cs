@@ -37,9 +37,9 @@ namespace Simple.DB
         /// The argument is passed straight to SqlConnection as its connection string; nothing is
         /// opened here.
         /// </summary>
-        public SQLer(string othercontentstring)
+        public SQLer(string connString)
         {
-            this.MyConn = new System.Data.SqlClient.SqlConnection(othercontentstring);
+            this.MyConn = new System.Data.SqlClient.SqlConnection(connString);
         }
 
         public SQLer()
@@ -337,13 +337,13 @@ namespace Simple.DB
                 using (SqlDataReader DR = Comm.ExecuteReader(CommandBehavior.CloseConnection))
                 {
                     // The capacity of 20 is only a starting size; the list grows as needed.
-                    List<object> cny = new List<object>(20);
+                    List<object> values = new List<object>(20);
                     while (DR.Read())
                     {
-                        cny.Add(DR[0]);
+                        values.Add(DR[0]);
                     }
                     // No rows gives an empty array, not null.
-                    return cny.ToArray();
+                    return values.ToArray();
                 }
             }
             catch (Exception ex)
@@ -373,12 +373,12 @@ namespace Simple.DB
                 Comm.CommandText = sqlStr;
                 using (SqlDataReader DR = Comm.ExecuteReader(CommandBehavior.CloseConnection))
                 {
-                    List<object> cny = new List<object>(20);
+                    List<object> values = new List<object>(20);
                     while (DR.Read())
                     {
-                        cny.Add(DR[0]);
+                        values.Add(DR[0]);
                     }
-                    return cny.ToArray();
+                    return values.ToArray();
                 }
             }
             catch (Exception ex)
@@ -409,7 +409,7 @@ namespace Simple.DB
                 setPar(Comm, query.Parameters);
                 using (SqlDataReader dr = Comm.ExecuteReader(CommandBehavior.CloseConnection))
                 {
-                    List<object[]> cny = new List<object[]>(20);
+                    List<object[]> rows = new List<object[]>(20);
                     // The do/while collects rows from every result set into one flat list. Rows
                     // from different sets can therefore have different lengths, and the caller
                     // cannot see where one set ends.
@@ -423,10 +423,10 @@ namespace Simple.DB
                             {
                                 item[i] = dr[i];
                             }
-                            cny.Add(item);
+                            rows.Add(item);
                         }
                     } while (dr.NextResult());
-                    return cny;
+                    return rows;
                 }
             }
             catch (Exception ex)
@@ -456,7 +456,7 @@ namespace Simple.DB
                 Comm.CommandText = sqlStr;
                 using (SqlDataReader dr = Comm.ExecuteReader(CommandBehavior.CloseConnection))
                 {
-                    List<object[]> cny = new List<object[]>(20);
+                    List<object[]> rows = new List<object[]>(20);
                     do
                     {
                         while (dr.Read())
@@ -467,10 +467,10 @@ namespace Simple.DB
                             {
                                 item[i] = dr[i];
                             }
-                            cny.Add(item);
+                            rows.Add(item);
                         }
                     } while (dr.NextResult());
-                    return cny;
+                    return rows;
                 }
             }
             catch (Exception ex)
@@ -687,7 +687,7 @@ namespace Simple.DB
         //执行存储过程
         public List<object[]> ExeStoreProc(string storename, params object[] pars)
         {
-            List<object[]> cny = null;
+            List<object[]> rows = null;
             if (MyConn.State != ConnectionState.Open)
             {
                 MyConn.Open();
@@ -728,7 +728,7 @@ namespace Simple.DB
                 // why they are read after this using block.
                 using (SqlDataReader dr = Comm.ExecuteReader(CommandBehavior.CloseConnection))
                 {
-                    cny = new List<object[]>(20);
+                    rows = new List<object[]>(20);
                     do
                     {
                         while (dr.Read())
@@ -739,7 +739,7 @@ namespace Simple.DB
                             {
                                 item[i] = dr[i];
                             }
-                            cny.Add(item);
+                            rows.Add(item);
                         }
                     } while (dr.NextResult());
                 }
@@ -751,7 +751,7 @@ namespace Simple.DB
                 {
                     if (text.Count > 1 || (text.Count == 1 && !Comm.Parameters[text[0]].Value.ToString().Equals("0")))
                     {
-                        cny.Insert(0, text.Select(t => Comm.Parameters[t].Value).ToArray());
+                        rows.Insert(0, text.Select(t => Comm.Parameters[t].Value).ToArray());
                     }
                 }
             }
@@ -767,7 +767,7 @@ namespace Simple.DB
                     MyConn.Close();
                 }
             }
-            return cny;
+            return rows;
         }
 
         public void GetData(ListControl listControl, SQLQuery query)
