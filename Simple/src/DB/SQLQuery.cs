@@ -200,10 +200,10 @@ namespace Simple.DB
                 if (!parms.Count.Equals(Parameters.Count))
                     throw new Exception("亲~参数的数目不匹配哦！");
 
-                var jer = Parameters.Join(parms, o => o.Name, i => i.Key,
+                var pairs = Parameters.Join(parms, o => o.Name, i => i.Key,
                     (o, i) => new Pair<SQLQuery.Parameter, KeyValuePair<string, object>>(o, i),
                     TextEncoder.StringIgnoreCaseEqualiter);
-                foreach (var item in jer)
+                foreach (var item in pairs)
                 {
                     item.Parm.Value = item.Val.Value;
                 }
