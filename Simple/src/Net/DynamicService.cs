@@ -51,7 +51,7 @@ namespace Simple.Net
             ServiceDescription desc;
             XElement remote;
             XElement service;
-            string code;
+            string className;
             ServiceDescriptionImporter importer;
             System.CodeDom.CodeNamespace codeNameSpace;
             System.CodeDom.CodeCompileUnit codeUnit;
@@ -80,7 +80,7 @@ namespace Simple.Net
             // This takes the first service element in the WSDL's own namespace. Its name attribute
             // becomes the proxy class name.
             service = remote.Element(XName.Get("service", remote.Name.NamespaceName));
-            code = service.Attribute("name").Value;
+            className = service.Attribute("name").Value;
 
             //创建客户端代理代理类
             importer = new ServiceDescriptionImporter();
@@ -115,7 +115,7 @@ namespace Simple.Net
             if (!result.Errors.HasErrors)
             {
                 //生成代理实例
-                this.svcType = result.CompiledAssembly.GetType(code);
+                this.svcType = result.CompiledAssembly.GetType(className);
                 this.inst = System.Activator.CreateInstance(this.svcType);
                 if (useCache)
                 {
