@@ -59,7 +59,7 @@ namespace Simple
         }
 
 
-        LogingEventHandler ce;
+        LogingEventHandler logingEvent;
         /// <summary>
         /// Handlers are swapped in with compare-and-exchange, retrying when another thread changed
         /// the list in between, so concurrent subscribe and unsubscribe never lose a handler.
@@ -71,18 +71,18 @@ namespace Simple
                 LogingEventHandler newEvent, oldEvent;
                 do
                 {
-                    oldEvent = ce;
+                    oldEvent = logingEvent;
                     newEvent = (LogingEventHandler)Delegate.Combine(oldEvent, value);
-                } while (System.Threading.Interlocked.CompareExchange(ref ce, newEvent, oldEvent) != oldEvent);
+                } while (System.Threading.Interlocked.CompareExchange(ref logingEvent, newEvent, oldEvent) != oldEvent);
             }
             remove
             {
                 LogingEventHandler newEvent, oldEvent;
                 do
                 {
-                    oldEvent = ce;
+                    oldEvent = logingEvent;
                     newEvent = (LogingEventHandler)Delegate.Remove(oldEvent, value);
-                } while (System.Threading.Interlocked.CompareExchange(ref ce, newEvent, oldEvent) != oldEvent);
+                } while (System.Threading.Interlocked.CompareExchange(ref logingEvent, newEvent, oldEvent) != oldEvent);
             }
         }
 
@@ -95,7 +95,7 @@ namespace Simple
         StreamWriter writer;
         LogsType logsType;
 
-        long stime = 0;
+        long lastRow = 0;
         bool listenerFailed;
         public void Log(string type, string log)
         {
@@ -115,7 +115,7 @@ namespace Simple
                 swlog.Stop();
                 // The separator goes before every entry except the first written by this instance,
                 // so the file never ends with a trailing line break.
-                if (stime > 0)
+                if (lastRow > 0)
                 {
                     writer.Write("\r\n");
                 }
@@ -133,15 +133,15 @@ namespace Simple
                     // Arguments map to logFormat as 0 time, 1 type, 2 text, 3 row, 4 elapsed; the
                     // row number is incremented only when text is written, so in event-only mode
                     // listeners keep seeing the same row.
-                    writer.Write(logFormat, ts, type, log, ++stime, rt);
+                    writer.Write(logFormat, ts, type, log, ++lastRow, rt);
                 }
                 #endregion
 
                 try
                 {
-                    if (ce != null)
+                    if (logingEvent != null)
                     {
-                        ce(new LogInfo(stime, type, log, ts, rt));
+                        logingEvent(new LogInfo(lastRow, type, log, ts, rt));
                     }
                 }
                 catch (Exception er)
@@ -275,12 +275,12 @@ namespace Simple
                     sb.Append(row);
                 }
 
-                Match mach = reg.Match(sb.ToString());
+                Match match = reg.Match(sb.ToString());
                 // Text that fails to parse is discarded and the loop moves on to the next block,
                 // so a corrupt record is skipped rather than returned.
-                if (mach.Success)//匹配成功才解析。
+                if (match.Success)//匹配成功才解析。
                 {
-                    info = new LogInfo(long.Parse(mach.Groups[1].Value), mach.Groups[4].Value, mach.Groups[5].Value, DateTime.Parse(mach.Groups[2].Value), int.Parse(mach.Groups[3].Value));
+                    info = new LogInfo(long.Parse(match.Groups[1].Value), match.Groups[4].Value, match.Groups[5].Value, DateTime.Parse(match.Groups[2].Value), int.Parse(match.Groups[3].Value));
                     break;
                 }
             }
@@ -300,8 +300,8 @@ namespace Simple
                 int pc = mc.Count;
                 for (int i = 0; i < pc; i++)
                 {
-                    Match mach = mc[i];
-                    LogInfo log = new LogInfo(long.Parse(mach.Groups[1].Value), mach.Groups[4].Value, mach.Groups[5].Value, DateTime.Parse(mach.Groups[2].Value), int.Parse(mach.Groups[3].Value));
+                    Match match = mc[i];
+                    LogInfo log = new LogInfo(long.Parse(match.Groups[1].Value), match.Groups[4].Value, match.Groups[5].Value, DateTime.Parse(match.Groups[2].Value), int.Parse(match.Groups[3].Value));
                     li.Add(log);
                 }
             }
@@ -335,7 +335,7 @@ namespace Simple
     
     public class LogInfo
     {
-        long wtime;
+        long row;
         string type;
         string log;
         DateTime time;
@@ -343,7 +343,7 @@ namespace Simple
 
         public long LogRow
         {
-            get { return wtime; }
+            get { return row; }
         }
 
         public string LogType
@@ -366,9 +366,9 @@ namespace Simple
             get { return span; }
         }
 
-        public LogInfo(long wtimePara, string typePara, string logPara, DateTime timePara, int spanPara)
+        public LogInfo(long rowPara, string typePara, string logPara, DateTime timePara, int spanPara)
         {
-            this.wtime = wtimePara;
+            this.row = rowPara;
             this.type = typePara;
             this.log = logPara;
             this.time = timePara;
