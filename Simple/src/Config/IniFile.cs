@@ -20,9 +20,9 @@ namespace Simple.Config
         {
             get
             {
-                IniDomain s_id = null;
-                m_doms.TryGetValue(domain, out s_id);
-                return s_id;
+                IniDomain dom = null;
+                m_doms.TryGetValue(domain, out dom);
+                return dom;
             }
         }
         public static IniFile ReadFile(string fileName)
@@ -68,22 +68,22 @@ namespace Simple.Config
 
                     // Splits at the first '=' only, so "k=a=b" gives value "a=b". Lines without
                     // '=' are ignored.
-                    string[] s_arr = line.Split(new char[] { '=' }, 2);
-                    if (s_arr.Length < 2)
+                    string[] pair = line.Split(new char[] { '=' }, 2);
+                    if (pair.Length < 2)
                     {
                         line = iniSr.ReadLine();
                         continue;
                     }
 
-                    IniDomain s_id = null;
+                    IniDomain dom = null;
                     // Pairs before any section header go to section "MAIN". Key and value are not
                     // trimmed, so "a = b" stores key "a " with value " b".
                     if (curDom.IsNullOrEmpty())
                         curDom = "MAIN";
-                    if (!m_doms.TryGetValue(curDom, out s_id))
-                        m_doms.Add(curDom, s_id = new IniDomain());
-                    string key = s_arr[0];
-                    string val = s_arr[1];
+                    if (!m_doms.TryGetValue(curDom, out dom))
+                        m_doms.Add(curDom, dom = new IniDomain());
+                    string key = pair[0];
+                    string val = pair[1];
                     // A following line whose very first character is '+' continues the value; an
                     // indented '+' does not. The line that ends the run stays in line for the
                     // outer loop, so no extra read is needed.
@@ -98,7 +98,7 @@ namespace Simple.Config
                         // Text after '+' is kept verbatim, matching what Save writes.
                         val += Environment.NewLine + line.Substring(1);
                     }
-                    s_id[key] = val;
+                    dom[key] = val;
                 }
                 else if (regDivBegin.IsMatch(line))
                 {
@@ -190,9 +190,9 @@ namespace Simple.Config
             {
                 get
                 {
-                    string s_val = "";
-                    m_domItems.TryGetValue(key, out s_val);
-                    return s_val;
+                    string val = "";
+                    m_domItems.TryGetValue(key, out val);
+                    return val;
                 }
                 set
                 {
