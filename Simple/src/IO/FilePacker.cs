@@ -122,11 +122,11 @@ namespace Simple.IO {
             if (!savePath.EndsWith(@"\")) savePath += @"\";
             string baseFull = Path.GetFullPath(savePath);
             foreach (KeyValuePair<string, FileLocation> m in dict) {
-                string savePath1 = Path.GetFullPath(savePath + m.Key);
-                if (!savePath1.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase) || savePath1.Length == baseFull.Length)
+                string fullPath = Path.GetFullPath(savePath + m.Key);
+                if (!fullPath.StartsWith(baseFull, StringComparison.OrdinalIgnoreCase) || fullPath.Length == baseFull.Length)
                     throw new Exception(string.Format("“{0}”不是有效的文件键值。", m.Key));
-                if (!Directory.Exists(Path.GetDirectoryName(savePath1))) Directory.CreateDirectory(Path.GetDirectoryName(savePath1));
-                UnPack(m.Key, savePath1);
+                if (!Directory.Exists(Path.GetDirectoryName(fullPath))) Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
+                UnPack(m.Key, fullPath);
             }
         }
         public void UnPack(string keyName, string savePath) {
