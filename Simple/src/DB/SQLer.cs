@@ -798,15 +798,15 @@ namespace Simple.DB
             // turn holds column indexes: value (default 0), text (default 1), then selected flag
             // (default -1, meaning no selection). For example, turn = {2, 0, 3} takes the value
             // from column 2, the text from column 0, and selects rows where column 3 is 1.
-            int idnx = turn.Length > 0 ? turn[0] : 0;
-            int txnx = turn.Length > 1 ? turn[1] : 1;
-            int snnx = turn.Length > 2 ? turn[2] : -1;
+            int valueColumn = turn.Length > 0 ? turn[0] : 0;
+            int textColumn = turn.Length > 1 ? turn[1] : 1;
+            int selectedColumn = turn.Length > 2 ? turn[2] : -1;
 
             try
             {
                 // The flag column must hold a boxed int; any other type, including DBNull, makes
                 // the cast throw.
-                select.Items.AddRange(GetArray(query).Select(n => new ListItem(n[txnx].ToStringOrDefault(), n[idnx].ToStringOrDefault(), snnx >= 0 && ((int)n[snnx]) == 1)).ToArray());
+                select.Items.AddRange(GetArray(query).Select(n => new ListItem(n[textColumn].ToStringOrDefault(), n[valueColumn].ToStringOrDefault(), selectedColumn >= 0 && ((int)n[selectedColumn]) == 1)).ToArray());
             }
             catch (Exception ex)
             {
