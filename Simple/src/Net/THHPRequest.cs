@@ -37,7 +37,7 @@ namespace Simple.Net
 
         private static Regex _smRegx = new Regex(@"^[\w^\d][\w\.]{0,252}");
 
-        private int _sendOut = 60 * 1000;
+        private int _sendTimeOut = 60 * 1000;
 
         private bool _noScramble;
 
@@ -247,11 +247,11 @@ namespace Simple.Net
         {
             get
             {
-                return _sendOut;
+                return _sendTimeOut;
             }
             set
             {
-                _sendOut = value;
+                _sendTimeOut = value;
             }
         }
         /// <summary>
