@@ -476,9 +476,7 @@ namespace Simple.Net
         /// <returns></returns>
         public string GetReceiveBytesString()
         {
-            string s = string.Empty;
-
-            return s;
+            return string.Empty;
         }
     }
 }
