@@ -542,7 +542,7 @@ namespace Simple.DB
                 // trip on each call. The list comes in declaration order with @RETURN_VALUE first.
                 SqlCommandBuilder.DeriveParameters(Comm);
 
-                List<string> text = new List<string>(30);
+                List<string> outNames = new List<string>(30);
                 int p = 0;
                 foreach (SqlParameter pm in Comm.Parameters)
                 {
@@ -559,21 +559,21 @@ namespace Simple.DB
                             // Output parameters are sent as NULL; whatever the procedure assigns
                             // comes back in Value.
                             pm.Value = DBNull.Value;
-                            text.Add(pm.ParameterName);
+                            outNames.Add(pm.ParameterName);
                             break;
                         case ParameterDirection.Output:
                             pm.Value = DBNull.Value;
-                            text.Add(pm.ParameterName);
+                            outNames.Add(pm.ParameterName);
                             break;
                         case ParameterDirection.ReturnValue:
-                            text.Add(pm.ParameterName);
+                            outNames.Add(pm.ParameterName);
                             break;
                     }
                 }
                 Comm.ExecuteNonQuery();
                 // The result holds the return value first (DeriveParameters lists it first), then
                 // the output and input-output parameters in declaration order.
-                return text.Select(t => Comm.Parameters[t].Value).ToArray();
+                return outNames.Select(t => Comm.Parameters[t].Value).ToArray();
             }
             catch (Exception ex)
             {
@@ -700,7 +700,7 @@ namespace Simple.DB
 
                 SqlCommandBuilder.DeriveParameters(Comm);
 
-                List<string> text = new List<string>(30);
+                List<string> outNames = new List<string>(30);
                 int p = 0;
                 foreach (SqlParameter pm in Comm.Parameters)
                 {
@@ -712,14 +712,14 @@ namespace Simple.DB
                             break;
                         case ParameterDirection.InputOutput:
                             pm.Value = DBNull.Value;
-                            text.Add(pm.ParameterName);
+                            outNames.Add(pm.ParameterName);
                             break;
                         case ParameterDirection.Output:
                             pm.Value = DBNull.Value;
-                            text.Add(pm.ParameterName);
+                            outNames.Add(pm.ParameterName);
                             break;
                         case ParameterDirection.ReturnValue:
-                            text.Add(pm.ParameterName);
+                            outNames.Add(pm.ParameterName);
                             break;
                     }
                 }
@@ -747,11 +747,11 @@ namespace Simple.DB
                 // If the only collected parameter (normally @RETURN_VALUE) is "0", nothing is
                 // added. Otherwise one array of parameter values is inserted ahead of the rows.
                 // Callers therefore need to know the procedure to tell whether element 0 is a row.
-                if (text.Count > 0)
+                if (outNames.Count > 0)
                 {
-                    if (text.Count > 1 || (text.Count == 1 && !Comm.Parameters[text[0]].Value.ToString().Equals("0")))
+                    if (outNames.Count > 1 || (outNames.Count == 1 && !Comm.Parameters[outNames[0]].Value.ToString().Equals("0")))
                     {
-                        rows.Insert(0, text.Select(t => Comm.Parameters[t].Value).ToArray());
+                        rows.Insert(0, outNames.Select(t => Comm.Parameters[t].Value).ToArray());
                     }
                 }
             }
