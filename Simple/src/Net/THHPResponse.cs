@@ -426,7 +426,7 @@ namespace Simple.Net
         //readHttpHead读取http头并返回内容
         private string ReadHttpHead(Socket socket)
         {
-            string swaper = string.Empty;
+            string head = string.Empty;
             List<byte> bytes = new List<byte>(512);
             byte[] buff = new byte[1];
             int nTake = 0;
@@ -452,10 +452,10 @@ namespace Simple.Net
                     nTake++;
                 }
             }
-            swaper = CharSet.GetString(bytes.ToArray());
+            head = CharSet.GetString(bytes.ToArray());
             bytes.Clear();
             bytes = null;
-            return swaper;
+            return head;
         }
 
         /// <summary>
