@@ -37,9 +37,9 @@ namespace Simple.DB
         /// The argument is passed straight to SqlConnection as its connection string; nothing is
         /// opened here.
         /// </summary>
-        public SQLer(string othercontentstring)
+        public SQLer(string connString)
         {
-            this.MyConn = new System.Data.SqlClient.SqlConnection(othercontentstring);
+            this.MyConn = new System.Data.SqlClient.SqlConnection(connString);
         }
 
         public SQLer()
@@ -337,13 +337,13 @@ namespace Simple.DB
                 using (SqlDataReader DR = Comm.ExecuteReader(CommandBehavior.CloseConnection))
                 {
                     // The capacity of 20 is only a starting size; the list grows as needed.
-                    List<object> cny = new List<object>(20);
+                    List<object> values = new List<object>(20);
                     while (DR.Read())
                     {
-                        cny.Add(DR[0]);
+                        values.Add(DR[0]);
                     }
                     // No rows gives an empty array, not null.
-                    return cny.ToArray();
+                    return values.ToArray();
                 }
             }
             catch (Exception ex)
@@ -373,12 +373,12 @@ namespace Simple.DB
                 Comm.CommandText = sqlStr;
                 using (SqlDataReader DR = Comm.ExecuteReader(CommandBehavior.CloseConnection))
                 {
-                    List<object> cny = new List<object>(20);
+                    List<object> values = new List<object>(20);
                     while (DR.Read())
                     {
-                        cny.Add(DR[0]);
+                        values.Add(DR[0]);
                     }
-                    return cny.ToArray();
+                    return values.ToArray();
                 }
             }
             catch (Exception ex)
@@ -409,7 +409,7 @@ namespace Simple.DB
                 setPar(Comm, query.Parameters);
                 using (SqlDataReader dr = Comm.ExecuteReader(CommandBehavior.CloseConnection))
                 {
-                    List<object[]> cny = new List<object[]>(20);
+                    List<object[]> rows = new List<object[]>(20);
                     // The do/while collects rows from every result set into one flat list. Rows
                     // from different sets can therefore have different lengths, and the caller
                     // cannot see where one set ends.
@@ -423,10 +423,10 @@ namespace Simple.DB
                             {
                                 item[i] = dr[i];
                             }
-                            cny.Add(item);
+                            rows.Add(item);
                         }
                     } while (dr.NextResult());
-                    return cny;
+                    return rows;
                 }
             }
             catch (Exception ex)
@@ -456,7 +456,7 @@ namespace Simple.DB
                 Comm.CommandText = sqlStr;
                 using (SqlDataReader dr = Comm.ExecuteReader(CommandBehavior.CloseConnection))
                 {
-                    List<object[]> cny = new List<object[]>(20);
+                    List<object[]> rows = new List<object[]>(20);
                     do
                     {
                         while (dr.Read())
@@ -467,10 +467,10 @@ namespace Simple.DB
                             {
                                 item[i] = dr[i];
                             }
-                            cny.Add(item);
+                            rows.Add(item);
                         }
                     } while (dr.NextResult());
-                    return cny;
+                    return rows;
                 }
             }
             catch (Exception ex)
@@ -542,7 +542,7 @@ namespace Simple.DB
                 // trip on each call. The list comes in declaration order with @RETURN_VALUE first.
                 SqlCommandBuilder.DeriveParameters(Comm);
 
-                List<string> text = new List<string>(30);
+                List<string> outNames = new List<string>(30);
                 int p = 0;
                 foreach (SqlParameter pm in Comm.Parameters)
                 {
@@ -559,21 +559,21 @@ namespace Simple.DB
                             // Output parameters are sent as NULL; whatever the procedure assigns
                             // comes back in Value.
                             pm.Value = DBNull.Value;
-                            text.Add(pm.ParameterName);
+                            outNames.Add(pm.ParameterName);
                             break;
                         case ParameterDirection.Output:
                             pm.Value = DBNull.Value;
-                            text.Add(pm.ParameterName);
+                            outNames.Add(pm.ParameterName);
                             break;
                         case ParameterDirection.ReturnValue:
-                            text.Add(pm.ParameterName);
+                            outNames.Add(pm.ParameterName);
                             break;
                     }
                 }
                 Comm.ExecuteNonQuery();
                 // The result holds the return value first (DeriveParameters lists it first), then
                 // the output and input-output parameters in declaration order.
-                return text.Select(t => Comm.Parameters[t].Value).ToArray();
+                return outNames.Select(t => Comm.Parameters[t].Value).ToArray();
             }
             catch (Exception ex)
             {
@@ -687,7 +687,7 @@ namespace Simple.DB
         //执行存储过程
         public List<object[]> ExeStoreProc(string storename, params object[] pars)
         {
-            List<object[]> cny = null;
+            List<object[]> rows = null;
             if (MyConn.State != ConnectionState.Open)
             {
                 MyConn.Open();
@@ -700,7 +700,7 @@ namespace Simple.DB
 
                 SqlCommandBuilder.DeriveParameters(Comm);
 
-                List<string> text = new List<string>(30);
+                List<string> outNames = new List<string>(30);
                 int p = 0;
                 foreach (SqlParameter pm in Comm.Parameters)
                 {
@@ -712,14 +712,14 @@ namespace Simple.DB
                             break;
                         case ParameterDirection.InputOutput:
                             pm.Value = DBNull.Value;
-                            text.Add(pm.ParameterName);
+                            outNames.Add(pm.ParameterName);
                             break;
                         case ParameterDirection.Output:
                             pm.Value = DBNull.Value;
-                            text.Add(pm.ParameterName);
+                            outNames.Add(pm.ParameterName);
                             break;
                         case ParameterDirection.ReturnValue:
-                            text.Add(pm.ParameterName);
+                            outNames.Add(pm.ParameterName);
                             break;
                     }
                 }
@@ -728,7 +728,7 @@ namespace Simple.DB
                 // why they are read after this using block.
                 using (SqlDataReader dr = Comm.ExecuteReader(CommandBehavior.CloseConnection))
                 {
-                    cny = new List<object[]>(20);
+                    rows = new List<object[]>(20);
                     do
                     {
                         while (dr.Read())
@@ -739,7 +739,7 @@ namespace Simple.DB
                             {
                                 item[i] = dr[i];
                             }
-                            cny.Add(item);
+                            rows.Add(item);
                         }
                     } while (dr.NextResult());
                 }
@@ -747,11 +747,11 @@ namespace Simple.DB
                 // If the only collected parameter (normally @RETURN_VALUE) is "0", nothing is
                 // added. Otherwise one array of parameter values is inserted ahead of the rows.
                 // Callers therefore need to know the procedure to tell whether element 0 is a row.
-                if (text.Count > 0)
+                if (outNames.Count > 0)
                 {
-                    if (text.Count > 1 || (text.Count == 1 && !Comm.Parameters[text[0]].Value.ToString().Equals("0")))
+                    if (outNames.Count > 1 || (outNames.Count == 1 && !Comm.Parameters[outNames[0]].Value.ToString().Equals("0")))
                     {
-                        cny.Insert(0, text.Select(t => Comm.Parameters[t].Value).ToArray());
+                        rows.Insert(0, outNames.Select(t => Comm.Parameters[t].Value).ToArray());
                     }
                 }
             }
@@ -767,7 +767,7 @@ namespace Simple.DB
                     MyConn.Close();
                 }
             }
-            return cny;
+            return rows;
         }
 
         public void GetData(ListControl listControl, SQLQuery query)
@@ -798,15 +798,15 @@ namespace Simple.DB
             // turn holds column indexes: value (default 0), text (default 1), then selected flag
             // (default -1, meaning no selection). For example, turn = {2, 0, 3} takes the value
             // from column 2, the text from column 0, and selects rows where column 3 is 1.
-            int idnx = turn.Length > 0 ? turn[0] : 0;
-            int txnx = turn.Length > 1 ? turn[1] : 1;
-            int snnx = turn.Length > 2 ? turn[2] : -1;
+            int valueColumn = turn.Length > 0 ? turn[0] : 0;
+            int textColumn = turn.Length > 1 ? turn[1] : 1;
+            int selectedColumn = turn.Length > 2 ? turn[2] : -1;
 
             try
             {
                 // The flag column must hold a boxed int; any other type, including DBNull, makes
                 // the cast throw.
-                select.Items.AddRange(GetArray(query).Select(n => new ListItem(n[txnx].ToStringOrDefault(), n[idnx].ToStringOrDefault(), snnx >= 0 && ((int)n[snnx]) == 1)).ToArray());
+                select.Items.AddRange(GetArray(query).Select(n => new ListItem(n[textColumn].ToStringOrDefault(), n[valueColumn].ToStringOrDefault(), selectedColumn >= 0 && ((int)n[selectedColumn]) == 1)).ToArray());
             }
             catch (Exception ex)
             {
