@@ -252,34 +252,34 @@ namespace Simple.Forms.Drawing {
         /// <param name="b">加或减B值</param>
         /// <returns></returns>
         public static Color GetColor(Color colorBase, int a, int r, int g, int b) {
-            var rBase = colorBase.A;
-            var gBase = colorBase.R;
-            var bBase = colorBase.G;
-            var aBase = colorBase.B;
+            var aBase = colorBase.A;
+            var rBase = colorBase.R;
+            var gBase = colorBase.G;
+            var bBase = colorBase.B;
 
             // Each sum is clamped to 0..255 so Color.FromArgb does not throw: 200 + 80 gives 255,
             // and 30 - 50 gives 0.
-            if (a + rBase > 255) {
+            if (a + aBase > 255) {
                 a = 255;
             } else {
-                a = Math.Max(a + rBase, 0);
+                a = Math.Max(a + aBase, 0);
             }
 
-            if (r + gBase > 255) {
+            if (r + rBase > 255) {
                 r = 255;
             } else {
-                r = Math.Max(r + gBase, 0);
+                r = Math.Max(r + rBase, 0);
             }
 
-            if (g + bBase > 255) {
+            if (g + gBase > 255) {
                 g = 255;
             } else {
-                g = Math.Max(g + bBase, 0);
+                g = Math.Max(g + gBase, 0);
             }
-            if (b + aBase > 255) {
+            if (b + bBase > 255) {
                 b = 255;
             } else {
-                b = Math.Max(b + aBase, 0);
+                b = Math.Max(b + bBase, 0);
             }
             return Color.FromArgb(a, r, g, b);
         }
