@@ -148,25 +148,25 @@ namespace Simple.Forms
             // come from Ctrl+A, C, V, X and Z; these shortcuts pass through unchecked.
             if (m.Msg == 258 && IsKeyMatch && _patText != null && Array.IndexOf(new[] { 1, 3, 22, 24, 26 }, m.WParam.ToInt32()) < 0)//WM_CHAR
             {
-                var selectText = this.Text;
+                var newText = this.Text;
                 // Character 8 is backspace. It removes either the selection or the character
                 // before the caret. At position 0 with no selection the text is unchanged.
                 if (m.WParam.ToInt32() == 8)
                 {
                     if (this.SelectionLength > 0)
-                        selectText = selectText.Remove(this.SelectionStart, this.SelectionLength);
+                        newText = newText.Remove(this.SelectionStart, this.SelectionLength);
                     else
                         if (this.SelectionStart > 0)
-                            selectText = selectText.Remove(this.SelectionStart - 1, 1);
+                            newText = newText.Remove(this.SelectionStart - 1, 1);
                 }
                 else
                 {
                     var pressKey = (char)m.WParam.ToInt32();
                     if (this.SelectionLength > 0)
-                        selectText = selectText.Remove(this.SelectionStart, this.SelectionLength);
-                    selectText = selectText.Insert(this.SelectionStart, pressKey.ToString());
+                        newText = newText.Remove(this.SelectionStart, this.SelectionLength);
+                    newText = newText.Insert(this.SelectionStart, pressKey.ToString());
                 }
-                if (!_patText.IsMatch(selectText))
+                if (!_patText.IsMatch(newText))
                     return true;//不处理输入项 Keys. None 
             }
             return base.ProcessKeyMessage(ref m);
