@@ -75,9 +75,9 @@ namespace Simple.Forms {
         }
 
         public Boolean Contains(ILListItem item) {
-            bool chaned;
-            lock(this) { chaned = this.IndexOf(item) >= 0; }
-            return chaned;
+            bool contains;
+            lock(this) { contains = this.IndexOf(item) >= 0; }
+            return contains;
         }
 
         /// <summary>
