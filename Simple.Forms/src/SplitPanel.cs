@@ -38,10 +38,10 @@ namespace Simple.Forms
             {
                 // Depends on _pnl2 being created, so setting this before construction ends would
                 // fail.
-                int pnl2MinWidth = Width - _pnl2.Width - _span;
+                int maxWidth = Width - _pnl2.Width - _span;
                 if (value > Width - _pnl2.Width - _span)
                 {
-                    _pnl1MinWidth = pnl2MinWidth;
+                    _pnl1MinWidth = maxWidth;
                     return;
                 }
                 _pnl1MinWidth = value;
@@ -79,10 +79,10 @@ namespace Simple.Forms
             // Clamped the same way against Panel1's current width.
             set
             {
-                int pnl2MinWidth = Width - _pnl1.Width - _span;
+                int maxWidth = Width - _pnl1.Width - _span;
                 if (value > Width - _pnl1.Width - _span)
                 {
-                    _pnl2MinWidth = pnl2MinWidth;
+                    _pnl2MinWidth = maxWidth;
                     return;
                 }
                 _pnl2MinWidth = value;
@@ -584,11 +584,11 @@ namespace Simple.Forms
             {
                 if (MouseButtons == MouseButtons.Left)
                 {
-                    var cns = MousePosition;
+                    var mousePos = MousePosition;
                     var pos = _startPos;
                     if (_ori == Orientation.Horizontal)
                     {
-                        pos.Offset(cns.X - _startScreen.X, 0);
+                        pos.Offset(mousePos.X - _startScreen.X, 0);
                         if (_panel.Panel1MinWidth > 0 && pos.X < _panel.Panel1MinWidth)
                         {
                             pos.X = _panel.Panel1MinWidth;
@@ -600,7 +600,7 @@ namespace Simple.Forms
                     }
                     else
                     {
-                        pos.Offset(0, cns.Y - _startScreen.Y);
+                        pos.Offset(0, mousePos.Y - _startScreen.Y);
                         if (_panel.Panel1MinWidth > 0 && pos.Y < _panel.Panel1MinWidth)
                         {
                             pos.Y = _panel.Panel1MinWidth;
