@@ -210,58 +210,58 @@ namespace Simple.Forms
         /// </summary>
         private void SelectByRect(Rectangle screenRect)
         {
-            ListStyle dp = _parent.ListStyle;
-            Padding ppad = _parent.ItemMargin;
+            ListStyle style = _parent.ListStyle;
+            Padding margin = _parent.ItemMargin;
             int col = 1;
-            if (dp != ListStyle.List)
+            if (style != ListStyle.List)
             {
                 // Column count in tile layouts, e.g. Width 500 with ItemSize.Width 100 and
                 // Horizontal margin 10 gives floor(500/110) = 4. A width below one cell gives 0,
                 // and the next division then fails.
-                col = (int)Math.Floor(this.Width / ((double)_parent.ItemSize.Width + (double)ppad.Horizontal));
+                col = (int)Math.Floor(this.Width / ((double)_parent.ItemSize.Width + (double)margin.Horizontal));
             }
             int extPadding = 0;
-            if (dp != ListStyle.List)
+            if (style != ListStyle.List)
             {
                 // Spare width per column, e.g. (500 - 4*100)/4 = 25, which is split evenly left
                 // and right below.
                 extPadding = (int)Math.Floor((double)(this.Width - (col * _parent.ItemSize.Width)) / (double)col);
             }
-            if (dp != ListStyle.List && extPadding > ppad.Horizontal && extPadding > 0)
+            if (style != ListStyle.List && extPadding > margin.Horizontal && extPadding > 0)
             {
-                ppad.Left = ppad.Right = (int)(Math.Floor((double)extPadding / 2));
+                margin.Left = margin.Right = (int)(Math.Floor((double)extPadding / 2));
             }
             else
             {
-                ppad.Left = 2;
-                ppad.Right = 0;
+                margin.Left = 2;
+                margin.Right = 0;
             }
             Rectangle clientRect = RectangleToClient(screenRect);
-            Size mSize = dp == ListStyle.List ? new Size(this.Width - ppad.Horizontal, _parent.ItemSize.Height) : _parent.ItemSize;
+            Size itemSize = style == ListStyle.List ? new Size(this.Width - margin.Horizontal, _parent.ItemSize.Height) : _parent.ItemSize;
 
             // Row times columns plus column gives the linear index, e.g. y=130 with row height 60
             // and col 4 gives row 2, so index 8 before the x offset.
-            int startIndex = clientRect.Y / (mSize.Height + ppad.Vertical) * col;
-            startIndex += clientRect.X / (mSize.Width + ppad.Horizontal);
+            int startIndex = clientRect.Y / (itemSize.Height + margin.Vertical) * col;
+            startIndex += clientRect.X / (itemSize.Width + margin.Horizontal);
 
-            int lastIndex = clientRect.Bottom / (mSize.Height + ppad.Vertical) * col;
-            lastIndex += clientRect.Right / (mSize.Width + ppad.Horizontal);
+            int lastIndex = clientRect.Bottom / (itemSize.Height + margin.Vertical) * col;
+            lastIndex += clientRect.Right / (itemSize.Width + margin.Horizontal);
 
             if (startIndex >= 0 && startIndex < _parent.Items.Count)
             {
-                ILListItemCollection sic = _parent.Items;
+                ILListItemCollection items = _parent.Items;
                 // The end index is clamped to the last item; a start outside the list selects
                 // nothing at all.
-                if (lastIndex >= sic.Count) lastIndex = sic.Count - 1;
+                if (lastIndex >= items.Count) lastIndex = items.Count - 1;
                 //取得从startIndex到lastIndex范围内矩形相交的项                
                 List<ILListItem> itemList = new List<ILListItem>(lastIndex - startIndex + 1);
                 for (; startIndex <= lastIndex; startIndex++)
                 {
-                    ILListItem item = sic[startIndex];
+                    ILListItem item = items[startIndex];
                     //控件未布局之前不会与任何矩形相交
                     if (screenRect.IntersectsWith(item.RectangleToScreen(item.ClientRectangle)) && item.Visible)
                     {
-                        itemList.Add((ILListItem)sic[startIndex]);
+                        itemList.Add((ILListItem)items[startIndex]);
                     }
                 }
                 // Assigning replaces the whole selection rather than adding to it.
