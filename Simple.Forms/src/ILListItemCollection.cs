@@ -34,8 +34,8 @@ namespace Simple.Forms {
 				item.SetIndex(index);
 				// Only the previous last item needs relinking; the new item has no successor yet.
 				if(index > 0) {
-					ILListItem ill = _items[index - 1];
-					ill.SetNext(item);
+					ILListItem previous = _items[index - 1];
+					previous.SetNext(item);
 				}
 				// List style stretches items across the panel (width minus 4) and anchors them
 				// right; grid style uses the fixed ItemSize.
@@ -136,8 +136,8 @@ namespace Simple.Forms {
 					// Items from the insert point on are shifted up by one before insertion so the
 					// Index order stays sorted.
 					for(int itemIndex = index; itemIndex < _items.Count; itemIndex++) {
-						var inIndex = _items[itemIndex];
-						inIndex.SetIndex(inIndex.Index + 1);
+						var shifted = _items[itemIndex];
+						shifted.SetIndex(shifted.Index + 1);
 					}
 					_items.Insert(index, item);
 					item.SetIndex(index);
@@ -210,8 +210,8 @@ namespace Simple.Forms {
 				_panel.Controls.RemoveAt(index);
 				// Later items shift down by one so Index stays equal to the list position.
 				for(int position = index; position < _items.Count; position++) {
-					var item2 = _items[position];
-					item2.SetIndex(item2.Index - 1);
+					var later = _items[position];
+					later.SetIndex(later.Index - 1);
 				}
 				// The previous item is relinked to the new successor, or to null when the last
 				// item was removed.
@@ -234,8 +234,8 @@ namespace Simple.Forms {
 				_items.RemoveAt(index);
 				_panel.Controls.RemoveAt(index);
 				for(int position = index; position < _items.Count; position++) {
-					var item2 = _items[position];
-					item2.SetIndex(item2.Index - 1);
+					var later = _items[position];
+					later.SetIndex(later.Index - 1);
 				}
 				if(index > 0) {
 					ILListItem next = null;
