@@ -132,9 +132,9 @@ namespace Bus.Utils
             // groups. The single control in a one-member group becomes active and copies its look
             // to ActiveStatus. The other group's first control supplies LostStatus. With any other
             // number of groups the defaults are kept.
-            var ngroup = btns.GroupBy(c => c.GradientStart);
-            if (ngroup.Count() == 2)
-                foreach (var g in ngroup)
+            var groups = btns.GroupBy(c => c.GradientStart);
+            if (groups.Count() == 2)
+                foreach (var g in groups)
                 {
                     if (g.Count() == 1)
                     {
@@ -147,9 +147,9 @@ namespace Bus.Utils
                     }
                     else
                     {
-                        var n = (g.ToArray())[0];
-                        Simple.Forms.SControl.CopyProperty(n, _LostStus);
-                        var control = n as Control;
+                        var first = (g.ToArray())[0];
+                        Simple.Forms.SControl.CopyProperty(first, _LostStus);
+                        var control = first as Control;
                         if (control != null)
                             _LostForeColor = control.ForeColor;
                     }
