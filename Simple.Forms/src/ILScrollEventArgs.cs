@@ -13,8 +13,8 @@ namespace Simple.Forms
         /// <summary>
         /// Content positions, not pixels, held as float to match ILScrollbar's positions.
         /// </summary>
-        float _newNum;
-        float _oldNum;
+        float _newValue;
+        float _oldValue;
         /// <summary>
         /// ILScrollbar only sets NewValue and OldValue, so its events always report these defaults.
         /// </summary>
@@ -38,8 +38,8 @@ namespace Simple.Forms
         public ILScrollEventArgs(ScrollEventType type, int oldValue,
              int newValue, ScrollOrientation scroll)
         {
-            _oldNum = oldValue;
-            _newNum = newValue;
+            _oldValue = oldValue;
+            _newValue = newValue;
             _scroll = scroll;
             _type = type;
         }
@@ -52,8 +52,8 @@ namespace Simple.Forms
         {
             // Writable so a ScrollEvent handler can redirect the scroll; ILScrollbar applies a
             // changed value through ScrollPostion.
-            get { return _newNum; }
-            set { _newNum = value; }
+            get { return _newValue; }
+            set { _newValue = value; }
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace Simple.Forms
         /// <value>发生滚动前滚动条的位置.</value>
         public float OldValue
         {
-            get { return _oldNum; }
+            get { return _oldValue; }
         }
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace Simple.Forms
         /// </summary>
         internal void SetOldValue(float oldValue)
         {
-            _oldNum = oldValue;
+            _oldValue = oldValue;
         }
 
         internal void SetScrollOrientation(ScrollOrientation scroll)
