@@ -40,10 +40,10 @@ namespace Simple.Forms
             set { contHeight = value; }
         }
 
-        private ILScrollInfo(int num)
+        private ILScrollInfo(int height)
         {
-            viewHeight = num;
-            contHeight = num;
+            viewHeight = height;
+            contHeight = height;
         }
 
         /// <summary>
