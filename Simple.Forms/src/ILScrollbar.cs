@@ -204,25 +204,25 @@ namespace Simple.Forms
                 {
                     return;
                 }
-                float v = 0F;
+                float clamped = 0F;
                 // Clamped to 0 … _maxScroll. A negative maximum (content shorter than the view)
                 // counts as 0.
                 if (value > _maxScroll)
                 {
-                    v = Math.Max(_maxScroll, 0F);
+                    clamped = Math.Max(_maxScroll, 0F);
                 }
                 else if (value < 0F)
                 {
-                    v = 0F;
+                    clamped = 0F;
                 }
                 else
                 {
-                    v = value;
+                    clamped = value;
                 }
                 // One _scrollEventArgs instance is reused for every event, so a handler that keeps
                 // it will see its values change later.
                 _scrollEventArgs.SetOldValue(_curScroll);
-                _curScroll = v;
+                _curScroll = clamped;
                 _scrollEventArgs.NewValue = _curScroll;
                 OnScrollPositionChanged(_scrollEventArgs);
             }
