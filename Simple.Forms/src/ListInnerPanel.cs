@@ -261,7 +261,7 @@ namespace Simple.Forms
                     //控件未布局之前不会与任何矩形相交
                     if (screenRect.IntersectsWith(item.RectangleToScreen(item.ClientRectangle)) && item.Visible)
                     {
-                        itemList.Add((ILListItem)items[startIndex]);
+                        itemList.Add(items[startIndex]);
                     }
                 }
                 // Assigning replaces the whole selection rather than adding to it.

@@ -228,7 +228,7 @@ namespace Simple.Forms
 
         private int FontWidth(Font font, string str)
         {
-            return (int)TextRenderer.MeasureText(str, font).Width;
+            return TextRenderer.MeasureText(str, font).Width;
         }
 
         private string GetViewString(int width, string str)

@@ -223,7 +223,7 @@ namespace Simple.Forms
                 g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBilinear;
                 if (_multiStusImage != null && this.SelectedIndex < _multiStusImage.StatusCount)
                 {
-                    Image statusImage = (Image)_multiStusImage[this.SelectedIndex];
+                    Image statusImage = _multiStusImage[this.SelectedIndex];
                     g.DrawImage(statusImage, imageRect, 0, 0, statusImage.Width, statusImage.Height, GraphicsUnit.Pixel);
                 }
                 else

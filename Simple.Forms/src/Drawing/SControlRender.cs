@@ -303,7 +303,7 @@ namespace Simple.Forms.Drawing
                     {
                         RoundStyle leftRound = round & RoundStyle.Left;
 
-                        RectangleF brushEffeceRect = new RectangleF(destRect.X, destRect.Y, sc.FeatheredSize.Left, (float)destRect.Height);
+                        RectangleF brushEffeceRect = new RectangleF(destRect.X, destRect.Y, sc.FeatheredSize.Left, destRect.Height);
                         using (GraphicsPath path = PaintHelper.CreateRoundPath(brushEffeceRect, sc.Radius, leftRound))
                         {
                             using (LinearGradientBrush leftBrush = new LinearGradientBrush(brushEffeceRect, sc.FeatheredColor, Color.Transparent, 0f))
@@ -332,7 +332,7 @@ namespace Simple.Forms.Drawing
                         RoundStyle rightRound = round & RoundStyle.Right;
 
                         // The right band ends at the right edge of the drawn picture.
-                        RectangleF brushEffeceRect = new RectangleF(destRect.Right - sc.FeatheredSize.Right, destRect.Y, sc.FeatheredSize.Right, (float)destRect.Height);
+                        RectangleF brushEffeceRect = new RectangleF(destRect.Right - sc.FeatheredSize.Right, destRect.Y, sc.FeatheredSize.Right, destRect.Height);
                         using (GraphicsPath path = PaintHelper.CreateRoundPath(brushEffeceRect, sc.Radius, rightRound))
                         {
                             using (LinearGradientBrush rightBrush = new LinearGradientBrush(brushEffeceRect, Color.Transparent, sc.FeatheredColor, 0f))
@@ -347,7 +347,7 @@ namespace Simple.Forms.Drawing
                         RoundStyle bottomRound = round & RoundStyle.Bottom;
 
                         // The bottom band ends at the bottom edge of the drawn picture.
-                        RectangleF brushEffeceRect = new RectangleF(destRect.X, destRect.Bottom - sc.FeatheredSize.Bottom, (float)destRect.Width, sc.FeatheredSize.Bottom);
+                        RectangleF brushEffeceRect = new RectangleF(destRect.X, destRect.Bottom - sc.FeatheredSize.Bottom, destRect.Width, sc.FeatheredSize.Bottom);
                         using (GraphicsPath path = PaintHelper.CreateRoundPath(brushEffeceRect, sc.Radius, bottomRound))
                         {
                             using (LinearGradientBrush bottomBrush = new LinearGradientBrush(brushEffeceRect, Color.Transparent, sc.FeatheredColor, 90f))
