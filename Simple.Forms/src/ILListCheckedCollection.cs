@@ -26,8 +26,7 @@ namespace Simple.Forms {
             lock(this) {
                 if(!item.Checked) {
                     item.Checked = true;
-                    index = IndexOf(item);
-                    return index;
+                    return IndexOf(item);
                 }
                 index = IndexOf(item);
                 if(index < 0) {

@@ -75,8 +75,7 @@ namespace Simple.Forms {
 				// Setting Selected to true on an unselected item returns right away with its
 				// current position.
 				if(!item.Selected) if(item.Selected = true) {
-					result = this.IndexOf(item);
-					return result;
+					return this.IndexOf(item);
 				}
 				// Shift with multi-select selects the range from the last focused item, or item 0
 				// when there is none, to the clicked item; _modifierKeys keeps the nested Selected

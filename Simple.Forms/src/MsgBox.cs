@@ -225,8 +225,7 @@ namespace Simple.Forms
                     // is used; this may be another MsgBox.
                     if (Owner == null)  //如果为空寻找任意一个打开的窗体作为拥有者
                     {
-                        FormCollection clt = Application.OpenForms;
-                        foreach (Form form in clt)
+                        foreach (Form form in Application.OpenForms)
                         {
                             if (!form.IsDisposed
                                 && !form.Equals(this))

@@ -344,8 +344,7 @@ namespace Simple.Forms.Drawing {
             g = g / pixCount;
             b = b / pixCount;
             a = a / pixCount;
-            p = Color.FromArgb((int)a, (int)r, (int)g, (int)b);
-            return p;
+            return Color.FromArgb((int)a, (int)r, (int)g, (int)b);
         }
 
         #region 内部方法
