@@ -27,7 +27,6 @@ namespace Simple.Forms
             if(column == null) return -1;
             Int32 index = -1;
             lock(this) {
-                index = -1;
                 index = _cols.Count;
                 // Index is assigned before adding, so it always equals the position of the new
                 // item at the end of the list.

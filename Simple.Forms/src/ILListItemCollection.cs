@@ -25,10 +25,9 @@ namespace Simple.Forms {
 		#region Methods
 		public int Add(ILListItem item) {
 			lock(this) {
-				int index = -1;
 				// The new item goes last, so its index is the count before adding: with 3 items it
 				// gets index 3.
-				index = _items.Count;
+				int index = _items.Count;
 				_panel.Controls.Add(item);
 				_items.Add(item);
 				item.SetIndex(index);
@@ -54,10 +53,9 @@ namespace Simple.Forms {
 			}
 		}
 		public ILListItem Add(string text) {
-			ILListItem item = null;
 			if(text == null)
 				throw new ArgumentNullException("text");
-			item = new ILListItem(text);
+			ILListItem item = new ILListItem(text);
 			this.Add(item);
 			return item;
 		}
@@ -172,8 +170,7 @@ namespace Simple.Forms {
 		public ILListItem Insert(int index, string[] itemTexts) {
 			if(itemTexts == null || itemTexts.Length < 1)
 				throw new ArgumentNullException("itemTexts");
-			ILListItem item = null;
-			item = new ILListItem(itemTexts[0]);
+			ILListItem item = new ILListItem(itemTexts[0]);
 			if(itemTexts.Length > 1) {
 				for(int textIndex = 1; textIndex < itemTexts.Length; textIndex++) {
 					item.SubItems.Add(itemTexts[textIndex]);
@@ -185,8 +182,7 @@ namespace Simple.Forms {
 		public ILListItem Insert(int index, string text) {
 			if(text == null)
 				throw new ArgumentNullException("text");
-			ILListItem item = null;
-			item = new ILListItem(text);
+			ILListItem item = new ILListItem(text);
 			this.Insert(index, item);
 			return item;
 		}

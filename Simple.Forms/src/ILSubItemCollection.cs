@@ -37,8 +37,7 @@ namespace Simple.Forms
         {
             lock (this)
             {
-                int index = -1;
-                index = _subItems.Count;
+                int index = _subItems.Count;
                 // The cell's Index is set to its position, which is the current Count, so indexes
                 // stay 0..Count-1 in list order while only Add and the removals change them.
                 item.SetIndex(index);
