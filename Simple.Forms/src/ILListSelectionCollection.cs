@@ -225,8 +225,8 @@ namespace Simple.Forms {
 			lock(this) {
 				var index = this.IndexOf(item);
 				if(index >= 0) {
-					var ci = _items.ToArray();
-					if(!fromRange) _args.SetOldItems(ci);
+					var old = _items.ToArray();
+					if(!fromRange) _args.SetOldItems(old);
 					_items.RemoveAt(index);
 					if(item == _lastFocus) _lastFocus = null;
 					if(!fromRange) {
@@ -240,8 +240,8 @@ namespace Simple.Forms {
 		internal void RemoveAt(int index) {
 			if(index >= 0 && index < _items.Count) {
 				lock(this) {
-					var ci = _items.ToArray();
-					_args.SetOldItems(ci);
+					var old = _items.ToArray();
+					_args.SetOldItems(old);
 					var item = _items[index];
 					_items.RemoveAt(index);
 					if(item == _lastFocus) _lastFocus = null;
