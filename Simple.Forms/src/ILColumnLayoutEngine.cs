@@ -34,13 +34,13 @@ namespace Simple.Forms
             int autoIndex = -1;
             if (column != null) { autoIndex = column.Index; }
 
-            bool HandleAuto = true;
+            bool upToAuto = true;
             if (column != null)
             {
                 // The chosen column takes whatever width the others leave: panel width 500, other
                 // columns 100 and 150, so it gets 250.
-                int n = columns.Where(c => !c.Equals(column)).Sum(c => c.Width);
-                column.Width = cp.Width - n;
+                int othersWidth = columns.Where(c => !c.Equals(column)).Sum(c => c.Width);
+                column.Width = cp.Width - othersWidth;
             }
 
             Point loc = new Point(0);
@@ -53,13 +53,13 @@ namespace Simple.Forms
 
                 // Columns up to the chosen one keep the left edge, the chosen one also stretches
                 // right, and later ones follow the right edge on resize.
-                if (HandleAuto)
+                if (upToAuto)
                 {
                     c.Anchor = AnchorStyles.Top | AnchorStyles.Left;
                     if (c.Index == autoIndex)
                     {
                         c.Anchor |= AnchorStyles.Right;
-                        HandleAuto = false;
+                        upToAuto = false;
                     }
                 }
                 else { c.Anchor = AnchorStyles.Top | AnchorStyles.Right; }

@@ -109,16 +109,16 @@ namespace Simple.Forms {
                 }
                 _autoColumn = column;
                 int index = column.Index;
-                bool isLayout = true;
+                bool upToAuto = true;
                 ILListColumn[] cols = Controls.OfType<ILListColumn>().ToArray();
-                int colw = cols.Where(c => !c.Equals(column)).Sum(c => c.Width);
-                column.Width = this.Width - colw;
+                int othersWidth = cols.Where(c => !c.Equals(column)).Sum(c => c.Width);
+                column.Width = this.Width - othersWidth;
                 foreach(ILListColumn col in cols) {
-                    if(isLayout) {
+                    if(upToAuto) {
                         col.Anchor = AnchorStyles.Top | AnchorStyles.Left;
                         if(col.Index == index) {
                             col.Anchor = col.Anchor | AnchorStyles.Right;
-                            isLayout = false;
+                            upToAuto = false;
                         }
                     } else {
                         col.Anchor = AnchorStyles.Top | AnchorStyles.Right;
