@@ -401,10 +401,10 @@ namespace Simple.Forms
             uCheck.Top = flpBtns.Top + 13;
             Height = flpBtns.Bottom + 8;
             //对话框宽度
-            int tempWidth = uCheck.Width + flpBtns.Width + 35;
-            if (Width < tempWidth)
+            int neededWidth = uCheck.Width + flpBtns.Width + 35;
+            if (Width < neededWidth)
             {
-                Width = tempWidth;
+                Width = neededWidth;
             }
             //详情
             if (txtDetail.Visible)
