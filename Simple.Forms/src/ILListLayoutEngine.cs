@@ -21,13 +21,13 @@ namespace Simple.Forms {
 			var parent = panel.Parent as ILList;
 			var style = parent.ListStyle;
 			var margin = parent.ItemMargin;
-			var row = 1;
+			var perRow = 1;
 			if(style != ListStyle.List)
-				row = (int)Math.Floor(panel.Width / (parent.ItemSize.Width + (double)margin.Horizontal));
-			var rem = row;
+				perRow = (int)Math.Floor(panel.Width / (parent.ItemSize.Width + (double)margin.Horizontal));
+			var rem = perRow;
 			var horMinus = 0;
 			if(style != ListStyle.List)
-				horMinus = (int)Math.Floor((double)(panel.Width - (row * parent.ItemSize.Width)) / row);
+				horMinus = (int)Math.Floor((double)(panel.Width - (perRow * parent.ItemSize.Width)) / perRow);
 			if(style != ListStyle.List && horMinus > margin.Horizontal && horMinus > 0) {
 				margin.Left = margin.Right = (int)Math.Floor(horMinus / 2.0);
 			} else {
@@ -57,7 +57,7 @@ namespace Simple.Forms {
 					// When the row is full, X returns to 0 and Y moves down by the item height
 					// plus the bottom margin.
 					if(rem < 1) {
-						rem = row;
+						rem = perRow;
 						pos.Offset(-pos.X, item.Height + margin.Bottom);
 					} else
 						pos.Offset(item.Width + margin.Right, -margin.Top);
