@@ -279,14 +279,14 @@ namespace Simple.Forms
         {
             if (_frm.Visible)
             {
-                var pt = RectangleToScreen(ClientRectangle);
-                int x = pt.X, y = pt.Bottom;
+                var screenRect = RectangleToScreen(ClientRectangle);
+                int x = screenRect.X, y = screenRect.Bottom;
                 if (y + _list.Height > Screen.PrimaryScreen.Bounds.Bottom)
                 {
-                    y = pt.Y - _list.Height;
+                    y = screenRect.Y - _list.Height;
                     if (y < 0)
                     {
-                        _list.MaximumSize = new Size(Width, pt.Y);
+                        _list.MaximumSize = new Size(Width, screenRect.Y);
                         y = 0;
                     }
                 }
