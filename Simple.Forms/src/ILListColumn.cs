@@ -180,7 +180,6 @@ namespace Simple.Forms
                 icoRect.Offset(16, 0);
             }
             if(!String.IsNullOrEmpty(Text)) {
-                Size txtSize = TextRenderer.MeasureText(Text, this.Font);
                 x = icoRect.X + icoRect.Width + 2;
                 Int32 w = Width - x - 2;
                 txtRect = new Rectangle(x, 2, w, Height - 4);

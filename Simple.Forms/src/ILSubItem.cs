@@ -208,7 +208,6 @@ namespace Simple.Forms
             }
             if (!string.IsNullOrEmpty(Text))
             {
-                var txtSize = TextRenderer.MeasureText(Text, _item.Font);
                 int txtX = _rect.X + icoW + 3;
                 // Because _rect.X is added back, the width works out to _rect.Right - txtX - 4,
                 // leaving 4 px of right padding; for example, X=100, width 80 and icon 16 give

@@ -629,7 +629,6 @@ namespace Simple.Forms.Drawing
         #region Text渲染
         public static void RenderText(Graphics g, Rectangle clipRect, Font font, Color color, string text, float lineHeight, bool autoWrap)
         {
-            Size testSize = TextRenderer.MeasureText("Test文本Text", font);
             int fontPixelWidth = (int)font.GetHeight() / 2;
             // Unlike the measuring method, no margin is subtracted here. For a 200-pixel clip and
             // a 16-pixel font, 200 / 8 gives 25 bytes per row. A row holds at least one
