@@ -26,8 +26,7 @@ namespace Simple.Forms {
             lock(this) {
                 if(!item.Checked) {
                     item.Checked = true;
-                    index = IndexOf(item);
-                    return index;
+                    return IndexOf(item);
                 }
                 index = IndexOf(item);
                 if(index < 0) {
@@ -75,9 +74,9 @@ namespace Simple.Forms {
         }
 
         public Boolean Contains(ILListItem item) {
-            bool chaned;
-            lock(this) { chaned = this.IndexOf(item) >= 0; }
-            return chaned;
+            bool contains;
+            lock(this) { contains = this.IndexOf(item) >= 0; }
+            return contains;
         }
 
         /// <summary>

@@ -25,17 +25,16 @@ namespace Simple.Forms {
 		#region Methods
 		public int Add(ILListItem item) {
 			lock(this) {
-				int index = -1;
 				// The new item goes last, so its index is the count before adding: with 3 items it
 				// gets index 3.
-				index = _items.Count;
+				int index = _items.Count;
 				_panel.Controls.Add(item);
 				_items.Add(item);
 				item.SetIndex(index);
 				// Only the previous last item needs relinking; the new item has no successor yet.
 				if(index > 0) {
-					ILListItem ill = _items[index - 1];
-					ill.SetNext(item);
+					ILListItem previous = _items[index - 1];
+					previous.SetNext(item);
 				}
 				// List style stretches items across the panel (width minus 4) and anchors them
 				// right; grid style uses the fixed ItemSize.
@@ -54,10 +53,9 @@ namespace Simple.Forms {
 			}
 		}
 		public ILListItem Add(string text) {
-			ILListItem item = null;
 			if(text == null)
 				throw new ArgumentNullException("text");
-			item = new ILListItem(text);
+			ILListItem item = new ILListItem(text);
 			this.Add(item);
 			return item;
 		}
@@ -136,8 +134,8 @@ namespace Simple.Forms {
 					// Items from the insert point on are shifted up by one before insertion so the
 					// Index order stays sorted.
 					for(int itemIndex = index; itemIndex < _items.Count; itemIndex++) {
-						var inIndex = _items[itemIndex];
-						inIndex.SetIndex(inIndex.Index + 1);
+						var shifted = _items[itemIndex];
+						shifted.SetIndex(shifted.Index + 1);
 					}
 					_items.Insert(index, item);
 					item.SetIndex(index);
@@ -172,8 +170,7 @@ namespace Simple.Forms {
 		public ILListItem Insert(int index, string[] itemTexts) {
 			if(itemTexts == null || itemTexts.Length < 1)
 				throw new ArgumentNullException("itemTexts");
-			ILListItem item = null;
-			item = new ILListItem(itemTexts[0]);
+			ILListItem item = new ILListItem(itemTexts[0]);
 			if(itemTexts.Length > 1) {
 				for(int textIndex = 1; textIndex < itemTexts.Length; textIndex++) {
 					item.SubItems.Add(itemTexts[textIndex]);
@@ -185,8 +182,7 @@ namespace Simple.Forms {
 		public ILListItem Insert(int index, string text) {
 			if(text == null)
 				throw new ArgumentNullException("text");
-			ILListItem item = null;
-			item = new ILListItem(text);
+			ILListItem item = new ILListItem(text);
 			this.Insert(index, item);
 			return item;
 		}
@@ -210,8 +206,8 @@ namespace Simple.Forms {
 				_panel.Controls.RemoveAt(index);
 				// Later items shift down by one so Index stays equal to the list position.
 				for(int position = index; position < _items.Count; position++) {
-					var item2 = _items[position];
-					item2.SetIndex(item2.Index - 1);
+					var later = _items[position];
+					later.SetIndex(later.Index - 1);
 				}
 				// The previous item is relinked to the new successor, or to null when the last
 				// item was removed.
@@ -234,8 +230,8 @@ namespace Simple.Forms {
 				_items.RemoveAt(index);
 				_panel.Controls.RemoveAt(index);
 				for(int position = index; position < _items.Count; position++) {
-					var item2 = _items[position];
-					item2.SetIndex(item2.Index - 1);
+					var later = _items[position];
+					later.SetIndex(later.Index - 1);
 				}
 				if(index > 0) {
 					ILListItem next = null;

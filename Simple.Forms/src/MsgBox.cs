@@ -225,8 +225,7 @@ namespace Simple.Forms
                     // is used; this may be another MsgBox.
                     if (Owner == null)  //如果为空寻找任意一个打开的窗体作为拥有者
                     {
-                        FormCollection clt = Application.OpenForms;
-                        foreach (Form form in clt)
+                        foreach (Form form in Application.OpenForms)
                         {
                             if (!form.IsDisposed
                                 && !form.Equals(this))
@@ -402,10 +401,10 @@ namespace Simple.Forms
             uCheck.Top = flpBtns.Top + 13;
             Height = flpBtns.Bottom + 8;
             //对话框宽度
-            int tempWidth = uCheck.Width + flpBtns.Width + 35;
-            if (Width < tempWidth)
+            int neededWidth = uCheck.Width + flpBtns.Width + 35;
+            if (Width < neededWidth)
             {
-                Width = tempWidth;
+                Width = neededWidth;
             }
             //详情
             if (txtDetail.Visible)
